@@ -1,0 +1,15 @@
+/*
+ * Partial class gets its UserControl base from the XAML; the constructor only loads that markup.
+ */
+using Communicator.ViewModels;
+
+namespace Communicator.Views
+{
+	public partial class SettingsCalendarUserControl
+	{
+		public SettingsCalendarUserControl()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using BackendService.Contracts.Websocket;
+
+namespace IxtaVia.Client.Base
+{
+    public class CommunicatorServiceParameter : ISocketParameter
+    {
+        public int Company { get; set; }
+    }
+}

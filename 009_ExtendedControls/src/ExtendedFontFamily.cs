@@ -1,0 +1,11 @@
+namespace ExtendedControls
+{
+    public enum  ExtendedFontFamily
+    {
+        SystemDefault,
+        Fontello,
+        AwesomeSolid,
+        AwesomeRegular,
+        AwesomeBrands
+    }
+}

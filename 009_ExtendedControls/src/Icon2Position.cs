@@ -1,0 +1,17 @@
+namespace ExtendedControls
+{
+    public enum Icon2Position
+    {
+        Hidden,
+        Identical,
+        Background,
+        Left,
+        Right,
+        Top,
+        Bottom,
+        LeftCenter,
+        RightCenter,
+        TopCenter,
+        BottomCenter,
+    }
+}

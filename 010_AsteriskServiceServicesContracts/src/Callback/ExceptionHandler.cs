@@ -1,0 +1,6 @@
+using System;
+
+namespace AsteriskService.Services.Contracts.Callback
+{
+    public delegate void ExceptionHandler(Exception ex);
+}

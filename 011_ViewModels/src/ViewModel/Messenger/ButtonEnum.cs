@@ -1,0 +1,23 @@
+namespace ViewModel.Messenger
+{
+    #region ENUMs
+
+    public enum ButtonsEnum
+    {
+        Ok,
+        OkCancel,
+        YesNo,
+        NoButton
+    }
+
+    public enum ImageEnum
+    {
+        Error,
+        Information,
+        Exclamation,
+        Question,
+        Warning
+    }
+
+    #endregion
+}

@@ -1,0 +1,12 @@
+using Models;
+
+namespace ViewModels.Events
+{
+	public enum PhoneItemOrigin
+	{
+		AsteriskCallBegin,
+		AsteriskCallEnd
+	}
+
+	public delegate void PhoneItemAvailableEventHandler(object sender, PhoneItemAvailableEventArgs e);
+}

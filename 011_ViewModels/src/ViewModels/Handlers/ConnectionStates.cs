@@ -1,0 +1,9 @@
+namespace ViewModels.Handlers
+{
+	public enum ConnectionStates
+	{
+		AsteriskServiceConnection,
+		CommunicatorServiceConnection,
+		AsteriskCallBackConnection
+	}
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace ViewModels
+{
+	public interface IGoogleHandler : IHandler
+	{		
+		Task ImportGoogleContacts();
+	}
+}

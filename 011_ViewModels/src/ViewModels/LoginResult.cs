@@ -1,0 +1,11 @@
+namespace ViewModels
+{
+	public enum LoginResult
+	{
+		Success,
+		WrongLoginInfo,
+		NoConnectionToServer,
+		NoAccess,
+		InvalidDateTime
+	}
+}

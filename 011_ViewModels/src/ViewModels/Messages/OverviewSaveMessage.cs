@@ -1,0 +1,12 @@
+namespace ViewModels.Messages
+{
+    public class OverviewSaveMessage
+    {
+        public OverviewSaveMessage(bool makeGrid)
+        {
+            MakeGrid = makeGrid;
+        }
+
+        public bool MakeGrid { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ViewModels.Messages
+{
+	public enum ServiceType
+	{
+		Asterisk,
+		CommunicatorData,
+		Chat,
+	}
+}

@@ -1,0 +1,10 @@
+namespace ViewModels.Messages
+{
+
+    public class SoftphoneLoadConfigMessage
+    {
+        public SoftphoneLoadConfigMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ViewModels.Messages
+{
+
+    public class UpdateMainElementMessage
+    {
+        public UpdateMainElementMessage()
+        {
+        }
+    }
+
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ViewModels.Switchboard
+{
+    public interface IMessageTemplateValidator
+    {
+        List<string> Validate(MessageTemplatesViewModel viewModel);
+    }
+}
