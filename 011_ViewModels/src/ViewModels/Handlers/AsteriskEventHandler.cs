@@ -46,7 +46,7 @@ namespace ViewModels.Handlers {
                     obj.OtherName = tempToItem.Name;
                 }
                 var call = new TalkItem(obj, tempFromItem, DataContext);
-                if (obj.Direction == CallDirection.Incomming && GlobalProperty.CurrentContext.CurrentSettings.EmployeeSetting.ShowCallerHistory.GetValueOrDefault()) {
+                if (obj.Direction == CallDirection.Inbound && GlobalProperty.CurrentContext.CurrentSettings.EmployeeSetting.ShowCallerHistory.GetValueOrDefault()) {
                     SetDataOnSelectedContact(tempFromItem, call, obj.CallType);
                 }
             }

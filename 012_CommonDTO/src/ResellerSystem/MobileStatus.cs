@@ -1,0 +1,8 @@
+namespace ResellerSystem.Contracts.Enums
+{
+    public enum MobileStatus
+    {
+        Active,
+        Suspended
+    }
+}
