@@ -30,11 +30,11 @@ namespace Helpers
         }
 
         public static void FilterEmployeeTypeRunProgramsForCurrentUser(List<RunProgram> runPrograms, int employeeID)
-            => runPrograms.RemoveAll(r => r.ScopeType == ScopeType.Employee && r.Employees.Select(e => e.ID).Contains(employeeID) == false);
+            => runPrograms.RemoveAll(r => r.ScopeType == ScopeType.Employees && r.Employees.Select(e => e.ID).Contains(employeeID) == false);
 
         public static bool IsRunProgramValidForExtension(RunProgram runProgram, string extension, ThreadSafeList<CompanyLocationNode> companyLocationNodes)
         {
-            if (runProgram.ScopeType == ScopeType.Location)
+            if (runProgram.ScopeType == ScopeType.Locations)
             {
                 var sharedLocations = runProgram.DTO.Locations.Select(x => x.LocationID).ToList();
                 var sharedLocationNodes = companyLocationNodes.Where(x => sharedLocations.Contains(x.ID)).ToList();
