@@ -8,7 +8,6 @@
  */
 using Authentication;
 using Communicator.Services.DTO;
-using IxtaVia.Client.Extensions;
 using System;
 using System.Net;
 using System.Net.Http;
@@ -227,7 +226,7 @@ namespace IxtaVia.Client
         /// Used when user credentials are not known at this moment
         /// </summary>
         /// <returns></returns>
-        public virtual User Login(string user, string password, string token, string refreshToken)
+        public virtual Communicator.Services.DTO.User Login(string user, string password, string token, string refreshToken)
         {
             // Stores the values locally and returns the tokens; no request is sent to the server.
             _user = user;
@@ -251,9 +250,8 @@ namespace IxtaVia.Client
 
             if (!string.IsNullOrWhiteSpace(ConnectedServer?.BaseAddress))
             {
-                // Only a prefix of exactly "http" or "https" sets BaseAddress; any other prefix
-                // leaves it unset, so requests must then use absolute URLs.
-                if (ConnectedServer.Prefix == "http" || ConnectedServer.Prefix == "https")
+                // Only an http:// or https:// prefix sets BaseAddress; ws/wss leave it unset.
+                if (ConnectedServer.Prefix == "http://" || ConnectedServer.Prefix == "https://")
                 {
                     ClientSideClient.BaseAddress = new Uri(ConnectedServer.Prefix + ConnectedServer.BaseAddress);
                 }

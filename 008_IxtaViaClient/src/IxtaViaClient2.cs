@@ -4,8 +4,8 @@
  * base client, and wraps that in the service client. It then sets ConnectedServer on the shared
  * ClientBase from the service client's DefaultServiceAddress. Because the ClientBase builds its
  * HttpClient lazily, the base address still takes effect, provided nothing reads HttpClient
- * earlier. The static CreateClient instead instantiates a mapped class directly and sets only its
- * timeout; both static tables are filled once, in the static constructor.
+ * earlier. The static CreateClient composes a mapped client the same way on a Custom server at
+ * baseAddress; both static tables are filled once, in the static constructor.
  */
 using AsteriskService.Services.DTO.Events;
 using BackendService.Contracts;
@@ -62,13 +62,15 @@ namespace IxtaVia.Client
             _clients.Add(typeof(IRestClient), typeof(IxtaVia.Client.RestClient));
         }
 
+        // A null httpClient makes the ClientBase build its own on first use.
         public T CreateClient<T>(Servers connectedServer, string baseAddress = null, int timeoutMilliseconds = 5000, HttpClient httpClient = null) where T : class
+            => Compose<T>(new ClientBase(httpClient) { Timeout = timeoutMilliseconds }, connectedServer, baseAddress);
+
+        internal static T Compose<T>(ClientBase ClientSideClient, Servers connectedServer, string baseAddress) where T : class
         {
             Type type = typeof(T);
             // Every layer built below shares this one ClientBase, so credentials set later through
-            // the RestClient's SetCredentials or SetToken land here. A null httpClient makes it
-            // build its own on first use.
-            ClientBase ClientSideClient = new ClientBase(httpClient) { Timeout = timeoutMilliseconds };
+            // the RestClient's SetCredentials or SetToken land here.
             T logicClientSide;
             // Types are compared exactly, so asking for a concrete class or for IRestClient ends
             // in NotImplementedException.
@@ -118,12 +120,9 @@ namespace IxtaVia.Client
             if (!_clients.ContainsKey(type))
                 throw new System.NotSupportedException();
 
-            Type typeTmpClient = _clients[type];
-            // Only the timeout is set; ConnectedServer and credentials stay unset, so the caller
-            // must provide them before the first request.
-            T logicClientSide = Activator.CreateInstance(typeTmpClient, true) as T;
-            ((ClientBase)(object)logicClientSide).Timeout = timeoutMilliseconds;
-            return logicClientSide;
+            // A RestClient takes absolute URLs; credentials stay unset, left to the caller.
+            ClientBase clientBase = new ClientBase { Timeout = timeoutMilliseconds };
+            return type == typeof(IRestClient) ? new RestClient(clientBase) as T : Compose<T>(clientBase, Servers.Custom, baseAddress);
         }
     }
 }

@@ -3,7 +3,7 @@
  * client in layers. At the bottom is a ClientBase holding the timeout and an optional HttpClient,
  * wrapped in a RestClient or an event-typed websocket base client, with the service client on top.
  * The server is then set on that same ClientBase using the service client's DefaultServiceAddress.
- * The second CreateClient creates a mapped class by reflection and only sets its timeout.
+ * The second CreateClient composes a mapped client as IxtaViaClient2's static CreateClient does.
  */
 using System;
 using System.Collections.Generic;
@@ -119,12 +119,7 @@ namespace IxtaVia.Client
             if (!_clients.ContainsKey(type))
                 throw new System.NotSupportedException();
 
-            Type typeTmpClient = _clients[type];
-            // The result is cast to ClientBase, so every mapped class must derive from it; nothing
-            // but the timeout is set, which leaves server and credentials to the caller.
-            T logicClientSide = Activator.CreateInstance(typeTmpClient, true) as T;
-            ((ClientBase)(object)logicClientSide).Timeout = timeoutMilliseconds;
-            return logicClientSide;
+            return IxtaViaClient2.CreateClient<T>(baseAddress, timeoutMilliseconds);
         }
 
     }

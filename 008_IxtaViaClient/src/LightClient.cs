@@ -1,10 +1,8 @@
 /*
- * Creates one of four service clients from the interface type the caller asks for, instantiating
- * the mapped concrete class and filling in its ClientBase settings before any request is made.
- * Every mapped class must derive from ClientBase, since the result is cast to it. ServerCreator<T>
- * builds the server from the new instance's own ServiceAddress, so that property must be set by
- * the class's constructor. The second overload also stores credentials and tokens, which become
- * the Authorization header when the HttpClient is first built.
+ * Creates one of four service clients from the interface type the caller asks for, composing it
+ * as IxtaViaClient2 does around a ClientBase filled in before any request is made. The second
+ * overload also stores credentials and tokens, which become the Authorization header when the
+ * HttpClient is first built.
  */
 using System;
 using System.Collections.Generic;
@@ -39,13 +37,7 @@ namespace IxtaVia.Client
             if (!_clients.ContainsKey(type))
                 throw new System.NotSupportedException();
 
-            Type typeTmpClient = _clients[type];
-            // The true argument lets a non-public parameterless constructor be used.
-            T ClientClientSide = Activator.CreateInstance(typeTmpClient, true) as T;
-            ((ClientBase)(object)ClientClientSide).Timeout = timeoutMilliseconds;
-            ((ClientBase)(object)ClientClientSide).ConnectedServer = IxtaVia.Client.ServerCreator<T>.CreateServer(connectedServer, ((ClientBase)(object)ClientClientSide).ServiceAddress, baseAddress);
-            ((ClientBase)(object)ClientClientSide).WLOperatorID = wlOperatorID;
-            return ClientClientSide;
+            return IxtaViaClient2.Compose<T>(new ClientBase { Timeout = timeoutMilliseconds, WLOperatorID = wlOperatorID }, connectedServer, baseAddress);
         }
 
         public T CreateClient<T>(Servers connectedServer, string userName, string password, string token = null
@@ -57,16 +49,8 @@ namespace IxtaVia.Client
             if (!this._clients.ContainsKey(type))
                 throw new System.NotSupportedException();
 
-            Type typeTmpClient = this._clients[type];
-            T logicClientSide = Activator.CreateInstance(typeTmpClient, true) as T;
-            ((ClientBase)(object)logicClientSide).Timeout = timeoutMilliseconds;
-            ((ClientBase)(object)logicClientSide).ConnectedServer = IxtaVia.Client.ServerCreator<T>.CreateServer(connectedServer, ((ClientBase)(object)logicClientSide).ServiceAddress, baseAddress);
-            ((ClientBase)(object)logicClientSide).User = userName;
-            ((ClientBase)(object)logicClientSide).Password = password;
-            ((ClientBase)(object)logicClientSide).Token = token;
-            ((ClientBase)(object)logicClientSide).RefreshToken = refreshToken;
-            ((ClientBase)(object)logicClientSide).WLOperatorID = wlOperatorID;
-            return logicClientSide;
+            return IxtaViaClient2.Compose<T>(new ClientBase { Timeout = timeoutMilliseconds, User = userName, Password = password,
+                Token = token, RefreshToken = refreshToken, WLOperatorID = wlOperatorID }, connectedServer, baseAddress);
         }
     }
 }

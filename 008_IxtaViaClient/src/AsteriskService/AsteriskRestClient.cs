@@ -308,6 +308,7 @@ namespace IxtaVia.Client.AsteriskService
             {
                    { "company", company },
                    { "channel", channel },
+                   { "route", route },
             })
             , nameof(HangupCallRouted), null)
             ;
@@ -403,8 +404,9 @@ namespace IxtaVia.Client.AsteriskService
             .CreateBody(new Dictionary<string, object>()
             {
                     { "company", company },
+                    { "extension", extension },
             })
-            , nameof(GetExtensionIp), extension);
+            , nameof(GetExtensionIp), null);
 
         public void Dispose()
         {

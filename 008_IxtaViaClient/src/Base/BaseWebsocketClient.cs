@@ -144,7 +144,7 @@ namespace IxtaVia.Client.Base
 				if (_notifyHandlers.TryGetValue(function, out EventInfo info))
 			{
 				
-				if (info.EventField.GetValue(this) is MulticastDelegate eventDelegate)
+				if (info.EventField.GetValue(info.Owner) is MulticastDelegate eventDelegate)
 				{
 					var deserializedArgument = JsonConvert.DeserializeObject(args, info.ArgumentType, _serializerSettings);
 
@@ -260,13 +260,14 @@ namespace IxtaVia.Client.Base
 				_subscriptions.Remove(function);
 		}
 
-		public void BindNotifyEvent(string eventName, string socketFunction)
+		public void BindNotifyEvent(string eventName, string socketFunction, object owner)
 		{
-			var field = this.GetType().GetField(eventName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			var field = owner.GetType().GetField(eventName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			_notifyHandlers[socketFunction] = new EventInfo
 			{
 				SocketFunction = socketFunction,
 				EventName = eventName,
+				Owner = owner,
 				EventField = field,
 				ArgumentType = field.FieldType.GenericTypeArguments[0]
 			};
@@ -292,6 +293,8 @@ namespace IxtaVia.Client.Base
 			public string SocketFunction { get; set; }
 
 			public string EventName { get; set; }
+
+			public object Owner { get; set; }
 
 			public System.Reflection.FieldInfo EventField { get; set; }
 

@@ -19,7 +19,7 @@ namespace IxtaVia.Client.Base
 
 		public override bool CanConvert(Type objectType)
 		{
-			return objectType == typeof(AsteriskService.Services.DTO.Events.AsteriskEvent);
+			return objectType == typeof(global::AsteriskService.Services.DTO.Events.AsteriskEvent);
 		}
 
 		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

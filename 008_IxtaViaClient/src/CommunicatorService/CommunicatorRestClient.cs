@@ -406,12 +406,12 @@ namespace IxtaVia.Client.CommunicatorService
 
         public async Task<RestResponse<List<BaseSaveDTO>>> SaveSwitchBox(SwitchBox switchBox)
         {
-            return await restClient.SendRequest<RestResponse<List<BaseSaveDTO>>, ICommunicatorRestClient>(HttpMethod.Post, null, "SaveSwitchBox", switchBox);
+            return await restClient.SendRequest<RestResponse<List<BaseSaveDTO>>, ICommunicatorRestClient>(HttpMethod.Post, restClient.CreateBody(new Dictionary<string, object> { { "switchBox", switchBox } }), "SaveSwitchBox", null);
         }
 
         public async Task<RestResponse<bool>> RemoveSwitchBox(SwitchBox switchBox)
         {
-            return await restClient.SendRequest<RestResponse<bool>, ICommunicatorRestClient>(HttpMethod.Delete, null, "RemoveSwitchBox", switchBox);
+            return await restClient.SendRequest<RestResponse<bool>, ICommunicatorRestClient>(HttpMethod.Delete, restClient.CreateBody(new Dictionary<string, object> { { "switchBox", switchBox } }), "RemoveSwitchBox", null);
         }
 
         #region IDisposable Support

@@ -62,12 +62,12 @@ namespace IxtaVia.Client.CommunicatorService
         {
             this.baseWebsocketClient = baseWebsocketClient;
 
-            baseWebsocketClient.BindNotifyEvent(nameof(EmployeeStateChangeEvent), "NotifyEmployeeStateChange");
-            baseWebsocketClient.BindNotifyEvent(nameof(ContactUpdateEvent), "NotifyContactChanged");
-            baseWebsocketClient.BindNotifyEvent(nameof(DefaultExtensionChangeEvent), "NotifyDefaultExtensionChanged");
-            baseWebsocketClient.BindNotifyEvent(nameof(ContactDeletedEvent), "NotifyContactDeleted");
-            baseWebsocketClient.BindNotifyEvent(nameof(OnUpdateEvent), "NotifyUpdate");
-            baseWebsocketClient.BindNotifyEvent(nameof(EmployeeStateEndEvent), "NotifyEmployeeStateEnding");
+            baseWebsocketClient.BindNotifyEvent(nameof(EmployeeStateChangeEvent), "NotifyEmployeeStateChange", this);
+            baseWebsocketClient.BindNotifyEvent(nameof(ContactUpdateEvent), "NotifyContactChanged", this);
+            baseWebsocketClient.BindNotifyEvent(nameof(DefaultExtensionChangeEvent), "NotifyDefaultExtensionChanged", this);
+            baseWebsocketClient.BindNotifyEvent(nameof(ContactDeletedEvent), "NotifyContactDeleted", this);
+            baseWebsocketClient.BindNotifyEvent(nameof(OnUpdateEvent), "NotifyUpdate", this);
+            baseWebsocketClient.BindNotifyEvent(nameof(EmployeeStateEndEvent), "NotifyEmployeeStateEnding", this);
 
             baseWebsocketClient.OnConnectedEvent += BaseWebsocketClient_OnConnectedEvent;
             baseWebsocketClient.OnDisconnectedEvent += BaseWebsocketClient_OnDisconnectedEvent;

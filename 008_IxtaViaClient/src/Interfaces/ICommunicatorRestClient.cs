@@ -253,7 +253,7 @@ namespace IxtaVia.Client.Interfaces
             int companyID,
             int employeeID);
 
-        [Route("MessageLogs/?Company={company}")]
+        [Route("MessageLogs/?Company={0}")]
         Task<RestResponse<List<MessageLog>>> GetMessageLogs(
             int company);
 

@@ -3,8 +3,6 @@ using System;
 
 namespace IxtaVia.Client.Interfaces
 {
-    public delegate void OnConnected();
-    public delegate void OnDisonnected();
     public interface ICommunicatorWebsocketClient : IDisposable
     {
         event OnConnected OnConnectedEvent;
