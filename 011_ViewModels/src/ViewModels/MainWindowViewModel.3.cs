@@ -3,6 +3,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Helpers;
 using Models;
+using RunProgram = Models.RunProgram;
 using Models.Settings;
 using Models.Tree.Abstract;
 using Models.Tree.Interfaces;

@@ -25,6 +25,7 @@ using ViewModels.Messages;
 using Path = System.IO.Path;
 using MessageBox = System.Windows.MessageBox;
 using PhoneAction = Models.PhoneAction;
+using EmployeeState = Models.EmployeeState;
 
 namespace ViewModels
 {

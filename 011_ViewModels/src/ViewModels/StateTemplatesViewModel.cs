@@ -1,6 +1,7 @@
 using Communicator.Services.DTO;
 using GalaSoft.MvvmLight;
 using Models;
+using EmployeeState = Models.EmployeeState;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,6 +3,7 @@ using Communicator.Services.DTO;
 using Helpers;
 using Microsoft.CSharp.RuntimeBinder;
 using Models;
+using MessageTemplate = Models.MessageTemplate;
 using Models.Tree.Interfaces;
 using Newtonsoft.Json;
 using System.Linq;

@@ -1,4 +1,5 @@
 using Models;
+using EmployeeStateSchedule = Models.EmployeeStateSchedule;
 using Communicator.Services.DTO;
 using GalaSoft.MvvmLight.Messaging;
 
