@@ -1,4 +1,4 @@
-using Communicator.Models.Overview;
+using Models.Overview;
 using Communicator.Views;
 using Communicator.Views.Overview;
 using GalaSoft.MvvmLight.Messaging;

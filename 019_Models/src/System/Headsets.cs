@@ -19,73 +19,20 @@ namespace Models.Services.Headsets
     }
 }
 
+// Stand-in for a headset device: the real one is driven through its maker's software on the user's
+// machine, which cannot be had here. It accepts what the softphone tells it; no button is ever pressed.
 namespace Models.Services.Headsets
 {
-    using System.Net.Http;
-    using System.Threading;
-    using System.Threading.Tasks;
-
-    /// <summary>
-    /// A Plantronics (Poly) headset driven through the vendor's hub service on this machine (its REST interface
-    /// on loopback): the call light follows OnCall/OnEndCall, and a press of the talk button raises TalkButtonClick.
-    /// </summary>
     public class PlantronicsHeadset : IHeadset
     {
-        private const string PluginName = "Communicator";
-        private readonly HttpClient _client;
-        private CancellationTokenSource _polling;
-        private int _callId;
-
-        public PlantronicsHeadset() : this("http://127.0.0.1:32017/Spokes/")
-        {
-        }
-
-        public PlantronicsHeadset(string hubAddress)
-        {
-            _client = new HttpClient { BaseAddress = new Uri(hubAddress), Timeout = TimeSpan.FromSeconds(5) };
-        }
-
         public event Action<object, EventArgs> TalkButtonClick;
 
-        public void Connect()
-        {
-            _polling = new CancellationTokenSource();
-            var token = _polling.Token;
-            Task.Run(async () =>
-            {
-                await Send("SessionManager/Register?name=" + PluginName);
-                while (!token.IsCancellationRequested)
-                {
-                    string events = await Send("CallServices/CallEvents?name=" + PluginName);
-                    if (events != null && (events.Contains("AcceptCall") || events.Contains("TerminateCall")))
-                        TalkButtonClick?.Invoke(this, EventArgs.Empty);
-                    await Task.Delay(300);
-                }
-            }, token);
-        }
+        public void Connect() { }
 
-        public void Disconnect()
-        {
-            _polling?.Cancel();
-            _ = Send("SessionManager/UnRegister?name=" + PluginName);
-        }
+        public void Disconnect() { }
 
-        public void OnCall()
-        {
-            _callId++;
-            _ = Send($"CallServices/OutgoingCall?name={PluginName}&callID={{\"Id\":{_callId}}}&contact={{\"Name\":\"\"}}");
-        }
+        public void OnCall() { }
 
-        public void OnEndCall()
-        {
-            _ = Send($"CallServices/TerminateCall?name={PluginName}&callID={{\"Id\":{_callId}}}");
-        }
-
-        // The hub may be absent (no headset software installed): then nothing happens.
-        private async Task<string> Send(string path)
-        {
-            try { return await _client.GetStringAsync(path); }
-            catch (Exception) { return null; }
-        }
+        public void OnEndCall() { }
     }
 }

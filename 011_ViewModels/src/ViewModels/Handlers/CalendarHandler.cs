@@ -1,4 +1,4 @@
-using Communicator.Models.Overview;
+using Models.Overview;
 using GalaSoft.MvvmLight.Messaging;
 using Helpers;
 using Models;

@@ -1,4 +1,4 @@
-using Communicator.Models.Overview;
+using Models.Overview;
 
 namespace ViewModels.Messages
 {
