@@ -1,4 +1,5 @@
 using Models;
+using Company = Models.Company;
 using Shared.Handlers;
 using Shared.Views;
 using System;

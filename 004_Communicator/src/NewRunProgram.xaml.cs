@@ -15,7 +15,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Xceed.Wpf.Toolkit.Primitives;
 using GalaSoft.MvvmLight.Threading;
-using Models.Base;
 
 namespace Communicator
 {

@@ -18,6 +18,7 @@ using Communicator.Services.DTO;
 using Models.Tree.Peanut;
 using Models.Tree.Peanut.Functions;
 using ContactPhone = Models.ContactPhone;
+using CallDirection = AsteriskService.Services.DTO.Events.CallDirection;
 
 namespace ViewModels
 {

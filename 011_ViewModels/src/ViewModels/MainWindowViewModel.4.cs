@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Threading;
 using Helpers;
 using Models;
 using Models.Settings;
-using Models.Tree.Enums;
 using Models.Tree.Interfaces;
 using ViewModels.Messages;
 using System;

@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Helpers;
 using Models;
-using Models.ContextHandling;
 using Models.Handlers;
 using Models.Settings;
 using Models.Settings.Datalayer;

@@ -473,7 +473,7 @@ namespace ViewModels
             }
         }
 
-        public string GetSmsText(MessageTemplate template, Tree.Interfaces.ITalkItem talkItem)
+        public string GetSmsText(MessageTemplate template, Models.Tree.Interfaces.ITalkItem talkItem)
         {
             string message = string.Empty;
             if (template != null)

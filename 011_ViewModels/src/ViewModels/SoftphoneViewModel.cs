@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight.Threading;
 using Helpers;
 using Microsoft.Win32;
 using Models;
-using Models.Messages;
 using Models.Settings;
 using Serilog;
 using System;

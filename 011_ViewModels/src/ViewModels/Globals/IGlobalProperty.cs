@@ -3,6 +3,7 @@ using Communicator.Commands;
 using Communicator.Services.DTO;
 using Helpers;
 using Models;
+using Company = Models.Company;
 using MessageTemplate = Models.MessageTemplate;
 using Models.Settings;
 using System.Collections.Generic;
