@@ -11,7 +11,7 @@ using ViewModels.Enums;
 using ViewModels.Factories;
 using ViewModels.Messages;
 using ViewModels.Messages.Calendar;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Communicator.Views
 {

@@ -8,7 +8,7 @@
 using ViewModels;
 using ViewModels.Messages;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Serilog;
 using System;
 using System.Collections.Generic;

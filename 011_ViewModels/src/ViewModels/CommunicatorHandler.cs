@@ -20,7 +20,7 @@ namespace ViewModels
     using GalaSoft.MvvmLight.Messaging;
     using Helpers;
     using Helpers.Extensions;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Models;
     using Models.Enums;
     using Models.Tree.Contacts;

@@ -1,5 +1,5 @@
 using Helpers;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using ViewModels.Globals;
 
 namespace Communicator.Commands

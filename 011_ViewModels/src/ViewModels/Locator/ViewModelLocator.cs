@@ -9,7 +9,7 @@
  */
 using Helpers;
 using Helpers.CyrptoService;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Models.DesignModels;
 using Models.Interfaces;
 using ViewModels.Globals;
