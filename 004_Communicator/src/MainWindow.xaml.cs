@@ -512,7 +512,7 @@ namespace Communicator
                 if (!DisplayLoginScreen(autoLogin))
                 {
                     ChangeView(false);
-                    MessageHandler.ConnectionStatusChange(ConnectionStatusEnum.Disconnected, "");
+                    MessageHandler.ConnectionStatusChange(ConnectionStatus.Disconnected, "");
                 }
             });
         }

@@ -7,8 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Models;
 using ViewModels;
-using ViewModels.Enums;
-using ViewModels.Factories;
 using ViewModels.Messages;
 using ViewModels.Messages.Calendar;
 using CommonServiceLocator;

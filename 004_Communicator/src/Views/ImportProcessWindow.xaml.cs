@@ -2,7 +2,6 @@
  * Window code-behind whose constructor only loads the XAML-defined count text and progress bar.
  */
 using System.Windows;
-using Communicator.ViewModels;
 
 namespace Communicator.Views
 {

@@ -2,7 +2,6 @@
  * Grid-based panel whose code-behind loads its markup and sets rendering hints on itself before
  * initialization completes: ClearType text, cached content and low-quality bitmap scaling.
  */
-using ViewModels.TreeView.Queue;
 using System;
 using System.Windows.Media;
 

@@ -1,7 +1,6 @@
 /*
  * Partial class gets its UserControl base from the XAML; the constructor only loads that markup.
  */
-using Communicator.ViewModels;
 
 namespace Communicator.Views
 {

@@ -5,7 +5,6 @@
  * selected row's container instead. GetControlFromName finds the button by walking the row's
  * visual tree.
  */
-using ViewModels.TreeView.Contact;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,7 +2,6 @@
  * Code-behind for a horizontal panel holding MakeCallButton and TransferCallButton; the
  * constructor only loads the markup.
  */
-using ViewModels.TreeView.Phone;
 using System.Windows;
 
 namespace Communicator.Views

@@ -3,7 +3,6 @@
  */
 namespace Communicator.Views
 {
-	using ViewModels.Switches;
 
     /// <summary>
     /// Interaction logic for SwitchesWindow.xaml

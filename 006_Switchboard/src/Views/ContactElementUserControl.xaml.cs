@@ -8,11 +8,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Switchboard.ViewModels.Handlers;
+using ViewModels.Handlers;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Messaging;
-using Switchboard.ViewModels.Messages;
-using Switchboard.ViewModels;
+using ViewModels.Messages;
+using ViewModels;
 using Models;
 
 namespace Switchboard.Views

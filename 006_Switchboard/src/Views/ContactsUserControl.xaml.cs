@@ -1,7 +1,7 @@
 /*
  * Contacts list user control; its code only loads the layout defined in XAML.
  */
-using Switchboard.ViewModels.Handlers;
+using ViewModels.Handlers;
 using System.Windows.Controls;
 
 namespace Switchboard.Views

@@ -1,9 +1,10 @@
 /*
  * Dials a number typed into the text box. On Return or Enter the text loses its plus signs,
- * hyphens and spaces, and if what remains parses as an int it is passed to the
+ * hyphens and spaces, and if what remains is all digits it is passed to the
  * SwitchboardViewModel's MakeCall.
  */
 using System;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ViewModels;
@@ -30,11 +31,9 @@ namespace Switchboard.Views
                 phonenumber = phonenumber.Replace("+", "");
                 phonenumber = phonenumber.Replace("-", "");
                 phonenumber = phonenumber.Replace(" ", "");
-                int number = -1;
-                // Example: "+31 20-123" becomes "3120123", which parses, and that stripped string,
-                // not the int, is dialled. Text containing letters fails the parse, and nothing
-                // happens.
-                if (int.TryParse(phonenumber, out number))
+                // Example: "+31 20-123" becomes "3120123", which is dialled. Text containing letters
+                // is not, and nothing happens.
+                if (phonenumber.Length > 0 && phonenumber.All(char.IsDigit))
                 {
                     SwitchboardViewModel viewmodel = this.DataContext as SwitchboardViewModel;
                     viewmodel.MakeCall(phonenumber);

@@ -9,9 +9,9 @@
 using Microsoft.Win32;
 using Models;
 using Models.Settings;
-using Switchboard.ViewModels;
-using Switchboard.ViewModels.Handlers;
-using Switchboard.ViewModels.Messages;
+using ViewModels;
+using ViewModels.Handlers;
+using ViewModels.Messages;
 using Switchboard.Views;
 using System;
 using System.Collections.Generic;

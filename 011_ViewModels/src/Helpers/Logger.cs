@@ -55,7 +55,7 @@ namespace Helpers
                     {
                         note = ex.Message;
                     }
-                    LoggerService.Fatal(note, ex);
+                    LoggerService.Fatal(ex, note);
                 }
             }
             catch (Exception)

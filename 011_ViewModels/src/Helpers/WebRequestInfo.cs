@@ -22,7 +22,7 @@ namespace Helpers
 
                 foreach (string item in keyValuePairList)
                 {
-                    int pos = item.LastIndexOf(":");
+                    int pos = item.IndexOf(":");
                     string key = string.Empty;
                     string value = string.Empty;
 

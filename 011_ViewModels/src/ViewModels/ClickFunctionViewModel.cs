@@ -1,4 +1,3 @@
-using Communicator.Interfaces;
 using Communicator.Services.ClickFunction;
 using Communicator.Services.DTO;
 using GalaSoft.MvvmLight;

@@ -19,7 +19,6 @@ namespace ViewModels
     using GalaSoft.MvvmLight.Ioc;
     using GalaSoft.MvvmLight.Messaging;
     using Helpers;
-    using Helpers.Extensions;
     using CommonServiceLocator;
     using Models;
     using Models.Enums;
@@ -50,7 +49,6 @@ namespace ViewModels
     using ViewModels.Handlers;
     using ViewModels.Handlers.Asterisk;
     using ViewModels.Messages;
-    using ViewModels.Services;
     using static Models.Functions;
     using static ViewModels.Handlers.MessageHandler;
     using CallType = ViewModels.Messages.CallType;
@@ -83,7 +81,7 @@ namespace ViewModels
         private readonly HttpClient httpClient;
         private readonly IResellerMobileClient resellerClient;
 
-        private List<string> _discoverServerList = new List<string> { "communicator-prod01.example" };
+        private List<string> _discoverServerList = new List<string> { SimpleIoc.Default.GetInstance<Microsoft.Extensions.Configuration.IConfiguration>()["DiscoverURL"] };
         
         private Company _currentCompany = null;
         private bool _loggedIn = false;
@@ -287,6 +285,7 @@ namespace ViewModels
             
             UpdateProgress(5);
             CheckServices(hasBeenCalledFirstTime);
+            hasBeenCalledFirstTime = true;
             UpdateProgress(10);
             ClearData();
             UpdateProgress(15);
@@ -1020,7 +1019,7 @@ namespace ViewModels
 
             foreach (string address in discoverServices)
             {
-                string requestPath = $"https://{address}/api/CommunicatorService/v1/ServicePath/{serviceEnumValue}";
+                string requestPath = $"{address}/api/CommunicatorService/v1/ServicePath/{serviceEnumValue}";
 
                 List<string> response = this.MakeRequest<List<string>>(requestPath);
 
@@ -1125,8 +1124,8 @@ namespace ViewModels
                 testCallback,
                 testConfig);
 
-            CommunicatorServiceClient.ConnectedEventHandler += () => StatusConnectionHandler.OnCommunicatorServiceConnected(this.CommunicatorServiceServer);
-            CommunicatorServiceClient.DisconnectedEventHandler += () => StatusConnectionHandler.OnCommunicatorServiceDisconnected(this.CommunicatorServiceServer);
+            CommunicatorServiceClient.ConnectedEventHandler += OnCommunicatorServiceConnected;
+            CommunicatorServiceClient.DisconnectedEventHandler += OnCommunicatorServiceDisconnected;
             CommunicatorServiceClient.FaultedEventHandler += OnFaultedEvent;
 
             DataContext.LoginProgress = 30;
@@ -1217,8 +1216,8 @@ namespace ViewModels
             AsteriskEventHandler = new Handlers.AsteriskEventHandler(DataContext, callBack, GlobalProperty,
                 StatusConnectionHandler);
 
-            asteriskService.ConnectedEventHandler += () => StatusConnectionHandler.OnAsteriskServiceConnected(this.AsteriskConnectedAddress);
-            asteriskService.DisconnectedEventHandler += () => StatusConnectionHandler.OnAsteriskServiceDisconnected(this.AsteriskConnectedAddress);
+            asteriskService.ConnectedEventHandler += OnAsteriskServiceConnected;
+            asteriskService.DisconnectedEventHandler += OnAsteriskServiceDisconnected;
             asteriskService.FaultedEventHandler += OnFaultedEvent;
 
             _localCallHistoryHandler = new LocalCallHistoryHandler(DataContext, callBack, GlobalProperty);
@@ -1494,12 +1493,17 @@ namespace ViewModels
             }
         }
 
+        private void OnCommunicatorServiceConnected() => StatusConnectionHandler.OnCommunicatorServiceConnected(this.CommunicatorServiceServer);
+        private void OnCommunicatorServiceDisconnected() => StatusConnectionHandler.OnCommunicatorServiceDisconnected(this.CommunicatorServiceServer);
+        private void OnAsteriskServiceConnected() => StatusConnectionHandler.OnAsteriskServiceConnected(this.AsteriskConnectedAddress);
+        private void OnAsteriskServiceDisconnected() => StatusConnectionHandler.OnAsteriskServiceDisconnected(this.AsteriskConnectedAddress);
+
         public void DisconnectServices()
         {
             if (CommunicatorServiceClient != null)
             {
-                CommunicatorServiceClient.ConnectedEventHandler -= () => StatusConnectionHandler.OnCommunicatorServiceConnected(this.CommunicatorServiceServer);
-                CommunicatorServiceClient.DisconnectedEventHandler -= () => StatusConnectionHandler.OnCommunicatorServiceDisconnected(this.CommunicatorServiceServer);
+                CommunicatorServiceClient.ConnectedEventHandler -= OnCommunicatorServiceConnected;
+                CommunicatorServiceClient.DisconnectedEventHandler -= OnCommunicatorServiceDisconnected;
                 CommunicatorServiceClient.FaultedEventHandler -= OnFaultedEvent;
                 CommunicatorServiceClient.Dispose();
                 CommunicatorServiceClient = null;
@@ -1507,8 +1511,8 @@ namespace ViewModels
 
             if (asteriskService != null)
             {
-                asteriskService.ConnectedEventHandler -= () => StatusConnectionHandler.OnAsteriskServiceConnected(this.AsteriskConnectedAddress);
-                asteriskService.DisconnectedEventHandler -= () => StatusConnectionHandler.OnAsteriskServiceDisconnected(this.AsteriskConnectedAddress);
+                asteriskService.ConnectedEventHandler -= OnAsteriskServiceConnected;
+                asteriskService.DisconnectedEventHandler -= OnAsteriskServiceDisconnected;
                 asteriskService.FaultedEventHandler -= OnFaultedEvent;
                 asteriskService.Dispose();
                 asteriskService = null;
@@ -1757,7 +1761,7 @@ namespace ViewModels
                 Task.Run(() =>
                 {
                     result.Wait();
-                    if (result.Result)
+                    if (!result.Result)
                     {
                         Helpers.Logger.LogInfo("Importing failed");
                     }

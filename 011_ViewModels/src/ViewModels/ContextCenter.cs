@@ -155,6 +155,9 @@ namespace ViewModels
             }
         }
 
+        private QueueAgentsManager _manageQueueAgentsFluent;
+        public QueueAgentsManager ManageQueueAgentsFluent => _manageQueueAgentsFluent ?? (_manageQueueAgentsFluent = new QueueAgentsManager(this));
+
         private int asyncConnectLock = 0;
         public void LoadContext(Company company, bool isRefresh)
         {

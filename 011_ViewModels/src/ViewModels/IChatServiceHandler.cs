@@ -1,7 +1,7 @@
 using BackendService.WCF.DataService.Contracts;
 using Chat.Services.Contracts;
 using Chat.Services.Contracts.Callback;
-using Chat.Services.DTO.ChatMember;
+using Chat.Services.DTO;
 using Chat.Services.DTO.Messages;
 using Chat.Services.DTO.Messages.MessageArgs;
 using Models;

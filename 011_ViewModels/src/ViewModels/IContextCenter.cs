@@ -18,6 +18,7 @@ namespace ViewModels
 		IProgramArgumentsHandler ProgramArgumentsHandler { get; }
 		ICalendarHandler CalendarHandler { get; }
 		Models.Settings.CommunicatorSetting CurrentSettings { get; }
+		QueueAgentsManager ManageQueueAgentsFluent { get; }
 
 		void LoadContext(Models.Company company, bool isRefresh);
 		bool SendMailLocal(string email, string subject, string body);

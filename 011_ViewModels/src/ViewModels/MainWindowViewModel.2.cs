@@ -221,7 +221,7 @@ namespace ViewModels
             if (value != null)
             {
                 var contact = value is Models.State.ParameterChangeState ? (value as Models.State.ParameterChangeState).Employee : GlobalProperty.SelectedContact;
-                GlobalProperty.CurrentContext.CommunicatorHandler.SetEmployeeState(contact.ID, (value as Models.State.ParameterChangeState).NewState.ID);
+                GlobalProperty.CurrentContext.CommunicatorHandler.SetEmployeeState(contact.ID, ((value as Models.State.ParameterChangeState)?.NewState ?? value as EmployeeState).ID);
             }
         }
         public RelayCommand<EmployeeState> ChangeSelectedStateCommand

@@ -68,7 +68,7 @@ namespace ViewModels
                                         GlobalPhoneControl.TakeCallByAutoAnswer(talkItem.OtherChannel, extensionName, GlobalProperty.CurrentContext.CurrentSettings.EmployeeSetting.AutoAnswer ?? false);
                                     else
                                     {
-                                        MessageHandler.ShowInformationMessage("Information", "Your phone is DND, it's not possible to take the call.");
+                                        MessageHandler.ShowErrorMessage("No default extension", "You don't have default extension");
                                     }
                                 }
                                 else
@@ -76,7 +76,7 @@ namespace ViewModels
                             }
                         }
                         else
-                            MessageHandler.ShowErrorMessage("No default extension", "You don't have default extension");
+                            MessageHandler.ShowInformationMessage("Information", "Your phone is DND, it's not possible to take the call.");
                     }
 
                 }
@@ -489,11 +489,11 @@ namespace ViewModels
                 }
                 if(test.Success == true )
                 {
-                    MessageHandler.ShowSuccessMessage("Your group was succesfully created", "SuccessfullyCreated");
+                    MessageHandler.ShowSuccessMessage("SuccessfullyCreated", "Your group was succesfully created");
                 }
                 else
                 {
-                    MessageHandler.ShowErrorMessage("Your group was not created", "Error");
+                    MessageHandler.ShowErrorMessage("Error", "Your group was not created");
                 }
 
                 GlobalProperty.UpdateElements();

@@ -1,5 +1,4 @@
 using Communicator.Services.DTO;
-using CommunicatorHandler;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
@@ -19,12 +18,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using TranslatorRepository;
 using ViewModel.Messenger;
 using ViewModels.Handlers;
 using ViewModels.Interfaces;
-using ViewModels.Settings;
-using ViewModels.Settings.WindowSettings;
 using Application = System.Windows.Application;
 using CommunicatorManager;
 using Serilog;

@@ -1,4 +1,3 @@
-using AutoMapper;
 using Communicator.Services.DTO;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
@@ -14,7 +13,6 @@ using ViewModels.Contracts.Handlers;
 using ViewModels.Globals;
 using ViewModels.Handlers;
 using ViewModels.Messages;
-using ViewModels.Properties;
 using Serilog;
 using Serilog.Formatting.Display;
 using System.Windows;
@@ -160,7 +158,7 @@ namespace ViewModels
             return Task.Run(() =>
            {
               var googleHandler = this.GlobalProperty.CurrentContext.GoogleHandler;
-                        googleHandler.ImportGoogleContacts();
+                        return googleHandler.ImportGoogleContacts();
             });
            
            

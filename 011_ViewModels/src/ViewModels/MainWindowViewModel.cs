@@ -8,7 +8,6 @@ using Models;
 using Models.Handlers;
 using Models.Settings;
 using Models.Settings.Datalayer;
-using Resellersystem.Contracts;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -144,7 +143,7 @@ namespace ViewModels
             }
         }
 
-        public ConnectionStatusEnum ConnectionStatus { get; private set; }
+        public ConnectionStatus ConnectionStatus { get; private set; }
 
         public string ConnectionText { get; set; }
 
@@ -621,7 +620,7 @@ namespace ViewModels
 
                 _lastRefresh = DateTime.Now;
 
-                MessageHandler.ConnectionStatusChange(ConnectionStatusEnum.CONNECTING, "");
+                MessageHandler.ConnectionStatusChange(ConnectionStatus.Connecting, "");
 
                 Reload = true;
 

@@ -1,4 +1,3 @@
-using AutoMapper;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Threading;
@@ -167,8 +166,8 @@ namespace ViewModels
                 if (StateSchedule.PlannedEndTime != value)
                 {
                     StateSchedule.PlannedEndTime = value;
-                    var timeDiff = (DateTime)value - StartTime;
-                    PeriodeEndText = GetEndText(timeDiff.Hours, timeDiff.Minutes);
+                    var timeDiff = value - StartTime;
+                    if (timeDiff.HasValue) PeriodeEndText = GetEndText(timeDiff.Value.Hours, timeDiff.Value.Minutes);
                     RaisePropertyChanged(() => StartTime);
                     RaisePropertyChanged(() => EndTime);
                 }
@@ -1310,7 +1309,7 @@ namespace ViewModels
         {
             Task.Run(() =>
             {
-                if (SelectedContact != null)
+                if (contact != null)
                 {
                     List<FutereStateViewModel> list = new List<FutereStateViewModel>();
                     foreach (var schedule in GlobalProperty.CurrentContext.CommunicatorHandler.GetEmployeeStateSchedules(contact.ID))

@@ -482,16 +482,14 @@ namespace ViewModels
             var ownPhone = _lastPhoneItemAvailableEventArgs?.OwnPhone;
             var callerId = _lastPhoneItemAvailableEventArgs?.CallerId;
 
-            //The selected run program with the data for performing the request
-            var runProgram = _selectedRunProgram;
-            //Evaluated url
-            var editedUri = GlobalProperty.ReplaceTags(runProgram.DTO.Uri, callerPhone, callerName, callerId, DateTime.Now);
+            //Evaluated url, from the fields being edited
+            var editedUri = GlobalProperty.ReplaceTags(Uri, callerPhone, callerName, callerId, DateTime.Now);
             //Evaluated headers
-            var evaluatedHeaderText = GlobalProperty.ReplaceTags(runProgram.WebRequestHeader, callerPhone, callerName, callerId, DateTime.Now);
+            var evaluatedHeaderText = GlobalProperty.ReplaceTags(WebRequestHeader, callerPhone, callerName, callerId, DateTime.Now);
             //Evaluated body
-            var evaluatedBodyText = GlobalProperty.ReplaceTags(runProgram.WebRequestBody, callerPhone, callerName, callerId, DateTime.Now);
+            var evaluatedBodyText = GlobalProperty.ReplaceTags(WebRequestBody, callerPhone, callerName, callerId, DateTime.Now);
 
-            var webRequestInfo = new WebRequestInfo(editedUri, evaluatedHeaderText, evaluatedBodyText, runProgram.WebRequestMethodType.Value);
+            var webRequestInfo = new WebRequestInfo(editedUri, evaluatedHeaderText, evaluatedBodyText, WebRequestMethodType);
 
             var NL = Environment.NewLine;
             StringBuilder mb = new StringBuilder();

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using ViewModels.Globals;
 using ViewModels.Handlers;
 using ViewModels.Messages;
-using ViewModels.Models;
 
 namespace ViewModels
 {
@@ -327,7 +326,7 @@ namespace ViewModels
         {
             if (SelectedSmsLog.DTO.To == StaticTranslations.Instance.Translate(BATCH_SMS))
             {
-                SmsLog batchSms = SmsLog.FirstOrDefault(sms => sms.DTO.To == StaticTranslations.Instance.Translate(BATCH_SMS));
+                SmsLog batchSms = SelectedSmsLog;
                 if (batchSms is not null)
                 {
                     var tos = batchSms.SMSDetails.Select(s => Helper.GetMobileNumberWithCountryCode(s.DTO.To));

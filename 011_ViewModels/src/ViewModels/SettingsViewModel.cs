@@ -856,7 +856,7 @@ namespace ViewModels
             {
                 if (value != AnswerHotkey)
                 {
-                    AnswerHotkey = value;
+                    CopyHotkey(value, AnswerHotkey);
                 }
             }
         }
@@ -931,9 +931,15 @@ namespace ViewModels
             {
                 if (value != AttendedTransferHotKey)
                 {
-                    AttendedTransferHotKey = value;
+                    CopyHotkey(value, AttendedTransferHotKey);
                 }
             }
+        }
+
+        private static void CopyHotkey(Hotkey from, Hotkey to)
+        {
+            if (from == null || to == null) return;
+            to.Key = from.Key; to.Alt = from.Alt; to.Ctrl = from.Ctrl; to.Shift = from.Shift; to.IsActive = from.IsActive;
         }
 
         public Hotkey CreateHotkey(string type)

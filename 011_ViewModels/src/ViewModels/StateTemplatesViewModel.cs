@@ -877,11 +877,11 @@ namespace ViewModels
 
             if (StateEmployeeScheduleBeginActions != null)
             {
-                AddActionsToState(EditStateTemplate, _stateEmployeeScheduleBeginActions, true);
+                AddActionsToState(EditStateTemplate, _stateEmployeeScheduleBeginActions, true, SelectedBeginPhones);
             }
             if (StateEmployeeScheduleEndActions != null)
             {
-                AddActionsToState(EditStateTemplate, _stateEmployeeScheduleEndActions, false);
+                AddActionsToState(EditStateTemplate, _stateEmployeeScheduleEndActions, false, SelectedEndPhones);
             }
 
             GlobalProperty.CurrentContext.CommunicatorHandler.SaveDTO(est);
@@ -892,14 +892,16 @@ namespace ViewModels
             }
         }
 
-        private void AddActionsToState(StateTemplate state, IList<CheckableScheduleTemplateAction> list, bool beginAction)
+        private void AddActionsToState(StateTemplate state, IList<CheckableScheduleTemplateAction> list, bool beginAction, IEnumerable<CheckablePhone> phones)
         {
             RemoveOldActionsOnState(state, beginAction);
+            foreach (var phone in phones.Where(p => p.IsChecked))
             foreach (var action in list)
             {
                 if (action.IsChecked.GetValueOrDefault())
                 {
-                    state.AddAction(action.Action);
+                    var dto = action.Action.DTO;
+                    state.AddAction(new StateScheduleTemplateAction(new EmployeeStateScheduleTemplateAction { ID = dto.Extension == phone.Phone.Extension ? dto.ID : 0, BeginAction = dto.BeginAction, Extension = phone.Phone.Extension, Parameters = dto.Parameters.ToList(), PhoneActionID = dto.PhoneActionID }, action.Action.DataContext));
                 }
             }
         }
@@ -988,7 +990,7 @@ namespace ViewModels
                 return _subToOrderCommand ?? (_subToOrderCommand = new RelayCommand(async () =>
                 {
                     await RelayCommandHelper.RunMethodAsync(() => SubToOrderCommand, _subToOrderCommand, () => SubToOrder(), 30);
-                }, () => RelayCommandHelper.GetCanExecuteBool(() => AddToOrderCommand)));
+                }, () => RelayCommandHelper.GetCanExecuteBool(() => SubToOrderCommand)));
             }
         }
 

@@ -8,7 +8,6 @@ namespace Models
     {
         private const string HolidayColour = "#B0B0B0";
         private readonly Func<int, string> _colourProvider;
-        private string _colour;
 
         public CalendarItem(CalendarEvent dto, IDataContext dataContext, Func<int, string> colourProvider, bool isHoliday = false) : base(dto, dataContext)
         {
@@ -24,12 +23,10 @@ namespace Models
         public DateTime EndTime => DTO.EndTime.Kind == DateTimeKind.Utc ? DTO.EndTime.ToLocalTime() : DTO.EndTime;
         public CalendarEventStatus EventStatus => DTO.EventStatus;
 
-        /// <summary>The appointment's colour: one per employee, handed out once; holidays are grey.</summary>
-        public string GetColour()
+        /// <summary>The appointment's colour as shown for an employee (the provider's colour of that employee); holidays are grey.</summary>
+        public string GetColour(int employeeID)
         {
-            if (_colour == null)
-                _colour = IsHoliday || _colourProvider == null ? HolidayColour : _colourProvider(DTO.EmployeeID);
-            return _colour;
+            return IsHoliday || _colourProvider == null ? HolidayColour : _colourProvider(employeeID);
         }
     }
 }

@@ -42,6 +42,7 @@ namespace Models.Interfaces
     {
         private readonly HttpClient _client;
 
+        [GalaSoft.MvvmLight.Ioc.PreferredConstructor]
         public HttpCommunicator() : this(new HttpClient())
         {
         }

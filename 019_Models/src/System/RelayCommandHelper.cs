@@ -5,8 +5,9 @@ using System.Threading.Tasks;
 namespace Models
 {
     /// <summary>
-    /// Runs a command's work off the UI thread once at a time: while it runs the command cannot execute
-    /// (GetCanExecuteBool is false); it is released when the work ends or the time-out passes.
+    /// Runs a command's work off the UI thread once at a time: while it runs, the busy key that getCommand
+    /// returns cannot execute (GetCanExecuteBool is false) and `command` is told to re-ask; the key is released
+    /// when the work ends or the time-out passes.
     /// </summary>
     public static class RelayCommandHelper
     {
@@ -18,21 +19,21 @@ namespace Models
             lock (Running) return command == null || !Running.Contains(command);
         }
 
-        public static Task RunMethodAsync<TCommand>(Func<TCommand> getCommand, TCommand command, Action method, int timeoutSeconds = 0)
+        public static Task RunMethodAsync<TCommand>(Func<TCommand> getCommand, object command, Action method, int timeoutSeconds = 0)
         {
-            return Run(command, method, timeoutSeconds);
+            return Run(getCommand(), command, method, timeoutSeconds);
         }
 
-        public static Task RunMethodAsync<TParameter, TCommand>(Func<TCommand> getCommand, TCommand command, Action method, int timeoutSeconds = 0)
+        public static Task RunMethodAsync<TParameter, TCommand>(Func<TCommand> getCommand, object command, Action method, int timeoutSeconds = 0)
         {
-            return Run(command, method, timeoutSeconds);
+            return Run(getCommand(), command, method, timeoutSeconds);
         }
 
-        private static async Task Run(object command, Action method, int timeoutSeconds)
+        private static async Task Run(object key, object command, Action method, int timeoutSeconds)
         {
             lock (Running)
             {
-                if (command != null && !Running.Add(command)) return;
+                if (key != null && !Running.Add(key)) return;
             }
             RaiseCanExecuteChanged(command);
             try
@@ -43,7 +44,7 @@ namespace Models
             }
             finally
             {
-                lock (Running) Running.Remove(command);
+                lock (Running) Running.Remove(key);
                 RaiseCanExecuteChanged(command);
             }
         }

@@ -118,6 +118,23 @@ namespace Models
         public override string Name { get => DTO.GroupName; set { DTO.GroupName = value; RaisePropertyChanged(); } }
         public override bool Editable => true;
         public bool HasGroupKey => !string.IsNullOrEmpty(DTO.GroupKey);
+
+        /// <summary>The group's record keeps its contacts' records, so a save of the group saves its contacts.</summary>
+        public override void AddContact(IContactNode contact)
+        {
+            base.AddContact(contact);
+            if (contact is ContactElement element)
+            {
+                if (DTO.Contacts == null) DTO.Contacts = new List<Contact>();
+                if (!DTO.Contacts.Contains(element.DTO)) DTO.Contacts.Add(element.DTO);
+            }
+        }
+
+        public override void RemoveContact(IContactNode contact)
+        {
+            base.RemoveContact(contact);
+            if (contact is ContactElement element) DTO.Contacts?.Remove(element.DTO);
+        }
     }
 
     /// <summary>A queue of the exchange: its agents, the callers waiting and its statistics.</summary>

@@ -119,7 +119,7 @@ namespace Models
         DateTime StartTime { get; }
         DateTime EndTime { get; }
         Communicator.Services.DTO.CalendarEventStatus EventStatus { get; }
-        string GetColour();
+        string GetColour(int employeeID);
     }
 
     /// <summary>An earlier call with the other party of a call.</summary>

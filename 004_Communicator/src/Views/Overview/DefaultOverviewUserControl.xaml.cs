@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ViewModels;
-using ViewModels.Factories;
-using ViewModels.Messages.Settings;
 
 namespace Communicator.Views.Overview
 {

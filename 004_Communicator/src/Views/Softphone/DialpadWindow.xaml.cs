@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Helpers;
 using Switchboard;
 using ViewModels;
-using ViewModels.Enums;
 using Models.Settings;
 
 namespace Communicator.Views.Softphone

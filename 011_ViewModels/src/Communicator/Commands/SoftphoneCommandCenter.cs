@@ -17,6 +17,7 @@ namespace Communicator.Commands
 
             var loadSoftphoneAsyncMessage = new LoadSoftphoneAsyncMessage(companyID, extension);
             Messenger.Default.Send(loadSoftphoneAsyncMessage);
+            softphoneViewModel = loadSoftphoneAsyncMessage.viewModel;
 
 
         }

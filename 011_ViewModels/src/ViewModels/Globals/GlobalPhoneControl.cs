@@ -396,7 +396,7 @@ namespace ViewModels.Globals
             {
                 string extension = null;
                 if (phone != null && this.IsNumberValid(phone.Extension)) extension = phone.Extension;
-                if (!this.IsNumberValid(extension)) res = false;
+                if (!this.IsNumberValid(extension)) return false;
                 res = this.AsteriskServiceHandler.SetDND(extension, DND);
             }
             catch (Exception e)

@@ -46,6 +46,7 @@ namespace ViewModels.Globals
 		bool HasChanges { get; set; }
 		bool IsLoadingComplated { set; get; }
 		IPhoneItem SelectedPhoneItem { get; set; }
+		IGroupNode SelectedGroup { get; set; }
 		string Title { get; set; }
 		string WlCompany { set; get; }
 		string WlProductName { set; get; }

@@ -179,7 +179,7 @@ namespace ViewModels.Handlers
                     index = r.Next(0, _colourCount);
                     _employeeIndex.Add(employeeID, index);
                 }
-                _employeeIndex[employeeID]++;
+                _employeeIndex[employeeID] = (index + 1) % _colours.Count;
                 var item = _colours.ElementAt(index);
                 colour = item.Key;
              

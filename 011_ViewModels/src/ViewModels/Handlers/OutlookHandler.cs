@@ -95,6 +95,7 @@ namespace ViewModels.Handlers
                 }
                 catch (Exception e)
                 {
+                    result = false;
                     string contactsExist = "Outlook group didn't save proper. Contacts is ";
                     if (folder != null)
                     {

@@ -64,6 +64,12 @@ namespace ViewModels.Locator
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<ISmsClient,
                 Handlers.SmsClient>();
 
+            // The handlers and data of the one ContextCenter that GlobalProperty holds.
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<IContextCenter>(() => ServiceLocator.Current.GetInstance<IGlobalProperty>().CurrentContext);
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<Models.IDataContext>(() => ServiceLocator.Current.GetInstance<IContextCenter>().DataContext);
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<ICommunicatorHandler>(() => ServiceLocator.Current.GetInstance<IContextCenter>().CommunicatorHandler);
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<ISettingsHandler>(() => ServiceLocator.Current.GetInstance<IContextCenter>().SettingsHandler);
+
             // Concrete view models are registered under their own type. Registering creates no
             // object, so the order of these lines does not matter as long as all of them come
             // before the first GetInstance that needs them.

@@ -1,0 +1,8 @@
+namespace ViewModels.Messages
+{
+	public enum CallType
+	{
+		Incoming,
+		Outgoing
+	}
+}

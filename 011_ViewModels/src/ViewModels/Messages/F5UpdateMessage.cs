@@ -1,0 +1,6 @@
+namespace ViewModels.Messages
+{
+    public class F5UpdateMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ViewModels.Messages
+{
+    public class MainSaveMessage
+    {
+        public bool CloseAfterSave { get; set; }
+    }
+}
