@@ -1,8 +1,6 @@
 /*
  * Code-behind for the round state icon; it only loads its markup.
  */
-using ExtendedControls.Styles.TextBlockStyle;
-using Shared.ViewModels.State;
 using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;

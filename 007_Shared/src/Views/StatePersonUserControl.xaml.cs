@@ -1,8 +1,6 @@
 /*
  * Code-behind for the state name and description panel; it only loads its markup.
  */
-using ExtendedControls.Styles.TextBlockStyle;
-using Shared.ViewModels.State;
 using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;

@@ -18,12 +18,12 @@ namespace Shared.Views
 
 
         public static readonly System.Windows.DependencyProperty HeaderTextProperty =
-           System.Windows.DependencyProperty.Register("HeaderText", typeof(string), typeof(ToastWindow),
+           System.Windows.DependencyProperty.Register("Header", typeof(string), typeof(ToastWindow),
            new System.Windows.FrameworkPropertyMetadata("Header"));
 
 
         public static readonly System.Windows.DependencyProperty MessageTextProperty =
-          System.Windows.DependencyProperty.Register("MessageText", typeof(string), typeof(ToastWindow),
+          System.Windows.DependencyProperty.Register("Message", typeof(string), typeof(ToastWindow),
           new System.Windows.FrameworkPropertyMetadata("Message"));
 
 

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using ModifierKeys = System.Windows.Input.ModifierKeys;
 using GalaSoft.MvvmLight.Threading;
 using Models.Settings;
 using ViewModels;
@@ -122,42 +123,42 @@ namespace Shared.Views.Settings
         private void CheckBox_Unchecked_Ctrl(object sender, RoutedEventArgs e)
         {
             if (_temp == null) _temp = CreateTempHotkey();
-            _temp.Ctrl = false;
+            _selectedKey.Ctrl = false;
             GiveFoceToTxtBox();
         }
 
         private void CheckBox_Checked_Ctrl(object sender, RoutedEventArgs e)
         {
             if (_temp == null) _temp = CreateTempHotkey();
-            _temp.Ctrl = true;
+            _selectedKey.Ctrl = true;
             GiveFoceToTxtBox();
         }
 
         private void CheckBox_Unchecked_Alt(object sender, RoutedEventArgs e)
         {
             if (_temp == null) _temp = CreateTempHotkey();
-            _temp.Alt = false;
+            _selectedKey.Alt = false;
             GiveFoceToTxtBox();
         }
 
         private void CheckBox_Checked_Alt(object sender, RoutedEventArgs e)
         {
             if (_temp == null) _temp = CreateTempHotkey();
-            _temp.Alt = true;
+            _selectedKey.Alt = true;
             GiveFoceToTxtBox();
         }
 
         private void CheckBox_Unchecked_Shift(object sender, RoutedEventArgs e)
         {
             if (_temp == null) _temp = CreateTempHotkey();
-            _temp.Shift = false;
+            _selectedKey.Shift = false;
             GiveFoceToTxtBox();
         }
 
         private void CheckBox_Checked_Shift(object sender, RoutedEventArgs e)
         {
             if (_temp == null) _temp = CreateTempHotkey();
-            _temp.Shift = true;
+            _selectedKey.Shift = true;
             GiveFoceToTxtBox();
         }
 
