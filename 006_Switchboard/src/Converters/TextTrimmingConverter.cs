@@ -18,10 +18,10 @@ public class TextTrimmingConverter : IValueConverter
             var input = value.ToString();
             int count = 50;
 
-            if(parameter != null && parameter is int)
+            if(parameter != null)
             {
                 var outconvert = 0;
-                if ( int.TryParse(input, out outconvert))
+                if ( int.TryParse(parameter.ToString(), out outconvert))
                 {
                     count = outconvert;
                 }

@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using ViewModels;
 using Helpers;
 using GalaSoft.MvvmLight.Threading;
-using Views.Controls;
 
 namespace Switchboard.Views
 {
