@@ -49,8 +49,8 @@ namespace Communicator
 
             var wlOperatorId = GetWLOperatorId();
             var identityURL = GetIdentityUrl();
-            var logURL = "https://log.example";
-            var gatewayURL = "https://communicator.api.example";
+            var logURL = Settings.Default.LogURL;
+            var gatewayURL = Settings.Default.GatewayURL;
             var env = "production";
             if (Debugger.IsAttached)
             {
@@ -68,10 +68,11 @@ namespace Communicator
             KeyValuePair<string, string> item8 = new KeyValuePair<string, string>("DefaultNamespace", "Communicator");
             KeyValuePair<string, string> item9 = new KeyValuePair<string, string>("LogURL", logURL);
             KeyValuePair<string, string> item10 = new KeyValuePair<string, string>("GatewayURL", gatewayURL);
+            KeyValuePair<string, string> item11 = new KeyValuePair<string, string>("DiscoverURL", Settings.Default.DiscoverURL);
 
             List<KeyValuePair<string, string>> myConfiguration = new List<KeyValuePair<string, string>>
             {
-                item1, item2, item3, item4, item5, item6, item7, item8, item9, item10
+                item1, item2, item3, item4, item5, item6, item7, item8, item9, item10, item11
             };
 
             IConfigurationRoot configuration = new ConfigurationBuilder().AddInMemoryCollection(myConfiguration).Build();

@@ -41,7 +41,7 @@ namespace Communicator
                         Contact = DataContext as OverviewContactViewModel;
 
                     if (Contact.UseUserLayout)
-                        GenerateGridFromScript.SetupGrid(GridData, Contact.Script, Contact, convertor: new SecondsToMinutesStringConverter());
+                        GenerateGridFromScript.SetupGrid(GridData, Contact.Script, Contact, false, converter: new SecondsToMinutesStringConverter());
                 }
             }));
         }
@@ -115,7 +115,7 @@ namespace Communicator
                     Contact = DataContext as OverviewContactViewModel;
 
                 if (Contact.UseUserLayout)
-                    GenerateGridFromScript.SetupGrid(GridData, Contact.Script, Contact, convertor: new SecondsToMinutesStringConverter());
+                    GenerateGridFromScript.SetupGrid(GridData, Contact.Script, Contact, false, converter: new SecondsToMinutesStringConverter());
             }
         }
         private void btnOverviewControls_Click(object sender, RoutedEventArgs e)

@@ -5,9 +5,9 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using ViewModels;
 using BackendService.Contracts.Enums;
+using RunProgramSettings = BackendService.Contracts.Enums.RunProgramSettings;
 using Models;
 using Xceed.Wpf.Toolkit;
-using BackendService.Services.Group.Responses;
 using System.Collections.Generic;
 using Models.Settings;
 using static BackendService.Contracts.States.AgentState;
@@ -68,6 +68,7 @@ namespace Communicator
                 viewModel.AddPrefixAction = AddToText;
                 viewModel.ClearSelectedCompanyLocations = ClearSelectedCompanyLocations;
                 viewModel.UpdateSelectedCompanyLocations = UpdateSelectedCompanyLocations;
+                viewModel.ClearSelectedEmployees = ClearSelectedEmployees;
             }
         }
 
@@ -81,7 +82,7 @@ namespace Communicator
 
         private void ClearSelectedCompanyLocations()
         {
-            DispatcherHelper.CheckBeginInvokeOnUI(viewModel.RaiseSelectedCompanyLocationsChangedEvent);
+            DispatcherHelper.CheckBeginInvokeOnUI(viewModel.SelectedCompanyLocations.Clear);
         }
 
         private void ClearSelectedEmployees()
@@ -93,7 +94,7 @@ namespace Communicator
         }
         private void UpdateSelectedCompanyLocations()
         {
-            DispatcherHelper.CheckBeginInvokeOnUI(viewModel.SelectedCompanyLocations.Clear);
+            DispatcherHelper.CheckBeginInvokeOnUI(viewModel.RaiseSelectedCompanyLocationsChangedEvent);
         }
 
         private void btnSelectProgram_Click(object sender, RoutedEventArgs e)

@@ -51,10 +51,10 @@ namespace Communicator.Converters
             // Normal mode gets the unfolded style, and every other mode gets the folded one.
             Style style = (mode == CommunicatorMode.Normal) ? unfolded : folded;
               
-            // Talk mode switches to the small unfolded style when contacts are never unfolded or
-            // the limit exceeds 10. Example: Talk with limit 12 gives unfoldedSmall, while Talk
+            // Search mode switches to the small unfolded style when contacts are never unfolded or
+            // the limit exceeds 10. Example: Search with limit 12 gives unfoldedSmall, while Search
             // with limit 10 and the setting off gives folded.
-            return ((neverUnfoldContacts || groupItemLimit > 10) && mode == CommunicatorMode.Talk) ? unfoldedSmall : style;
+            return ((neverUnfoldContacts || groupItemLimit > 10) && mode == CommunicatorMode.Search) ? unfoldedSmall : style;
         }
 
         public object[] ConvertBack(Object value, Type[] targetTypes, Object parameter, CultureInfo culture)

@@ -5,6 +5,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using ViewModels;
 using ViewModels.Handlers;
+using Models;
 
 namespace Communicator.Views
 {

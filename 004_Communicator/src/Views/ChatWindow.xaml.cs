@@ -12,9 +12,9 @@ namespace Communicator.Views;
 public partial class ChatWindow : Window
 {
     private ChatWindowViewModel? viewModel;
-    private Chat? _chat;
+    private global::Models.Chat? _chat;
     public bool IsClosing { get; private set; } = false;
-    public ChatWindow(Chat chat, ChatWindowViewModel viewModel)
+    public ChatWindow(global::Models.Chat chat, ChatWindowViewModel viewModel)
     {
         _chat = chat;
         this.Closing += ChatWindow_Closing;

@@ -44,6 +44,7 @@ namespace Communicator.Views
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    if (contact != DataContext) return;
                     var employee = contact as EmployeeElement;
                     var source = calendarList.ItemsSource;
                     if (source == null)
@@ -61,6 +62,7 @@ namespace Communicator.Views
                         if (changed)
                             source = employee.CalendarPhones;
                     }
+                    calendarList.ItemsSource = source;
                 }));
             }
         }
@@ -130,7 +132,7 @@ namespace Communicator.Views
             var list = sender as ListView;
             var index = list.SelectedIndex;
 
-            if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
+            if (Keyboard.Modifiers.HasFlag(System.Windows.Input.ModifierKeys.Shift))
             {
                 if (e.Key == Key.Return)
                 {

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ViewModels;
 using ViewModels.Handlers;
+using Models;
 
 namespace Communicator.Views
 {

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ViewModels.Handlers;
+using Models;
 
 namespace Communicator.Views
 {

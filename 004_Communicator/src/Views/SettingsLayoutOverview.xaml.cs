@@ -118,7 +118,7 @@ namespace Communicator.Views
                 ViewModel.Script = scriptBox.Text;
                 if (ViewModel.QueueScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.QueueScript, true, new SecondsToMinutesStringConverter());
                 else if (ViewModel.ContactScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.ContactScript, true, new SecondsToMinutesStringConverter());
-                else if (ViewModel.CustomScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.CustomScript, true);
+                else if (ViewModel.CustomScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.CustomScript, true, null);
             }));
         }
 
@@ -130,7 +130,7 @@ namespace Communicator.Views
                 {
                     if (ViewModel.QueueScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.QueueScript, true, new SecondsToMinutesStringConverter());
                     else if (ViewModel.ContactScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.ContactScript, true, new SecondsToMinutesStringConverter());
-                    else if (ViewModel.CustomScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.CustomScript, true);
+                    else if (ViewModel.CustomScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.CustomScript, true, null);
 
                     _typingTimer = null;
 
@@ -149,7 +149,7 @@ namespace Communicator.Views
             {
                 if (ViewModel.QueueScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.QueueScript, true, new SecondsToMinutesStringConverter());
                 else if (ViewModel.ContactScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.ContactScript, true, new SecondsToMinutesStringConverter());
-                else if (ViewModel.CustomScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.CustomScript, true);
+                else if (ViewModel.CustomScript != null) ViewModel.ScriptErrors = GenerateGridFromScript.SetupGrid(PreviewGrid, ViewModel.Script, ViewModel.CustomScript, true, null);
                 GenerateGridFromScript.CellClickedEvent += GenerateGridFromScript_CellClickedEvent;
             }
         }

@@ -1169,9 +1169,9 @@ namespace Communicator.Windows
         {
             try
             {
-                if (e.Data.GetDataPresent(typeof(ContactElement)))
+                if (e.Data.GetDataPresent(typeof(IContactNode)))
                 {
-                    ContactElement contactElement = e.Data.GetData(typeof(ContactElement)) as ContactElement;
+                    IContactNode contactElement = e.Data.GetData(typeof(IContactNode)) as IContactNode;
                     if (contactElement is null)
                     {
                         return;
@@ -1231,7 +1231,7 @@ namespace Communicator.Windows
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (Keyboard.Modifiers == ModifierKeys.Control)
+            if (Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Control)
             {
                 if (e.Key == Key.S)
                 {

@@ -1622,7 +1622,7 @@ namespace Communicator
                 {
                     image = MessageBoxImage.Question;
                 }
-                else if (message.Image == ViewModel.Messenger.ImageEnum.Stop)
+                else if (message.Image == ViewModel.Messenger.ImageEnum.Exclamation)
                 {
                     image = MessageBoxImage.Exclamation;
                 }
@@ -1632,7 +1632,7 @@ namespace Communicator
                 MessageBoxResult result = MessageBoxResult.Cancel;
                 DispatcherHelper.RunAsync(() =>
                 {
-                    if (message.Buttons == ViewModel.Messenger.ButtonsEnum.ButtonsOK)
+                    if (message.Buttons == ViewModel.Messenger.ButtonsEnum.NoButton)
                     {
                         var messageBox = new CustomMessageBox(header, text, message.FlashWindow, message.ButtonText, message.ButtonAction);
                         messageBox.Owner = MasterWindow;
@@ -1684,7 +1684,7 @@ namespace Communicator
                 string result = null;
                 await DispatcherHelper.RunAsync(() =>
                 {
-                    result = InputBoxWindow.ShowInputBox(text, header, defaultvalue, owner);
+                    result = InputBoxWindow.ShowInputBox(owner, header, text, defaultvalue);
                 });
                 return result;
             });
