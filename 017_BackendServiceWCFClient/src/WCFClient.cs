@@ -65,7 +65,10 @@ namespace BackendService.WCF.Client
                         newFactory = CreateFactory(address);
                         TService newChannel = newFactory.CreateChannel();
                         var communicationObject = (ICommunicationObject)newChannel;
-                        communicationObject.Open();
+                        // Mono's net.tcp Open can wait for the server's preamble answer past the binding's
+                        // OpenTimeout: the open is bounded here, and the factory aborted below ends the wait.
+                        if (!Task.Run(() => communicationObject.Open()).Wait(configuration.OpenTimeout))
+                            throw new TimeoutException($"Opening the channel to {address} took longer than {configuration.OpenTimeout}.");
                         if (newChannel is IWCFService)
                             Send(newChannel, c => ((IWCFService)c).Ping());
                         StartHeartbeat(newChannel);

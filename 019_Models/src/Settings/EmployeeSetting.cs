@@ -19,7 +19,7 @@ namespace Models.Settings
         public string Language { get => Get<string>(); set => Set(value); }
         public int? StartupState { get => Get<int?>(); set => Set(value); }
         public bool? ChangeStateOnStartup { get => Get<bool?>(); set => Set(value); }
-        public string QueueOrderedList { get => Get<string>(); set => Set(value); }
+        public string QueueOrderedList { get => Get<string>(""); set => Set(value); }
         public int? ShowWindowOnPhoneEvent { get => Get<int?>(); set => Set(value); }
 
         public EnumPhoneActions OnWinLock { get => Get<EnumPhoneActions>(); set => Set(value); }

@@ -33,7 +33,7 @@ namespace ViewModels
             if (string.IsNullOrWhiteSpace(name))
                 return new PeanutResult { Message = "No name" };
 
-            ContactGroupNode group = _context.CommunicatorHandler.CreateContactGroup(name.Trim(), groupKey ?? name.Trim(), isGlobal);
+            ContactGroupNode group = _context.CommunicatorHandler.CreateContactGroup(name.Trim(), groupKey, isGlobal);
             group.Parent = parent;
             return new PeanutResult { Success = group.DTO != null && group.DTO.ID > 0, Message = group.Name };
         }

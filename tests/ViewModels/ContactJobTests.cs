@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Messaging;
+using Models;
+using ViewModels.Messages;
+using Xunit;
+using Contact = Communicator.Services.DTO.Contact;
+using ContactGroup = Communicator.Services.DTO.ContactGroup;
+
+namespace Communicator.Tests.ViewModels
+{
+    /// <summary>Contacts tree search (J6), custom groups and contacts (J7) and the CSV import (J8) against the stand-ins.</summary>
+    [Trait("Fixture", "Program")]
+    public class ContactJobTests : IClassFixture<ProgramFixture>
+    {
+        private readonly ProgramFixture program;
+
+        public ContactJobTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        private IEnumerable<IGroupNode> Groups => program.Global.CurrentContext.DataContext.Groups;
+
+        private List<T> Stored<T>()
+        {
+            lock (program.Backend.Store.Gate)
+                return program.Backend.Store.Records.OfType<T>().ToList();
+        }
+
+        /// <summary>Runs a private command body of MainWindowViewModel, answering its input boxes and file dialog.</summary>
+        private void Run(string method, object argument, params string[] answers)
+        {
+            var queue = new Queue<string>(answers);
+            object token = new object();
+            Messenger.Default.Register<ShowInputMessage>(token, m => m.Result = queue.Dequeue());
+            Messenger.Default.Register<OpenFileDialogMessage>(token, m => m.Result = queue.Dequeue());
+            try
+            {
+                var body = typeof(global::ViewModels.MainWindowViewModel).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.True(((Task)body.Invoke(program.Main, argument == null ? new object[0] : new[] { argument })).Wait(5000));
+                Assert.Empty(queue);
+            }
+            finally
+            {
+                Messenger.Default.Unregister(token);
+            }
+        }
+
+        [Fact]
+        public void SearchNarrowsTheTreeToTheMatches()
+        {
+            try
+            {
+                program.Global.SearchTxt = "ben";
+                Assert.Equal(new[] { "Ben Cole" }, Assert.Single(program.Global.Elements).Members.Select(m => m.Name));
+                program.Global.SearchTxt = "40000001";
+                Assert.Equal(new[] { "Erik Lund" }, Assert.Single(program.Global.Elements).Members.Select(m => m.Name));
+            }
+            finally
+            {
+                program.Global.SearchTxt = "";
+            }
+            Assert.Contains(program.Global.Elements, g => g.Name == "Customers");
+        }
+
+        [Fact]
+        public void NewGroupAndContactAreSavedAndDeleted()
+        {
+            program.Global.SelectedGroup = null;
+            Run("NewGroupCommandExecute", null, "Suppliers");
+            var group = (ContactGroupNode)Assert.Single(Groups, g => g.Name == "Suppliers");
+            Assert.Contains(program.Global.Elements, g => g == group);
+            Assert.Contains(Stored<ContactGroup>(), g => g.ID == group.ID && g.EmployeeID == 101);
+            Assert.True(program.Main.NewContactCommand.CanExecute(group));
+
+            typeof(global::ViewModels.MainWindowViewModel).GetField("_isEditContactInProgress", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(program.Main, true);
+            try
+            {
+                Run("NewContactCommandExecute", group, "Dora Eng");
+            }
+            finally
+            {
+                typeof(global::ViewModels.MainWindowViewModel).GetField("_isEditContactInProgress", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(program.Main, false);
+            }
+            var contact = (ContactElement)Assert.Single(group.Members);
+            Assert.Equal("Dora Eng", contact.Name);
+            Assert.Contains(Stored<Contact>(), c => c.ID == contact.DTO.ID && c.ContactGroupID == group.ID);
+
+            Run("DeleteContactCommandExecute", contact);
+            Assert.Empty(group.Members);
+            Assert.True(ProgramFixture.Wait(() => Stored<Contact>().All(c => c.ID != contact.DTO.ID)));
+
+            Run("DeleteGroupCommandExecute", group);
+            Assert.DoesNotContain(group, Groups);
+            Assert.True(ProgramFixture.Wait(() => Stored<ContactGroup>().All(g => g.ID != group.ID)));
+        }
+
+        [Fact]
+        public void CsvImportSavesAGroupOfTheContactsWithNumbers()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(path, "Phone;Name;Company\n+45 12 34 56 78;\"Lund; Erik\";Acme\n;No Number;Acme\n", System.Text.Encoding.UTF8);
+            try
+            {
+                Run("ImportContactsFromCSV", null, path, "Imported");
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+            ContactGroup saved = Assert.Single(Stored<ContactGroup>(), g => g.GroupName == "Imported");
+            try
+            {
+                Contact contact = Assert.Single(Stored<Contact>(), c => c.ContactGroupID == saved.ID);
+                Assert.Equal("Lund; Erik", contact.ContactName);
+                Assert.Equal("Acme", contact.CustomCompanyName);
+                Assert.Contains(Stored<Communicator.Services.DTO.ContactPhone>(), p => p.ContactID == contact.ID && p.Extension == "12345678");
+                Assert.True(ProgramFixture.Wait(() => Groups.Any(g => g.Name == "Imported" && g.Members.Any(m => m.Name == "Lund; Erik"))));
+            }
+            finally
+            {
+                program.Global.CurrentContext.CommunicatorHandler.RemoveCustomContact(Groups.First(g => g.ID == saved.ID));
+            }
+        }
+    }
+}

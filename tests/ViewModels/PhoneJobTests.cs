@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using Models;
+using ViewModels.Globals;
+using Xunit;
+
+namespace Communicator.Tests.ViewModels
+{
+    /// <summary>Live events, transfer, pause, call forward and queue membership through GlobalPhoneControl and the event handler, against the stand-ins.</summary>
+    [Trait("Fixture", "Program")]
+    public class PhoneJobTests : IClassFixture<ProgramFixture>
+    {
+        private readonly ProgramFixture program;
+
+        public PhoneJobTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        private const string Customer = "+4540000001";
+        private IGlobalPhoneControl Phones => program.Locator.GlobalPhoneControl;
+        private IPhoneItem MyPhone => program.Global.SelectedContact.DefaultExtension;
+        private IPhoneItem Phone(string extension) => program.Global.CurrentContext.DataContext.PhoneItems.First(p => p.Extension == extension);
+        private QueueElement Queue(string number) => program.Global.CurrentContext.DataContext.QueueElements.First(q => q.Name == number);
+
+        [Fact]
+        public void OtherExtensionsDndAndCallsReachTheTree()
+        {
+            IPhoneItem ben = Phone("202");
+            Assert.True(program.Backend.Services.SetDND(1, "202"));
+            Assert.True(ProgramFixture.Wait(() => ben.Dnd));
+            Assert.True(program.Backend.Services.RemoveDND(1, "202"));
+            Assert.True(ProgramFixture.Wait(() => !ben.Dnd));
+
+            Assert.True(program.Backend.Services.MakeCall(1, "202", Customer, "Ben", "Erik"));
+            Assert.True(ProgramFixture.Wait(() => ben.TalkItems.Any(t => t.OtherNumber == Customer)));
+            Assert.True(program.Backend.Services.HangupCall(1, ben.TalkItems.First().Channel));
+            Assert.True(ProgramFixture.Wait(() => ben.TalkItems.Count == 0));
+        }
+
+        [Fact]
+        public void TransferMovesTheCallerToTheNumberAndHangUpEndsIt()
+        {
+            Assert.True(program.Main.MakeCall(Customer));
+            Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Any(t => t.OtherChannel != null)));
+
+            Assert.True(Phones.TransferCall("202"));
+
+            IPhoneItem ben = Phone("202");
+            Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 0 && ben.TalkItems.Any(t => t.OtherNumber == Customer)));
+            Assert.True(Phones.HangUpCall(ben.TalkItems.First().Channel));
+            Assert.True(ProgramFixture.Wait(() => ben.TalkItems.Count == 0));
+        }
+
+        [Fact]
+        public void AttendedTransferCancelsBackAndCompletesToTheConsultedPhone()
+        {
+            var settings = program.Global.CurrentContext.CurrentSettings.EmployeeSetting;
+            settings.HandleAllTransfersOnBackend = true;
+            IPhoneItem ben = Phone("202");
+            try
+            {
+                Assert.True(program.Main.MakeCall(Customer));
+                Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 1));
+                Assert.True(Phones.StartAttendedTransferCall("202", MyPhone));
+                Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 2 && ben.TalkItems.Count == 1));
+                Assert.True(Phones.CancelAttendedTransfer(MyPhone.Extension));
+                Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 1 && ben.TalkItems.Count == 0));
+
+                Assert.True(Phones.StartAttendedTransferCall("202", MyPhone));
+                Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 2 && ben.TalkItems.Count == 1));
+                Assert.True(Phones.CompleteTransfer(MyPhone.Extension));
+                Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 0 && ben.TalkItems.Any(t => t.OtherNumber == Customer)));
+            }
+            finally
+            {
+                settings.HandleAllTransfersOnBackend = null;
+                foreach (var talk in MyPhone.TalkItems.Concat(ben.TalkItems).ToList())
+                    Phones.HangUpCall(talk.Channel);
+            }
+            Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 0 && ben.TalkItems.Count == 0));
+        }
+
+        [Fact]
+        public void TakeFromQueueMovesTheWaitingCallerToMyPhone()
+        {
+            var waiting = program.Global.CurrentContext.DataContext.QueueWaitingItems;
+            Assert.True(program.Backend.Services.QueueOutgoingCall(1, "500", Customer));
+            Assert.True(ProgramFixture.Wait(() => waiting.Any(w => w.Queue == Queue("500"))));
+
+            Assert.True(Phones.TakeCall(waiting.First().Channel, "201"));
+
+            Assert.True(ProgramFixture.Wait(() => !waiting.Any() && MyPhone.TalkItems.Any(t => t.OtherNumber == Customer)));
+            Assert.True(Phones.HangUpCall(MyPhone.TalkItems.First().Channel));
+            Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 0));
+        }
+
+        [Fact]
+        public void PauseOnTheDefaultExtensionPausesItsQueueAgents()
+        {
+            try
+            {
+                Assert.True(Phones.SetPauseOnDefaultExtension(true));
+                Assert.True(ProgramFixture.Wait(() => MyPhone.Pause && Queue("500").QueueAgents.Single(a => a.Phone == MyPhone).Paused));
+                Assert.False(Phones.SetPauseOnDefaultExtension(true));
+            }
+            finally
+            {
+                Phones.SetPauseOnDefaultExtension(false);
+            }
+            Assert.True(ProgramFixture.Wait(() => !MyPhone.Pause && !Queue("500").QueueAgents.Single(a => a.Phone == MyPhone).Paused));
+        }
+
+        [Fact]
+        public void CallForwardShowsOnThePhone()
+        {
+            Assert.True(Phones.SetCallForward("201", "202"));
+            Assert.True(ProgramFixture.Wait(() => MyPhone.Cfw == "202"));
+            Assert.True(Phones.RemoveCallForward("201"));
+            Assert.True(ProgramFixture.Wait(() => MyPhone.Cfw == null));
+        }
+
+        [Fact]
+        public void AddToQueueAndRemoveFromQueueChangeItsAgents()
+        {
+            QueueElement sales = Queue("501");
+            Assert.True(Phones.AddMemberToQueue("501", "201", 0));
+            Assert.True(ProgramFixture.Wait(() => sales.QueueAgents.Any(a => a.Phone == MyPhone)));
+
+            Assert.True(Phones.RemoveMemberFromQueue(sales.QueueAgents.First(a => a.Phone == MyPhone)));
+
+            Assert.True(ProgramFixture.Wait(() => !sales.QueueAgents.Any() && !program.Global.CurrentContext.DataContext.QueueAgents.Any(a => a.Queue == sales)));
+        }
+
+        [Fact]
+        public void AddToQueueRefusesAPriorityOutOfRange()
+        {
+            Assert.Throws<ArgumentOutOfRangeException>(() => Phones.AddMemberToQueue("501", "201", 100));
+            Assert.Throws<ArgumentOutOfRangeException>(() => Phones.AddMemberToLinearQueue("501", "201", -1));
+        }
+    }
+}
