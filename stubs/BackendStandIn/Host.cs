@@ -60,7 +60,7 @@ namespace BackendStandIn
         public string ChatAddress => BaseAddress + "/api/v1/ChatService";
 
         /// <summary>Sends a FaultException with its own code (e.g. Unauthorized), which Mono does not do by itself.</summary>
-        private class FaultPassing : IServiceBehavior, IErrorHandler
+        public class FaultPassing : IServiceBehavior, IErrorHandler
         {
             public void ApplyDispatchBehavior(ServiceDescription description, ServiceHostBase serviceHost)
             {

@@ -18,7 +18,7 @@ namespace Communicator.Tests.Auth
 
         public IdentityTestServer()
         {
-            BaseUrl = $"http://127.0.0.1:{AsteriskTestService.FreePort()}";
+            BaseUrl = $"http://127.0.0.1:{Communicator.Tests.StandIns.HttpStandInProcess.FreePort()}";
             listener.Prefixes.Add(BaseUrl + "/");
             listener.Start();
             Task.Run(Serve);

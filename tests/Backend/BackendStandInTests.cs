@@ -14,19 +14,10 @@ namespace Communicator.Tests.Backend
 {
     public class BackendStandInTests
     {
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void AsteriskClientSubscribesGetsTheStateAndSeesItsDndEvent()
         {
-            using (Host host = Host.Start(FreePort()))
+            using (Host host = Host.Start(Communicator.Tests.StandIns.HttpStandInProcess.FreePort()))
             {
                 var callback = new AsteriskCallback();
                 var complete = new TaskCompletionSource<bool>();

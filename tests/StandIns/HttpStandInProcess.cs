@@ -82,7 +82,7 @@ namespace Communicator.Tests.StandIns
             process.Dispose();
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

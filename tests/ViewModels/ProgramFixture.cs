@@ -52,7 +52,7 @@ namespace Communicator.Tests.ViewModels
         {
             AppDomain.CurrentDomain.DomainUnload += (s, e) => Stop();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
-            int port = BackendStandInTests.FreePort();
+            int port = HttpStandInProcess.FreePort();
             http = HttpStandInProcess.Start("net.tcp://127.0.0.1:" + port);
             backend = Host.Start(port, identityUrl: http.BaseUrl + "/identity");
             IConfiguration configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>

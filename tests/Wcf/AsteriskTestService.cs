@@ -28,43 +28,12 @@ namespace Communicator.Tests.Wcf
 
         public static ServiceHost Start(out string address)
         {
-            address = $"net.tcp://127.0.0.1:{FreePort()}/api/v1/AsteriskService";
+            address = $"net.tcp://127.0.0.1:{Communicator.Tests.StandIns.HttpStandInProcess.FreePort()}/api/v1/AsteriskService";
             var host = new ServiceHost(typeof(AsteriskTestService));
             host.AddServiceEndpoint(typeof(IAsteriskService), new NetTcpBinding(SecurityMode.None), address);
-            host.Description.Behaviors.Add(new FaultPassing());
+            host.Description.Behaviors.Add(new BackendStandIn.Host.FaultPassing());
             host.Open();
             return host;
-        }
-
-        /// <summary>Sends a FaultException with its own code, as .NET does and Mono does not.</summary>
-        private class FaultPassing : IServiceBehavior, IErrorHandler
-        {
-            public void ApplyDispatchBehavior(ServiceDescription description, ServiceHostBase host)
-            {
-                foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
-                    dispatcher.ErrorHandlers.Add(this);
-            }
-
-            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
-            {
-                if (!(error is FaultException f))
-                    return;
-                fault = Message.CreateMessage(version, f.CreateMessageFault(), OperationContext.Current.IncomingMessageHeaders.Action);
-                fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
-            }
-
-            public bool HandleError(Exception error) => true;
-            public void AddBindingParameters(ServiceDescription d, ServiceHostBase h, Collection<ServiceEndpoint> e, BindingParameterCollection p) { }
-            public void Validate(ServiceDescription description, ServiceHostBase host) { }
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>A fault code Mono can send and read back: its namespace must be declared on the envelope.</summary>

@@ -18,7 +18,7 @@ namespace Communicator.Tests.Wcf
         private static WCFConfiguration Configuration(List<string> addresses, List<int> priorities = null, bool heartbeat = false)
             => new WCFConfiguration(-1, 5, 1, 5, 600, 1, heartbeat, addresses, priorities);
 
-        private static string DeadAddress() => $"net.tcp://127.0.0.1:{AsteriskTestService.FreePort()}/api/v1/AsteriskService";
+        private static string DeadAddress() => $"net.tcp://127.0.0.1:{Communicator.Tests.StandIns.HttpStandInProcess.FreePort()}/api/v1/AsteriskService";
 
         private static IWCFClient<IAsteriskService, BaseAsteriskCallback> Create(string token, BaseAsteriskCallback callback, WCFConfiguration configuration)
             => new WCFServiceFactory().CreateWCFService<IAsteriskService, BaseAsteriskCallback>(new WCFUser(token), callback, configuration);
