@@ -7,9 +7,12 @@ dotnet build Communicator.sln -nologo -v q
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 status=0
-# The view-model job tests (trait Fixture=Program) run the whole program against both stand-ins; under
-# Mono its net.tcp connects now and then stall, so they are left out of this run until that is settled.
-mono "$runner" tests/bin/Debug/net48/Communicator.Tests.dll -noshadow -notrait "Fixture=Program" -xml tests/bin/results.xml || status=$?
+# The README's example of the client library (part 008) compiles as written.
+lib=008_IxtaViaClient/bin/Debug/net48
+sed -n '/^```csharp/,/^```$/p' README.md | sed '1d;$d' > tests/bin/readme-example.cs
+mcs -target:library -nowarn:28 -out:tests/bin/readme-example.dll -r:$lib/IxtaVia.Client.dll \
+  -r:$lib/Communicator.Services.DTO.dll -r:System.Net.Http.dll tests/bin/readme-example.cs || status=$?
+mono "$runner" tests/bin/Debug/net48/Communicator.Tests.dll -noshadow -xml tests/bin/results.xml || status=$?
 python3 - <<'PY'
 import xml.etree.ElementTree as ET
 a = ET.parse("tests/bin/results.xml").getroot().find("assembly")

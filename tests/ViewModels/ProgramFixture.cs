@@ -52,6 +52,9 @@ namespace Communicator.Tests.ViewModels
         {
             AppDomain.CurrentDomain.DomainUnload += (s, e) => Stop();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
+            // The program waits on tasks synchronously while the in-process WCF stand-in answers on pool threads:
+            // enough threads from the start, so that no net.tcp open waits for the pool to grow.
+            ThreadPool.SetMinThreads(64, 64);
             int port = HttpStandInProcess.FreePort();
             http = HttpStandInProcess.Start("net.tcp://127.0.0.1:" + port);
             backend = Host.Start(port, identityUrl: http.BaseUrl + "/identity");
