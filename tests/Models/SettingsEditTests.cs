@@ -60,5 +60,15 @@ namespace Communicator.Tests.Models
             settings.EmployeeSetting.CurrentCompanyID = 5;
             Assert.Equal(201, settings.CurrentCompany.Extension);
         }
+
+        [Fact]
+        public void QueueColorCodeIsTheRangeHoldingTheWaitingCallersRedFirst()
+        {
+            var codes = new global::ViewModels.OverviewLayoutSetting(SettingGroup.NewGroup("Overview"), null) { GreenFrom = 0, GreenTo = 2, YellowFrom = 2, YellowTo = 4, RedFrom = 5 };
+            Assert.Equal("Green", codes.ColorCode(1));
+            Assert.Equal("Yellow", codes.ColorCode(2));
+            Assert.Equal("Red", codes.ColorCode(40));
+            Assert.Null(codes.ColorCode(-1));
+        }
     }
 }

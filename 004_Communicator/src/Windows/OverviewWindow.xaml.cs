@@ -59,7 +59,13 @@ namespace Communicator.Windows
                 _viewModel.CloseOverview = CustomClose;
                 _viewModel.FullscreenAction = Fullscreen;
                 _viewModel.OpenScriptWindowAction = OpenScriptWindow;
+                _viewModel.OpenColorCodeWindowAction = OpenColorCodeWindow;
             }
+        }
+
+        private void OpenColorCodeWindow()
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() => new EditQueueColorCodeWindow { Owner = this }.ShowDialog());
         }
 
         private void OpenScriptWindow()
@@ -653,6 +659,14 @@ namespace Communicator.Windows
                                 else if (context is OverviewCustomViewModel)
                                 {
                                     _viewModel.MoveCustom(context as OverviewCustomViewModel, newColumn, newRow);
+                                }
+                                else if (context is OverviewContactViewModel contactViewModel)
+                                {
+                                    _viewModel.MoveContact(contactViewModel.Contact, newColumn, newRow);
+                                }
+                                else if (context is OverviewQueue overviewQueue)
+                                {
+                                    _viewModel.MoveQueue(overviewQueue, newColumn, newRow);
                                 }
                             }
                         }

@@ -185,10 +185,10 @@ namespace Switchboard.Views
                 // Opens the drop-down so the matches are visible while the user keeps typing.
                 _comboEmployees.IsDropDownOpen = true;
 
-                // Snapshots again after the filter, then checks every remembered employee in the
-                // combo, including those the filter left out of the list.
+                // Snapshots again after the filter, then puts every remembered employee back in the
+                // view model's chosen list (the combo's selection), including those the filter left out.
                 viewModel.SelectedEmployees.ToList().ForEach(s => TemporarySelectedEmployees[s.Email] = s);
-                _comboEmployees.SelectedItemsOverride = new System.Collections.ObjectModel.ObservableCollection<EmployeeElement>(TemporarySelectedEmployees.Values);
+                TemporarySelectedEmployees.Values.Except(viewModel.SelectedEmployees).ToList().ForEach(viewModel.SelectedEmployees.Add);
 
                 // Focus goes back to the search box so further keystrokes still reach it.
                 _txt_Search.Focus();

@@ -147,7 +147,11 @@ namespace Models
 
         public QueueElement(IDataContext dataContext, Queue dto) : base(dto, dataContext)
         {
+            AgentsGroup = new QueueAgentsGroup(this);
         }
+
+        /// <summary>The queue's agents panel, where a contact is dropped to join the queue.</summary>
+        public QueueAgentsGroup AgentsGroup { get; }
 
         public override int ID => DTO.ID;
 

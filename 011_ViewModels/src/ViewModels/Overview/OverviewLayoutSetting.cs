@@ -18,6 +18,26 @@ namespace ViewModels
 
         /// <summary>The placed items and spanned cells as JSON (an OverviewLayout).</summary>
         public string Layout { get => Get<string>(); set => Set(value); }
+
+        /// <summary>Colour codes of the queue cells: the ranges (from, to) of waiting callers that paint a cell green, yellow or red.</summary>
+        public int? GreenFrom { get => Get<int?>(); set => Set(value); }
+        public int? GreenTo { get => Get<int?>(); set => Set(value); }
+        public int? YellowFrom { get => Get<int?>(); set => Set(value); }
+        public int? YellowTo { get => Get<int?>(); set => Set(value); }
+        public int? RedFrom { get => Get<int?>(); set => Set(value); }
+        public int? RedTo { get => Get<int?>(); set => Set(value); }
+
+        /// <summary>The colour of a queue cell with this many waiting callers (red first); null when no range holds it.</summary>
+        public string ColorCode(int waiting)
+        {
+            if (InRange(waiting, RedFrom, RedTo)) return "Red";
+            if (InRange(waiting, YellowFrom, YellowTo)) return "Yellow";
+            if (InRange(waiting, GreenFrom, GreenTo)) return "Green";
+            return null;
+        }
+
+        private static bool InRange(int value, int? from, int? to) =>
+            (from.HasValue || to.HasValue) && value >= (from ?? int.MinValue) && value <= (to ?? int.MaxValue);
     }
 
     /// <summary>What the wall holds: the stored form of its items and spanned cells.</summary>

@@ -27,7 +27,7 @@ namespace ViewModels
         private OverviewLayoutSetting _settings;
         private string _script, _scriptErrors;
         private bool _useUserLayout;
-        private RelayCommand _closeCommand, _fullscreenCommand, _saveScriptCommand, _openScriptHelperCommand, _importOverviewCommand, _exportOverviewCommand, _saveColorCodeCommand, _saveSettingsCommand;
+        private RelayCommand _closeCommand, _fullscreenCommand, _saveScriptCommand, _openScriptHelperCommand, _importOverviewCommand, _exportOverviewCommand, _saveColorCodeCommand, _saveSettingsCommand, _editColorCodeCommand;
         private RelayCommand<int> _openSettingsCommand;
         private RelayCommand<object> _editScriptCommand;
         private RelayCommand<OverviewQueue> _openQueueSettingsCommand;
@@ -76,6 +76,7 @@ namespace ViewModels
         public Action OpenScriptWindowAction { get; set; }
         public Action CloseScriptWindowAction { get; set; }
         public Action OpenScriptHelperWindowAction { get; set; }
+        public Action OpenColorCodeWindowAction { get; set; }
         public Action CloseColorCodeWindowAction { get; set; }
         public Action ExportOverviewAction { get; set; }
         public Action ImportOverviewAction { get; set; }
@@ -86,8 +87,15 @@ namespace ViewModels
         public OverviewQueue QueueScript { get; private set; }
         public OverviewContactViewModel ContactScript { get; private set; }
         public OverviewCustomViewModel CustomScript { get; private set; }
+        /// <summary>The edited item: the script editor's preview is drawn from it.</summary>
+        public object ScriptItem => (object)QueueScript ?? (object)ContactScript ?? CustomScript;
 
-        public string Script { get => _script; set => Set(ref _script, value); }
+        /// <summary>The script in the editor; a change redraws the edited item (the editor's preview while it is open).</summary>
+        public string Script
+        {
+            get => _script;
+            set { if (Set(ref _script, value)) (QueueScript?.GenerateGridAction ?? ContactScript?.GenerateGridAction ?? CustomScript?.GenerateGridAction)?.Invoke(); }
+        }
         public string ScriptErrors { get => _scriptErrors; set => Set(ref _scriptErrors, value); }
         public bool UseUserLayout { get => _useUserLayout; set => Set(ref _useUserLayout, value); }
 
@@ -136,6 +144,7 @@ namespace ViewModels
         public RelayCommand ImportOverviewCommand => _importOverviewCommand ??= new RelayCommand(() => ImportOverviewAction?.Invoke());
         public RelayCommand ExportOverviewCommand => _exportOverviewCommand ??= new RelayCommand(() => ExportOverviewAction?.Invoke());
         public RelayCommand SaveSettingsCommand => _saveSettingsCommand ??= new RelayCommand(() => SaveData(true));
+        public RelayCommand EditColorCodeCommand => _editColorCodeCommand ??= new RelayCommand(() => OpenColorCodeWindowAction?.Invoke());
         public RelayCommand SaveColorCodeCommand => _saveColorCodeCommand ??= new RelayCommand(() => { SaveData(true); CloseColorCodeWindowAction?.Invoke(); });
 
         public void ToggleFullscreen()

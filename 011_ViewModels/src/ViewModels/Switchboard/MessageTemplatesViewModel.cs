@@ -25,6 +25,8 @@ namespace ViewModels.Switchboard
         private string _name, _subject, _text;
         private bool _isCompanyTemplate;
         private List<string> _errors = new List<string>();
+        private ObservableCollection<CompanyLocationNode> _selectedCompanyLocations = new ObservableCollection<CompanyLocationNode>();
+        private ObservableCollection<EmployeeElement> _selectedEmployees = new ObservableCollection<EmployeeElement>();
         private RelayCommand _newCommand, _editCommand, _deleteCommand, _saveCommand, _cancelCommand, _closeCommand;
         private RelayCommand<string> _addTagCommand;
 
@@ -51,11 +53,12 @@ namespace ViewModels.Switchboard
         public List<string> Errors { get => _errors; private set => Set(ref _errors, value); }
 
         public IEnumerable<CompanyLocationNode> CompanyLocations => DataContext.Locations.ToList();
-        public List<CompanyLocationNode> SelectedCompanyLocations { get; } = new List<CompanyLocationNode>();
+        /// <summary>The edit window's check-combo holds these very lists (bound two-way).</summary>
+        public ObservableCollection<CompanyLocationNode> SelectedCompanyLocations { get => _selectedCompanyLocations; set => Set(ref _selectedCompanyLocations, value); }
         /// <summary>The employees the search found (the chosen ones stay in it).</summary>
         public ObservableCollection<EmployeeElement> EmployeeList { get; } = new ObservableCollection<EmployeeElement>();
         /// <summary>A new template is written once for each of these employees.</summary>
-        public List<EmployeeElement> SelectedEmployees { get; } = new List<EmployeeElement>();
+        public ObservableCollection<EmployeeElement> SelectedEmployees { get => _selectedEmployees; set => Set(ref _selectedEmployees, value); }
 
         public Action OpenEditWindowAction { get; set; }
         public Action CloseWindowAction { get; set; }
@@ -88,7 +91,7 @@ namespace ViewModels.Switchboard
             ClearSelectedEmployees?.Invoke();
             ClearEmployeeList();
             if (template != null)
-                SelectedCompanyLocations.AddRange(DataContext.Locations.Where(l => template.DTO.Locations.Any(t => t.LocationID == l.ID)));
+                DataContext.Locations.Where(l => template.DTO.Locations.Any(t => t.LocationID == l.ID)).ToList().ForEach(SelectedCompanyLocations.Add);
             UpdateSelectedCompanyList?.Invoke();
             OpenEditWindowAction?.Invoke();
         }
@@ -130,11 +133,13 @@ namespace ViewModels.Switchboard
                 EmployeeList.Add(employee);
         }
 
-        /// <summary>Drops the search result, keeping the chosen employees.</summary>
+        /// <summary>Drops the search result, keeping the chosen employees (the check-combo lets go of them when its list is cleared).</summary>
         public void ClearEmployeeList()
         {
+            var chosen = SelectedEmployees.ToList();
             EmployeeList.Clear();
-            SelectedEmployees.ForEach(EmployeeList.Add);
+            chosen.ForEach(EmployeeList.Add);
+            chosen.Except(SelectedEmployees).ToList().ForEach(SelectedEmployees.Add);
         }
 
         public void RaiseSelectedList()
