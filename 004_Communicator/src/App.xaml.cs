@@ -69,10 +69,14 @@ namespace Communicator
             KeyValuePair<string, string> item9 = new KeyValuePair<string, string>("LogURL", logURL);
             KeyValuePair<string, string> item10 = new KeyValuePair<string, string>("GatewayURL", gatewayURL);
             KeyValuePair<string, string> item11 = new KeyValuePair<string, string>("DiscoverURL", Settings.Default.DiscoverURL);
+            KeyValuePair<string, string> item12 = new KeyValuePair<string, string>("GoogleClientID", Settings.Default.GoogleClientID);
+            KeyValuePair<string, string> item13 = new KeyValuePair<string, string>("GoogleAuthURL", Settings.Default.GoogleAuthURL);
+            KeyValuePair<string, string> item14 = new KeyValuePair<string, string>("GoogleTokenURL", Settings.Default.GoogleTokenURL);
+            KeyValuePair<string, string> item15 = new KeyValuePair<string, string>("GooglePeopleURL", Settings.Default.GooglePeopleURL);
 
             List<KeyValuePair<string, string>> myConfiguration = new List<KeyValuePair<string, string>>
             {
-                item1, item2, item3, item4, item5, item6, item7, item8, item9, item10, item11
+                item1, item2, item3, item4, item5, item6, item7, item8, item9, item10, item11, item12, item13, item14, item15
             };
 
             IConfigurationRoot configuration = new ConfigurationBuilder().AddInMemoryCollection(myConfiguration).Build();

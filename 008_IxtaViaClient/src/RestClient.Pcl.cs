@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -273,11 +274,12 @@ namespace IxtaVia.Client
             //Address of the server function
             string functionAddress = commandAttribute.AddressExtension;
 
-            // Placeholders such as {0} are filled from prms in order. A params call with no extra
+            // Placeholders such as {0} are filled from prms in order, each written in the invariant
+            // culture and escaped. A params call with no extra
             // arguments passes an empty array, which leaves an address without placeholders
             // unchanged.
             if (prms != null)
-                sourceString = string.Format(functionAddress, prms);
+                sourceString = string.Format(functionAddress, Array.ConvertAll(prms, p => (object)Uri.EscapeDataString(Convert.ToString(p, CultureInfo.InvariantCulture))));
             else sourceString = functionAddress;
 
             return clientBase.ConnectedServer.URI + sourceString;

@@ -8,6 +8,8 @@ using System.Text;
 using Chat.Services.Contracts;
 using Chat.Services.Contracts.Callback;
 using Chat.Services.DTO;
+using Chat.Services.DTO.Messages;
+using Chat.Services.DTO.Messages.MessageArgs;
 using ChatType = Chat.Services.DTO.Chat;
 
 namespace BackendStandIn
@@ -133,7 +135,7 @@ namespace BackendStandIn
             int id = Store.NewId();
             lock (attachments)
                 attachments[id] = data;
-            Post(chat, MessageType.Attachment, Encoding.UTF8.GetBytes(filename ?? ""), id);
+            Post(chat, MessageType.Attachment, MessageCoder.Encode(new AttachmentArgs { AttachmentID = id, Filename = filename, Size = data?.Length ?? 0 }), id);
         }
 
         public byte[] DownloadAttachment(int attachmentID)

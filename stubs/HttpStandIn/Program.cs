@@ -1,7 +1,8 @@
 // Stand-in for the back end's web servers, which command a phone exchange and cannot be had here:
 // the service-path look-up, the identity server, the gateway (reseller mobiles, HubSpot, SMS), the
-// log sink, and the REST and websocket services that IxtaVia.Client calls. It listens only on the
-// loopback addresses that --urls gives; its state lives in memory, seeded from standin-data.json.
+// log sink, the Google sign-in and contacts API (an outside service), and the REST and websocket
+// services that IxtaVia.Client calls. It listens only on the loopback addresses that --urls gives;
+// its state lives in memory, seeded from standin-data.json.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net.WebSockets;
@@ -129,6 +130,39 @@ app.MapPost("/log/{**rest}", async (HttpRequest req) =>
 });
 app.MapGet("/log", () => { lock (gate) return Results.Text(Col("Log").ToJsonString(), "application/json"); });
 
+// (e) the Google sign-in and contacts (People API) of the Google import: /google/auth signs in the
+// GoogleAccounts entry that login_hint names (else the first) and sends a code to redirect_uri;
+// /google/token trades the code (PKCE S256) for a token; /google/v1/people/... answer from the account.
+var googleCodes = new ConcurrentDictionary<string, (JsonObject Account, string Challenge, string Redirect)>();
+var googleTokens = new ConcurrentDictionary<string, JsonObject>();
+JsonObject GoogleAccount(HttpRequest req) => googleTokens.TryGetValue(req.Headers.Authorization.ToString().Replace("Bearer ", ""), out var a) ? a : null;
+app.MapGet("/google/auth", (HttpRequest req) =>
+{
+    JsonObject account;
+    lock (gate) account = Rows("GoogleAccounts", ("Email", req.Query["login_hint"].FirstOrDefault())).FirstOrDefault();
+    if (account == null || string.IsNullOrEmpty(req.Query["redirect_uri"])) return Results.BadRequest();
+    var code = "gc-" + Guid.NewGuid().ToString("N");
+    googleCodes[code] = (account, req.Query["code_challenge"], req.Query["redirect_uri"]);
+    return Results.Redirect($"{req.Query["redirect_uri"]}?code={code}&state={Uri.EscapeDataString(req.Query["state"].ToString())}");
+});
+app.MapPost("/google/token", async (HttpRequest req) =>
+{
+    var f = await req.ReadFormAsync();
+    var challenge = Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(Encoding.ASCII.GetBytes(f["code_verifier"].ToString()))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+    if (!googleCodes.TryRemove(f["code"].ToString(), out var c) || c.Challenge != challenge || c.Redirect != f["redirect_uri"])
+        return Results.Json(new { error = "invalid_grant" }, statusCode: 400);
+    var token = "gt-" + Guid.NewGuid().ToString("N");
+    googleTokens[token] = c.Account;
+    return Results.Json(new { access_token = token, token_type = "Bearer", expires_in = 3600 });
+});
+app.MapGet("/google/v1/people/me", (HttpRequest req) => GoogleAccount(req) is { } a
+    ? Results.Json(new { emailAddresses = new[] { new { value = Str(a["Email"]) } } }) : Results.Unauthorized());
+app.MapGet("/google/v1/people/me/connections", (HttpRequest req) =>
+{
+    if (GoogleAccount(req) is not { } a) return Results.Unauthorized();
+    lock (gate) return Results.Text(new JsonObject { ["connections"] = a["Connections"]?.DeepClone() ?? new JsonArray() }.ToJsonString(), "application/json");
+});
+
 // (d) REST routes of IxtaVia.Client: api/CommunicatorDataService/v1/..., api/AsteriskService/v2/...
 var routes = new Dictionary<string, (string Need, Func<Req, JsonNode> Run)>(StringComparer.OrdinalIgnoreCase);
 void R(string key, string need, Func<Req, JsonNode> run) => routes[key] = (need, run);
@@ -170,7 +204,7 @@ R("POST QueueMembersStateCount", "Company", r => Rows("Queues", Map(r, "Company:
 R("POST GetCalendarEvents", "email,startTime,endTime", r => List("CalendarEvents", r, "email:Email"));
 R("POST GetTTVehicles", "companyId", r => List("TTVehicles", r, "companyId:CompanyID"));
 R("POST GetNextEmployeeStateSchedule", "companyID,employeeID", r => Rows("StateSchedules", Map(r, "companyID:CompanyID,employeeID:EmployeeID"))
-    .Where(s => Date(Str(s["StartTime"])) > DateTime.Now).OrderBy(s => Date(Str(s["StartTime"]))).FirstOrDefault()?.DeepClone());
+    .Where(s => Date(Str(s["PlannedStartTime"])) > DateTime.Now).OrderBy(s => Date(Str(s["PlannedStartTime"]))).FirstOrDefault()?.DeepClone());
 R("POST GetStateHistories", "companyID,from,to,employeeIDs", r => Clone(Rows("StateHistory", Map(r, "companyID:CompanyID"))
     .Where(h => (r.B["employeeIDs"] as JsonArray)?.Any(id => Eq(id, Str(h["EmployeeID"]))) == true)));
 R("POST GetXMLSettings", "skip,take", r => List("XMLSettings", r));

@@ -3,6 +3,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,6 +14,7 @@ using Communicator.Tests.StandIns;
 using IxtaVia.Client;
 using IxtaVia.Client.Base;
 using IxtaVia.Client.Interfaces;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Communicator.Tests.Client
@@ -78,6 +80,29 @@ namespace Communicator.Tests.Client
 
             Assert.True((await client.SaveSettings(new SettingGroup { ID = Guid.NewGuid(), Name = "J45 root" })).Data);
             Assert.Equal("J45 root", (await client.LoadEmployeeSettings()).Data.Name);
+        }
+
+        [Fact]
+        public async Task J45_AddressArguments_ArriveEscapedAndInvariant_UnderDanishCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
+            try
+            {
+                var client = Communicator();
+                var when = new DateTime(2026, 12, 24, 18, 30, 0);
+                var entry = (await client.GetCurrentStateEntry(101)).Data;
+                Assert.True((await client.PostponeEmployeeState(entry.ID, when)).Data);
+                Assert.Equal(when, (await client.GetCurrentStateEntry(101)).Data.PlannedEndTime);
+                Assert.True((await client.SendSMS("+4520000101", new List<string> { "+4520000102" }, "Tom & Jerry")).Data);
+                using (var http = new HttpClient())
+                    Assert.Contains(JArray.Parse(await http.GetStringAsync(standIn.BaseUrl + "/gateway/SMS/v1/Sent")),
+                        sms => (string)sms["From"] == "+4520000101" && (string)sms["Message"] == "Tom & Jerry");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using Microsoft.Extensions.Configuration;
 using Models;
 using ViewModels.Messages;
 using Xunit;
@@ -13,7 +16,7 @@ using ContactGroup = Communicator.Services.DTO.ContactGroup;
 
 namespace Communicator.Tests.ViewModels
 {
-    /// <summary>Contacts tree search (J6), custom groups and contacts (J7) and the CSV import (J8) against the stand-ins.</summary>
+    /// <summary>Contacts tree search (J6), custom groups and contacts (J7) and the CSV and Google imports (J8) against the stand-ins.</summary>
     [Trait("Fixture", "Program")]
     public class ContactJobTests : IClassFixture<ProgramFixture>
     {
@@ -124,6 +127,42 @@ namespace Communicator.Tests.ViewModels
             }
             finally
             {
+                program.Global.CurrentContext.CommunicatorHandler.RemoveCustomContact(Groups.First(g => g.ID == saved.ID));
+            }
+        }
+
+        [Fact]
+        public void GoogleImportSavesTheAccountsContacts_ClosingTheWindowEndsTheWait()
+        {
+            var settings = SimpleIoc.Default.GetInstance<IConfiguration>();
+            foreach (var (name, path) in new[] { ("GoogleAuthURL", "/google/auth"), ("GoogleTokenURL", "/google/token"), ("GooglePeopleURL", "/google") })
+                settings[name] = program.Http.BaseUrl + path;
+            object token = new object();
+            Task<string> page = null;
+            // The log-in window's browser follows the sign-in to the program's listener and shows its page.
+            Messenger.Default.Register<OpenGoogleLoginWindowMessage>(token, m => page = new HttpClient().GetStringAsync(m.Message));
+            try
+            {
+                Assert.True(program.Main.ImportGoogleContacts().Wait(10000));
+            }
+            finally
+            {
+                Messenger.Default.Unregister(token);
+            }
+            Assert.Contains("Sucess", page.Result);
+            Assert.Contains("Success: anna.berg@google.test", page.Result);
+            ContactGroup saved = Assert.Single(Stored<ContactGroup>(), g => g.GroupKey == "google_contacts");
+            try
+            {
+                Assert.True(ProgramFixture.Wait(() => Groups.Any(g => g.ID == saved.ID && g.Members.Any(m => m.Name == "Per Vang"))));
+                Assert.Equal(new[] { "Olga Holm, Holm ApS", "Per Vang" }, Stored<Contact>().Where(c => c.ContactGroupID == saved.ID).Select(c => c.ContactName).OrderBy(n => n));
+                // The window closed with no sign-in (MainWindow then sends the response message): the import ends at once.
+                Messenger.Default.Register<OpenGoogleLoginWindowMessage>(token, m => Messenger.Default.Send(new GoogleAuthenticationResponseMessage()));
+                Assert.True(program.Main.ImportGoogleContacts().Wait(5000));
+            }
+            finally
+            {
+                Messenger.Default.Unregister(token);
                 program.Global.CurrentContext.CommunicatorHandler.RemoveCustomContact(Groups.First(g => g.ID == saved.ID));
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -9,6 +10,7 @@ using Communicator.Services.DTO;
 using ContactPhone = Communicator.Services.DTO.ContactPhone;
 using MessageTemplate = Communicator.Services.DTO.MessageTemplate;
 using Message = Chat.Services.DTO.Message;
+using MessageType = Chat.Services.DTO.MessageType;
 using Models;
 using ViewModels;
 using Xunit;
@@ -129,6 +131,29 @@ namespace Communicator.Tests.ViewModels
             Assert.Equal(string.Empty, window.MessageText);
             lock (program.Backend.Store.Gate)
                 Assert.Contains(program.Backend.Store.ChatMessages, m => m.ChatID == 1 && m.SenderID == 101);
+        }
+
+        [Fact]
+        public async Task ChatAttachmentSentIsDownloaded()
+        {
+            var chats = program.Locator.ChatViewModel;
+            Assert.True(ProgramFixture.Wait(() => chats.ChatService?.ChatServiceClient?.State == WCFState.Connected));
+            chats.OpenChat(Ben);
+            var window = chats.OpenWindows.Single(w => w.Chat.ID == 1);
+            string name = Guid.NewGuid().ToString("N") + ".txt";
+            window.SendFiles(new Stream[] { new MemoryStream(new byte[] { 1, 2, 3 }) }, new[] { Path.Combine("folder", name) });
+            Assert.True(ProgramFixture.Wait(() => window.Chat.Messages.Any(m => m.Type == MessageType.Attachment && m.SenderID == 101)));
+
+            string path = await window.DownloadAttachment(window.Chat.Messages.Last(m => m.Type == MessageType.Attachment));
+            try
+            {
+                Assert.Equal(name, Path.GetFileName(path));
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
+            }
+            finally
+            {
+                if (path != null) File.Delete(path);
+            }
         }
     }
 }

@@ -55,10 +55,11 @@ namespace Communicator.Tests.ViewModels
         [Fact]
         public void ChosenLanguageIsReadFromTheServerAndTranslates()
         {
-            var translations = program.Global.CurrentContext.CommunicatorHandler.GetTranslations("da");
+            var danish = LanguageInfo.mylanguages.Single(l => l.StartsWith("da"));
+            var translations = program.Global.CurrentContext.CommunicatorHandler.GetTranslations(danish);
             try
             {
-                Messenger.Default.Send(new MainSetActiveDictionaryMessage("da", translations));
+                Messenger.Default.Send(new MainSetActiveDictionaryMessage(danish, translations));
                 Assert.Equal("Advarsel", StaticTranslations.Instance.Translate("Warning"));
                 Assert.Equal("Lunch break", StaticTranslations.Instance.Translate("Lunch break"));
             }

@@ -28,5 +28,18 @@ namespace Communicator.Properties
         /// <summary>Base address of the service-path look-up (CommunicatorHandler.GetPaths).</summary>
         [ApplicationScopedSetting, DefaultSettingValue("http://127.0.0.1:5080")]
         public string DiscoverURL => (string)this[nameof(DiscoverURL)];
+
+        /// <summary>The Google sign-in and contacts addresses and OAuth client of the Google import (GoogleHandler).</summary>
+        [ApplicationScopedSetting, DefaultSettingValue("communicator")]
+        public string GoogleClientID => (string)this[nameof(GoogleClientID)];
+
+        [ApplicationScopedSetting, DefaultSettingValue("http://127.0.0.1:5080/google/auth")]
+        public string GoogleAuthURL => (string)this[nameof(GoogleAuthURL)];
+
+        [ApplicationScopedSetting, DefaultSettingValue("http://127.0.0.1:5080/google/token")]
+        public string GoogleTokenURL => (string)this[nameof(GoogleTokenURL)];
+
+        [ApplicationScopedSetting, DefaultSettingValue("http://127.0.0.1:5080/google")]
+        public string GooglePeopleURL => (string)this[nameof(GooglePeopleURL)];
     }
 }

@@ -215,6 +215,7 @@ namespace Communicator
                 loginPage.Browser.EnsureCoreWebView2Async(env);
                 loginPage.Browser.CoreWebView2InitializationCompleted += Browser_CoreWebView2InitializationCompleted;
                 loginPage.ShowDialog();
+                Messenger.Default.Send(new GoogleAuthenticationResponseMessage()); // the window is closed: the import waits no longer
             });
         }
 

@@ -45,7 +45,7 @@ namespace ViewModels
             {
                 if (_googleHandler == null)
                 {
-                    var client = SimpleIoc.Default.GetInstance<HttpClient>();
+                    var client = new HttpClient();
                     _googleHandler = new GoogleHandler(this, client);
                 }
 

@@ -25,9 +25,9 @@ namespace ViewModels.Handlers
     /// Imports the user's Google contacts into the group "Google Contacts". The Google log-in runs in
     /// the GoogleLogin window (OAuth for desktop programs, PKCE): Google sends the code to a one-time
     /// listener on 127.0.0.1, which trades it for a token and answers with a "Success" page naming the
-    /// account, which closes the window. The contacts are read through the People API. Addresses and
-    /// the OAuth client are settings (IConfiguration: GoogleClientID, GoogleClientSecret,
-    /// GoogleAuthURL, GoogleTokenURL, GooglePeopleURL).
+    /// account, which closes the window (it looks for "Sucess"); a closed window ends the wait. The
+    /// contacts are read through the People API. Addresses and the OAuth client are settings
+    /// (IConfiguration: GoogleClientID, GoogleClientSecret, GoogleAuthURL, GoogleTokenURL, GooglePeopleURL).
     /// </summary>
     public class GoogleHandler : IGoogleHandler
     {
@@ -78,10 +78,12 @@ namespace ViewModels.Handlers
             }
         }
 
-        /// <summary>Opens the log-in window and waits for Google's answer; the access token, or null when the log-in failed or timed out.</summary>
+        /// <summary>Opens the log-in window and waits for Google's answer; the access token, or null when the log-in failed, timed out or its window was closed.</summary>
         private async Task<string> LogInAsync()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
+            var closed = new TaskCompletionSource<bool>();
+            Messenger.Default.Register<GoogleAuthenticationResponseMessage>(this, _ => closed.TrySetResult(true));
             listener.Start();
             try
             {
@@ -90,7 +92,7 @@ namespace ViewModels.Handlers
                 var state = Base64Url(RandomBytes(16));
                 string challenge;
                 using (var sha = SHA256.Create()) challenge = Base64Url(sha.ComputeHash(Encoding.ASCII.GetBytes(verifier)));
-                var url = Setting("GoogleAuthURL", "https://accounts.google.com/o/oauth2/v2/auth")
+                var url = Setting("GoogleAuthURL")
                     + "?response_type=code&scope=" + Uri.EscapeDataString("openid email https://www.googleapis.com/auth/contacts.readonly")
                     + "&client_id=" + Uri.EscapeDataString(Setting("GoogleClientID", ""))
                     + "&redirect_uri=" + Uri.EscapeDataString(redirect)
@@ -98,7 +100,7 @@ namespace ViewModels.Handlers
                 Messenger.Default.Send(new OpenGoogleLoginWindowMessage(url));
 
                 var accept = listener.AcceptTcpClientAsync();
-                if (await Task.WhenAny(accept, Task.Delay(LoginTimeout)) != accept) return null;
+                if (await Task.WhenAny(accept, closed.Task, Task.Delay(LoginTimeout)) != accept) return null;
                 using (var connection = accept.Result)
                 using (var stream = connection.GetStream())
                 {
@@ -107,7 +109,7 @@ namespace ViewModels.Handlers
                     string token = null, email = null;
                     if (query.TryGetValue("state", out var returned) && returned == state && query.TryGetValue("code", out var code))
                         (token, email) = await RedeemCodeAsync(code, verifier, redirect);
-                    var page = token != null ? $"<html><body>Success: {WebUtility.HtmlEncode(email)}</body></html>" : "<html><body>Login failed</body></html>";
+                    var page = token != null ? $"<html><head><title>Sucess</title></head><body>Success: {WebUtility.HtmlEncode(email)}</body></html>" : "<html><body>Login failed</body></html>";
                     var body = Encoding.UTF8.GetBytes(page);
                     var head = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=utf-8\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n");
                     await stream.WriteAsync(head, 0, head.Length);
@@ -118,6 +120,7 @@ namespace ViewModels.Handlers
             finally
             {
                 listener.Stop();
+                Messenger.Default.Unregister<GoogleAuthenticationResponseMessage>(this);
             }
         }
 
@@ -140,7 +143,7 @@ namespace ViewModels.Handlers
                 ["code"] = code, ["code_verifier"] = verifier, ["redirect_uri"] = redirect, ["grant_type"] = "authorization_code",
                 ["client_id"] = Setting("GoogleClientID", ""), ["client_secret"] = Setting("GoogleClientSecret", "")
             });
-            var response = await _client.PostAsync(Setting("GoogleTokenURL", "https://oauth2.googleapis.com/token"), form);
+            var response = await _client.PostAsync(Setting("GoogleTokenURL"), form);
             if (!response.IsSuccessStatusCode) return (null, null);
             var token = (string)JObject.Parse(await response.Content.ReadAsStringAsync())["access_token"];
             var me = await GetAsync(token, "/v1/people/me?personFields=emailAddresses");
@@ -149,7 +152,7 @@ namespace ViewModels.Handlers
 
         private async Task<JObject> GetAsync(string token, string pathAndQuery)
         {
-            using (var request = new HttpRequestMessage(HttpMethod.Get, Setting("GooglePeopleURL", "https://people.googleapis.com").TrimEnd('/') + pathAndQuery))
+            using (var request = new HttpRequestMessage(HttpMethod.Get, Setting("GooglePeopleURL").TrimEnd('/') + pathAndQuery))
             {
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
                 var response = await _client.SendAsync(request);
@@ -243,7 +246,8 @@ namespace ViewModels.Handlers
 
         public void Dispose()
         {
-            // The listener lives only during a log-in; the HttpClient is the program's shared one.
+            // The listener lives only during a log-in.
+            _client.Dispose();
         }
     }
 }
