@@ -730,6 +730,7 @@ namespace ViewModels
             if (GlobalProperty.HaveAccess(Functions.ChangeWatch))
             {
                 Messenger.Default.Send<OpenSettingsMessage>(new OpenSettingsMessage(Tab.Watch));
+                OpenSettingsWindow();
             }
         }
         #endregion
