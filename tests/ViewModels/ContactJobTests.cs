@@ -42,7 +42,8 @@ namespace Communicator.Tests.ViewModels
             try
             {
                 var body = typeof(global::ViewModels.MainWindowViewModel).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic);
-                Assert.True(((Task)body.Invoke(program.Main, argument == null ? new object[0] : new[] { argument })).Wait(5000));
+                object run = body.Invoke(program.Main, argument == null ? new object[0] : new[] { argument });
+                Assert.True(run is Task task ? task.Wait(5000) : ProgramFixture.Wait(() => queue.Count == 0));
                 Assert.Empty(queue);
             }
             finally
@@ -78,26 +79,58 @@ namespace Communicator.Tests.ViewModels
             Assert.Contains(Stored<ContactGroup>(), g => g.ID == group.ID && g.EmployeeID == 101);
             Assert.True(program.Main.NewContactCommand.CanExecute(group));
 
-            typeof(global::ViewModels.MainWindowViewModel).GetField("_isEditContactInProgress", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(program.Main, true);
-            try
-            {
-                Run("NewContactCommandExecute", group, "Dora Eng");
-            }
-            finally
-            {
-                typeof(global::ViewModels.MainWindowViewModel).GetField("_isEditContactInProgress", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(program.Main, false);
-            }
+            // A new contact opens as new: Cancel drops it again.
+            var edit = program.Locator.EditContactViewModel;
+            Run("NewContactCommandExecute", group, "Dora Eng");
+            var draft = (ContactElement)Assert.Single(group.Members);
+            Assert.True(ProgramFixture.Wait(() => program.Global.ContactToEdit == draft && draft.IsNew));
+            edit.Load();
+            edit.Cancel();
+            Assert.Empty(group.Members);
+            Assert.DoesNotContain(Stored<Contact>(), c => c.ID == draft.ID);
+
+            Run("NewContactCommandExecute", group, "Dora Eng");
             var contact = (ContactElement)Assert.Single(group.Members);
             Assert.Equal("Dora Eng", contact.Name);
+            Assert.Same(contact.DTO, Assert.Single(group.DTO.Contacts));
             Assert.Contains(Stored<Contact>(), c => c.ID == contact.DTO.ID && c.ContactGroupID == group.ID);
 
+            // The group's record holds its members only: a rename (a save of the group) brings back no deleted contact.
             Run("DeleteContactCommandExecute", contact);
             Assert.Empty(group.Members);
-            Assert.True(ProgramFixture.Wait(() => Stored<Contact>().All(c => c.ID != contact.DTO.ID)));
+            Run("RenameGroupCommandExecute", group, "Vendors");
+            Assert.True(ProgramFixture.Wait(() => Stored<ContactGroup>().Any(g => g.ID == group.ID && g.GroupName == "Vendors")));
+            Assert.DoesNotContain(Stored<Contact>(), c => c.ContactGroupID == group.ID);
 
             Run("DeleteGroupCommandExecute", group);
             Assert.DoesNotContain(group, Groups);
             Assert.True(ProgramFixture.Wait(() => Stored<ContactGroup>().All(g => g.ID != group.ID)));
+        }
+
+        [Fact]
+        public void AddToMyContactsKeepsTheGroupOpenToEditsAndStoresEachContactOnce()
+        {
+            var data = program.Global.CurrentContext.DataContext;
+            var edit = program.Locator.EditContactViewModel;
+            Run("AddToMyContactsCommandExecute", new CallHistoryItem(new Communicator.Services.DTO.CDR { Src = "+4540000901", SrcName = "Finn Hald" }, data, false));
+            var group = (ContactGroupNode)Groups.Single(g => g.Name == "My Contacts");
+            try
+            {
+                var finn = (ContactElement)Assert.Single(group.Members);
+                Assert.True(ProgramFixture.Wait(() => program.Global.ContactToEdit == finn));
+                edit.Load();
+                Assert.True(edit.Save());
+                Assert.True(program.Main.NewContactCommand.CanExecute(group));
+                Assert.True(program.Main.EditContactCommand.CanExecute(finn));
+
+                Run("AddToMyContactsCommandExecute", new CallHistoryItem(new Communicator.Services.DTO.CDR { Src = "+4540000902", SrcName = "Gry Holm" }, data, false));
+                Assert.Equal(new[] { "Finn Hald", "Gry Holm" }, Stored<Contact>().Where(c => c.ContactGroupID == group.ID).Select(c => c.ContactName).OrderBy(n => n));
+                Assert.Single(Stored<Communicator.Services.DTO.ContactPhone>(), p => p.ContactID == finn.ID);
+            }
+            finally
+            {
+                program.Global.CurrentContext.CommunicatorHandler.RemoveCustomContact(group);
+            }
         }
 
         [Fact]

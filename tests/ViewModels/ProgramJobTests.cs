@@ -38,6 +38,25 @@ namespace Communicator.Tests.ViewModels
         }
 
         [Fact]
+        public void WithNoSavedCompanyTheEmployeesOwnIsShown()
+        {
+            IDataContext data = program.Global.CurrentContext.DataContext;
+            var companies = data.Companies;
+            MethodInfo setCurrent = typeof(MainWindowViewModel).GetMethod("SetCurrentCompany", BindingFlags.Instance | BindingFlags.NonPublic);
+            data.Companies = new ThreadSafeList<Company>(companies.Reverse());
+            try
+            {
+                Assert.True((bool)setCurrent.Invoke(program.Main, new object[] { null }));
+                Assert.Equal(program.Global.Employee.CompanyID, program.Global.CurrentCompany.Id);
+            }
+            finally
+            {
+                data.Companies = companies;
+                setCurrent.Invoke(program.Main, new object[] { program.Main.Settings });
+            }
+        }
+
+        [Fact]
         public void MakeCallRingsTheOtherExtension()
         {
             Assert.True(program.Main.MakeCall("202"));

@@ -48,8 +48,10 @@ namespace Communicator.Tests.ViewModels
 
             settings.LoadData();
             settings.Settings.EmployeeSetting.ShowExternalNumbers = shown;
+            bool holidays = settings.ShowHolidays;
+            settings.ShowHolidays = !holidays;
             settings.CancelCommand.Execute(null);
-            Assert.True(ProgramFixture.Wait(() => settings.Settings.EmployeeSetting.ShowExternalNumbers == !shown));
+            Assert.True(ProgramFixture.Wait(() => settings.Settings.EmployeeSetting.ShowExternalNumbers == !shown && settings.ShowHolidays == holidays));
         }
 
         [Fact]

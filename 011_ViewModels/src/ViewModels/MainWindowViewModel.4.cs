@@ -168,7 +168,7 @@ namespace ViewModels
 
                         if (cElement != null)
                         {
-                            EditContactCommand.Execute(cElement);
+                            EditContactCommandExecute(cElement, true);
                         }
                     }
                 }

@@ -207,7 +207,7 @@ namespace ViewModels
             }
         }
 
-        /// <summary>Makes the company the settings name (else the first one) the current company; false when there is none.</summary>
+        /// <summary>Makes the company the settings name (else the employee's own, else the first one) the current company; false when there is none.</summary>
         private bool SetCurrentCompany(CommunicatorSetting settings)
         {
             var companies = DataContext.Companies;
@@ -218,7 +218,7 @@ namespace ViewModels
             }
 
             int? companyID = settings?.EmployeeSetting.CurrentCompanyID;
-            Company company = companies.FirstOrDefault(c => c.Id == companyID) ?? companies[0];
+            Company company = companies.FirstOrDefault(c => c.Id == companyID) ?? companies.FirstOrDefault(c => c.Id == GlobalProperty.Employee?.CompanyID) ?? companies[0];
             CompaniesVisibility = companies.Count > 1;
             _requestedCompany = company;
             GlobalProperty.CurrentCompany = company;

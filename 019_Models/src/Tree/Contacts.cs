@@ -114,6 +114,13 @@ namespace Models
 
         public List<IPhoneItem> AllMembers => PhonesAllMine;
 
+        /// <summary>A new record (the server's copy) also takes the old one's place in the records of the contact's groups.</summary>
+        public override void RaiseDTOAffectedProperties()
+        {
+            base.RaiseDTOAffectedProperties();
+            Parents.ForEach(g => g.RaiseMembers());
+        }
+
         /// <summary>Takes the server's copy after a save and gives the phone models their saved records.</summary>
         public void SetDTO(Contact dto)
         {

@@ -117,23 +117,15 @@ namespace Models
         public override int ID => DTO.ID;
         public override string Name { get => DTO.GroupName; set { DTO.GroupName = value; RaisePropertyChanged(); } }
         public override bool Editable => true;
-        public bool HasGroupKey => !string.IsNullOrEmpty(DTO.GroupKey);
 
-        /// <summary>The group's record keeps its contacts' records, so a save of the group saves its contacts.</summary>
-        public override void AddContact(IContactNode contact)
-        {
-            base.AddContact(contact);
-            if (contact is ContactElement element)
-            {
-                if (DTO.Contacts == null) DTO.Contacts = new List<Contact>();
-                if (!DTO.Contacts.Contains(element.DTO)) DTO.Contacts.Add(element.DTO);
-            }
-        }
+        /// <summary>The group is kept by an import or the phone book: "Add to my contacts" keys its own group by the group's name.</summary>
+        public bool HasGroupKey => !string.IsNullOrEmpty(DTO.GroupKey) && DTO.GroupKey != DTO.GroupName;
 
-        public override void RemoveContact(IContactNode contact)
+        /// <summary>The group's record keeps its members' records (and no others), so a save of the group saves its contacts.</summary>
+        public override void RaiseMembers()
         {
-            base.RemoveContact(contact);
-            if (contact is ContactElement element) DTO.Contacts?.Remove(element.DTO);
+            DTO.Contacts = ChildNodes().OfType<AbstractContact<Contact>>().Select(c => c.DTO).ToList();
+            base.RaiseMembers();
         }
     }
 
