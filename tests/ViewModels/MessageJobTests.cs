@@ -116,6 +116,10 @@ namespace Communicator.Tests.ViewModels
             var chats = program.Locator.ChatViewModel;
             Assert.True(ProgramFixture.Wait(() => chats.ChatService?.ChatServiceClient?.State == WCFState.Connected));
             lock (program.Backend.Store.Gate)
+                program.Backend.Store.Chats.ForEach(c => c.LastActivity = DateTime.UtcNow);
+            ((global::ViewModels.Handlers.ChatServiceHandler)chats.ChatService).Start(); // reads the chats as at log-in
+            Assert.Contains(chats.Chats, c => c.ID == 1 && c.Name == "Anna and Ben");
+            lock (program.Backend.Store.Gate)
                 program.Backend.Store.ChatMessages.Add(new Message { MessageID = Guid.NewGuid(), ChatID = 1, SenderID = 102, Sent = DateTime.UtcNow, Text = MessageCoder.EncodeText("Are you in?") });
 
             chats.OpenChat(Ben);

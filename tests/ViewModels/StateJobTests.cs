@@ -24,8 +24,8 @@ namespace Communicator.Tests.ViewModels
         private Dto.EmployeeStateSchedule Stored(string description) =>
             program.Backend.Store.Records.OfType<Dto.EmployeeStateSchedule>().FirstOrDefault(s => s.Description == description);
 
-        /// <summary>Fills the schedule window: Meeting tomorrow for an hour, DND on the first phone at the start, and saves.</summary>
-        private void Schedule(string description, bool repeat)
+        /// <summary>Fills the schedule window: Meeting tomorrow for an hour, DND on the first phone at the start, weekly on Mondays, and saves.</summary>
+        private void Schedule(string description)
         {
             var vm = Schedules;
             vm.OnViewLoaded();
@@ -35,15 +35,13 @@ namespace Communicator.Tests.ViewModels
             vm.StateSchedule.StartStateID = 3;
             vm.StateSchedule.Description = description;
             vm.OpenPhoneBeginActionEditWindowCommand.Execute(null);
+            Assert.All(vm.StateEmployeeScheduleActions, a => Assert.NotEmpty(a.Action.PhoneAction.DTO.Name));
             vm.SelectedPhones.First(p => p.Phone.Extension == "201").IsChecked = true;
             vm.StateEmployeeScheduleActions.First(a => a.Action.PhoneAction.DTO.ID == 1).IsChecked = true;
             vm.AcceptActionCommand.Execute(null);
-            if (repeat)
-            {
-                vm.OpenRepeatWindowCommand.Execute(null);
-                vm.StateSchedule.Recurrence.Monday = true;
-                vm.AcceptRepeatCommand.Execute(null);
-            }
+            vm.OpenRepeatWindowCommand.Execute(null);
+            vm.StateSchedule.Recurrence.Monday = true;
+            vm.AcceptRepeatCommand.Execute(null);
             vm.AcceptStateCommand.Execute(null);
             Assert.True(ProgramFixture.Wait(() => Stored(description) != null));
         }
@@ -51,7 +49,7 @@ namespace Communicator.Tests.ViewModels
         [Fact]
         public void ScheduleStateWithPhoneActionAndRepeatIsSaved()
         {
-            Schedule("Weekly meeting", true);
+            Schedule("Weekly meeting");
 
             var saved = Stored("Weekly meeting");
             Assert.Equal(101, saved.EmployeeID);
@@ -67,7 +65,7 @@ namespace Communicator.Tests.ViewModels
         [Fact]
         public void EditThenDeleteScheduledState()
         {
-            Schedule("Review", false);
+            Schedule("Review");
             var vm = Schedules;
             int oldId = Stored("Review").ID;
             Assert.True(ProgramFixture.Wait(() => vm.FutureStateSchedules?.Any(f => f.Schedule.DTO.ID == oldId) == true));
@@ -80,6 +78,7 @@ namespace Communicator.Tests.ViewModels
             Assert.Null(Stored("Review"));
             var moved = Stored("Review moved");
             Assert.Single(moved.Actions);
+            Assert.True(moved.Recurrence.Monday);
             Assert.True(ProgramFixture.Wait(() => vm.FutureStateSchedules?.Any(f => f.Schedule.DTO.ID == moved.ID) == true));
 
             vm.OnEditStateScheduleViewLoaded(vm.FutureStateSchedules.First(f => f.Schedule.DTO.ID == moved.ID).Schedule);

@@ -591,7 +591,7 @@ namespace ViewModels
             }
             else
             {
-                click = Activator.CreateInstance(type, _localLogIsActive) as CprClick;
+                click = Activator.CreateInstance(type, new object[] { _localLogIsActive }) as CprClick;
             }
             click.CPRNumber = cpr;
             click.StartDate = startTime;

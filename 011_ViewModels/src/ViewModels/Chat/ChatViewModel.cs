@@ -280,11 +280,15 @@ namespace ViewModels
             handler.EditedMessageEvent += OnEditedMessage;
             handler.MemberTypingEvent += OnMemberTyping;
             handler.RaisePropertiesEvent += OnRaiseProperties;
+            OnUI(TakeChats);
         }
+
+        /// <summary>Lists the chats the handler holds: those read at log-in and those the service reports.</summary>
+        private void TakeChats() => (_chatService as Handlers.ChatServiceHandler)?.Chats.ForEach(c => AddChat(c));
 
         private void OnMemberTyping() => OnUI(() => OpenWindows.ForEach(w => w.RaiseTyping()));
 
-        private void OnRaiseProperties() => OnUI(() => { RaisePropertyChanged(string.Empty); OpenWindows.ForEach(w => w.RaiseTyping()); });
+        private void OnRaiseProperties() => OnUI(() => { TakeChats(); RaisePropertyChanged(string.Empty); OpenWindows.ForEach(w => w.RaiseTyping()); });
 
         internal static void OnUI(Action action)
         {

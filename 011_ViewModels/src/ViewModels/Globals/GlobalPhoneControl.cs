@@ -457,7 +457,7 @@ namespace ViewModels.Globals
             if (this.GlobalProperty.SelectedContact != null && this.GlobalProperty.SelectedContact.DefaultExtension != null)
             {
                 IPhoneItem defaultExtesion = this.GlobalProperty.SelectedContact.DefaultExtension;
-                if (defaultExtesion.CallStatus == EnumCallStatus.Connected)
+                if (defaultExtesion.CallStatus == EnumCallStatus.Alerting)
                 {
                     string ip = GetIpFromSelectedContact(defaultExtesion);
                     if (!string.IsNullOrEmpty(ip) && this.GlobalProperty.CommandCenter != null)

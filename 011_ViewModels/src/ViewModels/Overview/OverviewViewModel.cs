@@ -101,7 +101,7 @@ namespace ViewModels
             ContactScript = item as OverviewContactViewModel;
             CustomScript = item as OverviewCustomViewModel;
             if (QueueScript == null && ContactScript == null && CustomScript == null) return;
-            Script = QueueScript?.Script ?? ContactScript?.Script ?? CustomScript.Script;
+            Script = QueueScript?.Script ?? ContactScript?.Script ?? CustomScript?.Script;
             UseUserLayout = QueueScript?.UseUserLayout ?? ContactScript?.UseUserLayout ?? true;
             ScriptErrors = null;
             OpenScriptWindowAction?.Invoke();
