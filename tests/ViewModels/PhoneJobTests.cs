@@ -133,6 +133,44 @@ namespace Communicator.Tests.ViewModels
         }
 
         [Fact]
+        public void AnswerPicksUpTheRingingPhoneThroughItsCommandCenter()
+        {
+            var desk = new DeskPhone();
+            var before = program.Global.CommandCenter;
+            program.Global.CommandCenter = desk;
+            try
+            {
+                Assert.True(program.Backend.Services.MakeCall(1, "202", "201", "Ben", "Anna"));
+                Assert.True(ProgramFixture.Wait(() => MyPhone.CallStatus == EnumCallStatus.Alerting));
+                Assert.True(Phones.AnswerCall());
+                Assert.Equal("127.0.0.1", desk.Answered);
+            }
+            finally
+            {
+                program.Global.CommandCenter = before;
+                foreach (var talk in MyPhone.TalkItems.ToList())
+                    Phones.HangUpCall(talk.Channel);
+            }
+            Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 0 && Phone("202").TalkItems.Count == 0));
+        }
+
+        /// <summary>A desk phone's HTTP control as the program commands it: only answering is taken.</summary>
+        private sealed class DeskPhone : global::Communicator.Commands.IPhoneCommandCenter
+        {
+            public string Answered;
+            public bool AnswerCall(string ipAddress, bool headset) { Answered = ipAddress; return true; }
+            public bool MakeCall(string ipAddress, string number) => false;
+            public bool HangUpCall(string ipAddress) => false;
+            public bool HoldCall(string ipAddress) => false;
+            public bool RejectCall(string ipAdress) => false;
+            public bool CheckConnection(string ipAdress) => true;
+            public bool StartAttendedTransfer(string ipAddress, string number) => false;
+            public bool CompleteAttendedTransfer(string ipAddress) => false;
+            public bool CancelAttendedTransfer(string ipAddress) => false;
+            public bool TransferCall(string ipAddress, string number) => false;
+        }
+
+        [Fact]
         public void AddToQueueRefusesAPriorityOutOfRange()
         {
             Assert.Throws<ArgumentOutOfRangeException>(() => Phones.AddMemberToQueue("501", "201", 100));

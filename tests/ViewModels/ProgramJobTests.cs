@@ -108,5 +108,18 @@ namespace Communicator.Tests.ViewModels
                 Assert.Contains("4540000001", log);
             }
         }
+
+        [Fact]
+        public void EditLayoutOfAQueueWithNoScriptOpensTheEditor()
+        {
+            var overview = program.Locator.OverviewViewModel;
+            bool opened = false;
+            overview.OpenScriptWindowAction = () => opened = true;
+
+            overview.EditScript(new OverviewQueue(program.Global.CurrentContext.DataContext.QueueElements.First()));
+
+            Assert.True(opened);
+            Assert.Null(overview.Script);
+        }
     }
 }
