@@ -54,7 +54,8 @@ namespace BackendStandIn
 
         /// <summary>
         /// Mono leaves inherited operations out of a callback contract, so ICallback.Heartbeat cannot be
-        /// sent there; an Asterisk client then gets an empty event list, which its callback counts as a beat.
+        /// sent there; an Asterisk client then gets an empty event list and a Communicator client the deletion of no contact (ID 0),
+        /// which their callbacks count as a beat (without beats the client drops its channel after three intervals and misses events).
         /// </summary>
         private void Beat(ICallback callback)
         {
@@ -67,6 +68,8 @@ namespace BackendStandIn
             {
                 if (callback is IAsteriskCallback asterisk)
                     Send(asterisk, c => c.PublishEvents(new List<AsteriskEvent>()));
+                else if (callback is ICommunicatorCallback communicator)
+                    Send(communicator, c => c.ContactDeleted(0));
             }
             catch (Exception)
             {
