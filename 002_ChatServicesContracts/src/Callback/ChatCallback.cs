@@ -24,49 +24,49 @@ namespace Chat.Services.Contracts.Callback
 		public void ChatUpdated(ChatType chat)
 		{
 			if (ChatUpdatedEvent != null && chat != null)
-				Task.Run(() => ChatUpdatedEvent.Invoke(chat));
+				Task.Run(() => ChatUpdatedEvent?.Invoke(chat));
 		}
 
 		public void MessageUpdate(MessageType message)
 		{
 			if (MessageUpdateEvent != null && message != null)
-				Task.Run(() => MessageUpdateEvent.Invoke(message));
+				Task.Run(() => MessageUpdateEvent?.Invoke(message));
 		}
 
 		public void NewChat(ChatType chat)
 		{
 			if (NewChatEvent != null && chat != null)
-				Task.Run(() => NewChatEvent.Invoke(chat));
+				Task.Run(() => NewChatEvent?.Invoke(chat));
 		}
 
 		public void NewMessage(MessageType message)
 		{
 			if (NewMessageEvent != null && message != null)
-				Task.Run(() => NewMessageEvent.Invoke(message));
+				Task.Run(() => NewMessageEvent?.Invoke(message));
 		}
 
 		public void UserAddedToChat(int chatID, ChatMemberType member)
 		{
 			if (UserAddedToChatEvent != null && member != null)
-				Task.Run(() => UserAddedToChatEvent.Invoke(chatID, member));
+				Task.Run(() => UserAddedToChatEvent?.Invoke(chatID, member));
 		}
 
 		public void UserRemovedFromChat(int chatID, int userID)
 		{
 			if (UserRemovedFromChatEvent != null)
-				Task.Run(() => UserRemovedFromChatEvent.Invoke(chatID, userID));
+				Task.Run(() => UserRemovedFromChatEvent?.Invoke(chatID, userID));
 		}
 
 		public void UserTypingChat(int chatID, ChatMemberType member)
 		{
 			if (UserTypingChatEvent != null)
-				Task.Run(() => UserTypingChatEvent.Invoke(chatID, member));
+				Task.Run(() => UserTypingChatEvent?.Invoke(chatID, member));
 		}
 
 		public void SetMemberState(int userID, ChatMemberType.StateEnum state)
 		{
 			if (UserChangedStateEvent != null)
-				Task.Run(() => UserChangedStateEvent.Invoke(userID, state));
+				Task.Run(() => UserChangedStateEvent?.Invoke(userID, state));
 		}
 	}
 }
