@@ -18,6 +18,8 @@ namespace Communicator
     {
         static int _columns = 20;
 
+        private readonly List<Border> _calendarBorders = new List<Border>();
+
         public CalendarControl()
         {
             InitializeComponent();
@@ -91,6 +93,12 @@ namespace Communicator
                 //Order by StartTime, items with the same start time by longest duration first
                 List<ICalendarItem> orederedCalendars = uniqueCalendarItems.Select(e => e).OrderByDescending(e => e.EndTime - e.StartTime).OrderBy(e => e.StartTime).ToList();
 
+                foreach (Border oldBorder in _calendarBorders)
+                {
+                    MainGrid.Children.Remove(oldBorder);
+                }
+                _calendarBorders.Clear();
+
                 foreach (CalendarItem calendar in orederedCalendars)
                 {
                     CreateCalendarItem(calendar, starttimeCalendar, endtimeCalendar, minutesColumn, orederedCalendars);
@@ -98,10 +106,7 @@ namespace Communicator
                     visible = true;
                 }
 
-                if (!visible)
-                {
-                    Visibility = Visibility.Collapsed;
-                }
+                Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
             }
             catch (Exception ex)
             {
@@ -159,6 +164,7 @@ namespace Communicator
                 }
 
                 MainGrid.Children.Add(border);
+                _calendarBorders.Add(border);
                 
             }
             catch (Exception ex)
