@@ -137,7 +137,7 @@ namespace Communicator
 
         private void grdMain_MouseEnter(object sender, MouseEventArgs e)
         {
-            if (ViewModel.Settings.SwitchboardControls.GetValueOrDefault())
+            if (ViewModel != null && ViewModel.Settings.SwitchboardControls.GetValueOrDefault())
                 btnOverviewControls.Visibility = Visibility.Visible;
         }
 
