@@ -206,7 +206,7 @@ namespace Communicator
 
                     if (i <= carrot)
                     {
-                        if (i + 4 < countCarrot && script.Substring(i, 4) == "<top")
+                        if (i + 4 < countCarrot && script.Substring(i, 4) == "<top" && script[i + 4] != '>')
                         {
                             IsContactScope = true;
                         }
@@ -294,7 +294,7 @@ namespace Communicator
                 }
                 else if (element == "</font>")
                 {
-                    settingFontSize = 14;
+                    settingFontSize = 16;
                 }
                 else if (element.Contains("<queue"))
                 {
@@ -312,11 +312,11 @@ namespace Communicator
                 {
                     contact = null;
                 }
-                else if (element.Contains("<top"))
+                else if (element.Contains("<top") && element != "<top>")
                 {
                     top = element.Replace("<top", "").Replace(">", "").Trim();
                 }
-                else if (element == "</top>")
+                else if (element == "</top>" && top != null)
                 {
                     top = null;
                 }
@@ -411,7 +411,7 @@ namespace Communicator
             var firstItemMissing = removeNewline.Count();
             if (firstItemMissing > 1)
             {
-                for (int v = 1; v < firstItemMissing; v++)
+                for (int v = 0; v < firstItemMissing; v++)
                 {
                     t += removeNewline[v];
                 }
@@ -639,7 +639,7 @@ namespace Communicator
                         textMatch = source[i + textMatchCount] == s[textMatchCount] ? textMatch : false;
                         textMatchCount++;
                     }
-                    if (textMatch)
+                    if (textMatch && textMatchCount == stringCount)
                     {
                         var bottom = sourceCount;
                         if (bottom >= LastSplitLocation + (i - LastSplitLocation))
