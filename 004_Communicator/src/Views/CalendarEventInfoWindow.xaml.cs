@@ -16,6 +16,7 @@ namespace Communicator.Views
 
         private CalendarExtendedViewModel _viewModel;
         private bool _arrowDown;
+        private bool _isClosing;
 
 
 
@@ -24,18 +25,21 @@ namespace Communicator.Views
             _rect = rect;
             this.DataContextChanged += CalendarEventInfoWindow_DataContextChanged;
             this.Loaded += CalendarEventInfoWindow_Loaded;
+            this.Closing += (s, args) => _isClosing = !args.Cancel;
             this.InitializeComponent();
         }
 
         protected override void OnDeactivated(EventArgs e)
         {
             base.OnDeactivated(e);
-            CustomClose();
+            if (!_isClosing)
+                CustomClose();
         }
 
         private void CalendarEventInfoWindow_Loaded(object sender, RoutedEventArgs e)
         {
             var point = _rect.PointToScreen(new Point(0, 0));
+            point = PresentationSource.FromVisual(_rect).CompositionTarget.TransformFromDevice.Transform(point);
             var bottom = point.Y + _rect.ActualHeight - 10; //10 is the size of the arrow
             var top = point.Y - this.ActualHeight + 10;
 
