@@ -59,6 +59,8 @@ namespace Communicator.Views
 
         private void DrawBackground()
         {
+            if (_viewModel == null)
+                return;
             background.Children.Clear();
 
             var lefttime = new Rectangle
@@ -153,6 +155,8 @@ namespace Communicator.Views
 
         private void DrawForground()
         {
+            if (_viewModel == null)
+                return;
             forground.Children.Clear();
             var line = new Line
             {
