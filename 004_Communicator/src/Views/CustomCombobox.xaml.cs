@@ -71,7 +71,7 @@ namespace Communicator.Views
                     {
                         var path = this.GetValue(DisplayMemberPathProperty).ToString();
 
-                        _comboText.Content = _listBox.SelectedItem
+                        _comboText.Content = _listBox.SelectedItem == null ? "" : _listBox.SelectedItem
                         .GetType()
                         .GetProperty(path)
                         .GetValue(_listBox.SelectedItem)
@@ -200,7 +200,7 @@ namespace Communicator.Views
                 }
                 else
                 {
-                    _listBox.ItemsSource = AutoHideContent ? null : (ItemsSource.AsParallel().ToList().Cast<object>());
+                    _listBox.ItemsSource = (AutoHideContent || ItemsSource == null) ? null : (ItemsSource.AsParallel().ToList().Cast<object>());
                 }
             }));
         }
@@ -545,6 +545,10 @@ namespace Communicator.Views
                     {
                         _listBox.SelectedItem = e.NewValue;
                     }
+                    else
+                    {
+                        _listBox.SelectedItem = null;
+                    }
 
                     var path = this.GetValue(DisplayMemberPathProperty).ToString();
 
@@ -624,7 +628,7 @@ namespace Communicator.Views
 
             if (caseSensetive)
             {
-                Boolean isFound = true;
+                Boolean isFound = str1.Length >= str2.Length;
                 for (int i = 0; i < minLength; i++)
                 {
                     if (str1.ToLower()[i] != str2.ToLower()[i])
@@ -640,7 +644,7 @@ namespace Communicator.Views
             {
                 if (str1.Length == minLength)
                 {
-                    result = str2.ToLower().Contains(str1.ToLower());
+                    result = str1.ToLower().Contains(str2.ToLower());
                 }
                 else
                     result = str1.ToLower().Contains(str2.ToLower());
