@@ -62,8 +62,8 @@ namespace Communicator.Views
         {
             if (this.DataContext != null && this.DataContext is global::Models.OverviewQueue)
             {
-                // 如果队列实例为空，获取队列数据上下文对象
-                if (queue == null) queue = this.DataContext as global::Models.OverviewQueue;
+                // 获取队列数据上下文对象
+                queue = this.DataContext as global::Models.OverviewQueue;
                 // 设置队列的网格生成回调函数
                 queue.GenerateGridAction = new Action(UpdateGridLayout);
                 // 设置队列特定窗口打开回调函数
