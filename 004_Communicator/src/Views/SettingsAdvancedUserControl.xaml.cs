@@ -2,6 +2,7 @@
  * Code-behind for the advanced settings. Unchecking the URL-call checkbox runs netsh through a
  * hidden cmd.exe to delete the HTTP URL reservation that covers every host on port 8733.
  */
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
@@ -42,7 +43,15 @@ namespace Communicator.Views
             _psi.Arguments = "/C netsh http delete urlacl http://+:8733/";
             _process.StartInfo = _psi;
             // Start returns without waiting for netsh, and the result is not checked.
-            _process.Start();
+            try
+            {
+                _process.Start();
+            }
+            catch (Win32Exception)
+            {
+                // The elevation prompt was declined; the reservation stays in place.
+            }
+            _process.Dispose();
         }
     }
 }
