@@ -30,13 +30,15 @@ namespace Communicator.Views
         {
             this.Dispatcher.Invoke(new Action(delegate ()
             {
-                System.Windows.Forms.FolderBrowserDialog folderBrowserDialog =
-                    new System.Windows.Forms.FolderBrowserDialog();
-                folderBrowserDialog.SelectedPath = viewModel.DownloadPath;
-                folderBrowserDialog.ShowNewFolderButton = true;
-                folderBrowserDialog.Description = StaticTranslations.Instance.Translate("Select download path");
-                folderBrowserDialog.ShowDialog();
-                viewModel.DownloadPath = folderBrowserDialog.SelectedPath;
+                using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialog =
+                    new System.Windows.Forms.FolderBrowserDialog())
+                {
+                    folderBrowserDialog.SelectedPath = viewModel.DownloadPath;
+                    folderBrowserDialog.ShowNewFolderButton = true;
+                    folderBrowserDialog.Description = StaticTranslations.Instance.Translate("Select download path");
+                    folderBrowserDialog.ShowDialog();
+                    viewModel.DownloadPath = folderBrowserDialog.SelectedPath;
+                }
             }));
         }
     }
