@@ -38,7 +38,7 @@ namespace Communicator.Views
                 var window = new EditTemplateWindow();
                 object parent = this.Parent;
                 int parentCounter = 0;
-                bool foundParent = false;
+                bool foundParent = parent is Window;
 
                 // Need to go up the tree to find correct parent
                 try
