@@ -42,7 +42,7 @@ namespace Communicator.Views
                     if (item != null)
                     {
                         var btn = GetControlFromName(item, "TransferCallButton") as Button;
-                        if (btn != null)
+                        if (btn != null && btn.IsEnabled && btn.Command != null && btn.Command.CanExecute(btn.CommandParameter))
                             btn.Command.Execute(btn.CommandParameter);
                     }
                 }
@@ -57,7 +57,7 @@ namespace Communicator.Views
                     if (item != null)
                     {
                         var btn = GetControlFromName(item, "MakeCallButton") as Button;
-                        if (btn != null)
+                        if (btn != null && btn.IsEnabled && btn.Command != null && btn.Command.CanExecute(btn.CommandParameter))
                             btn.Command.Execute(btn.CommandParameter);
                     }
                 }
