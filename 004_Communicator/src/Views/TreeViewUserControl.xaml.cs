@@ -323,7 +323,7 @@ namespace Communicator.Views
         {
             try
             {
-                if (!e.Data.GetDataPresent(typeof(ContactElement)) || sender != e.Source)
+                if (!(e.Data.GetDataPresent(typeof(IContactNode)) || e.Data.GetDataPresent(typeof(IGroupNode)) || e.Data.GetDataPresent(typeof(QueueElement))) || sender != e.Source)
                 {
                     e.Effects = DragDropEffects.None;
                 }
@@ -456,6 +456,10 @@ namespace Communicator.Views
             if (color.R == 0xff && color.G == 0xff && color.B == 0xff)
             {
                 treeViewGrid.ContextMenu = FindResource("TreeContextMenu") as ContextMenu;
+            }
+            else
+            {
+                treeViewGrid.ContextMenu = null;
             }
         }
 
