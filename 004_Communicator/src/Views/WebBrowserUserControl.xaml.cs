@@ -66,8 +66,9 @@ namespace Communicator.Views
                         GetParentWindow().MinWidth = 520;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Helpers.Logger.LogError(ex, $"OpenUrlInWebbrowser({url})");
                 }
             });
         }
