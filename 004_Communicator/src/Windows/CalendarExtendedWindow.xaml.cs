@@ -98,6 +98,23 @@ namespace Communicator.Windows
             Close();
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            if (_WindowToAttach != null)
+            {
+                _WindowToAttach.Closing -= _WindowToAttach_Closing;
+                _WindowToAttach.SizeChanged -= _WindowToAttach_SizeChanged;
+                _WindowToAttach.LocationChanged -= _WindowToAttach_LocationChanged;
+            }
+            if (_closeTimer != null)
+            {
+                _closeTimer.Elapsed -= _closeTimer_Elapsed;
+                _closeTimer.Stop();
+                _closeTimer.Dispose();
+            }
+        }
+
         private void _WindowToAttach_Activated(object sender, EventArgs e)
         {
             SetClosingTimer();
@@ -156,7 +173,9 @@ namespace Communicator.Windows
 
             // The WinForms Screen lookup takes a control, so one is built with this window's
             // bounds to find the monitor holding it.
-            Screen thisScreen = Screen.FromControl(new System.Windows.Forms.Control("", (int)thisPoint.X, (int)thisPoint.Y, (int)this.Width, (int)this.Height));
+            Screen thisScreen;
+            using (var probe = new System.Windows.Forms.Control("", (int)thisPoint.X, (int)thisPoint.Y, (int)this.Width, (int)this.Height))
+                thisScreen = Screen.FromControl(probe);
 
             int leftWidthLimit = thisScreen.WorkingArea.Width + 14;
             int bottomHeightLimit = thisScreen.WorkingArea.Height - 33;
@@ -217,7 +236,7 @@ namespace Communicator.Windows
         {
             // Stopped at once so the auto-resetting timer does not tick again while the UI work is
             // queued.
-            _closeTimer.Stop();
+            ((System.Timers.Timer)sender).Stop();
             // Elapsed runs off the UI thread, so window state is touched only through the
             // dispatcher.
             GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
