@@ -266,9 +266,9 @@ namespace Communicator.Windows
                         }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
-                    i--;
+                    Helpers.Logger.LogError(e);
                 }
             }
         }
@@ -975,6 +975,18 @@ namespace Communicator.Windows
                     queueOverviewUserControl.DataContext = queue;
                     MoveControl(gridQueue, grid);
                 }
+                else if (grid is not null)
+                {
+                    int newColumn = int.Parse(grid.GetValue(Grid.ColumnProperty).ToString());
+                    int newRow = int.Parse(grid.GetValue(Grid.RowProperty).ToString());
+
+                    var addedQueue = _viewModel.AddOverviewQueue(queue.QueueElement, newColumn, newRow);
+
+                    var queueOverviewUserControl = GetQueueUserControl(addedQueue.UseUserLayout, addedQueue.ShowAdvancedQueueView);
+                    queueOverviewUserControl.DataContext = addedQueue;
+                    grid.Children.Clear();
+                    grid.Children.Add(queueOverviewUserControl);
+                }
             }
         }
 
@@ -1317,16 +1329,20 @@ namespace Communicator.Windows
 
         private void _autoHideHeaderViewTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            _autoHideHeaderViewTimer.Stop();
+            (sender as Timer)?.Stop();
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                HeaderView.Height = 0;
+                if (sender == _autoHideHeaderViewTimer && !HeaderView.IsMouseOver)
+                {
+                    HeaderView.Height = 0;
+                }
             });
         }
 
         private void mainGrid_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             var grid = FindGridInMainGrid((DependencyObject)e.OriginalSource);
+            if (grid is null) return;
             var child = grid.Children.Cast<Control>().FirstOrDefault();
             if (child is not QueueOverviewUserControl and not QueueOverview2UserControl and not DefaultOverviewUserControl)
             {
