@@ -44,7 +44,7 @@ public class ParenthesisNumberConverter : IValueConverter
             // Nothing to handle
         }
 
-        return phone.Extension;
+        return phone?.Extension;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
