@@ -55,6 +55,7 @@ namespace Switchboard.Views
                 // Expects the list view's first visual child to be a decorator whose child is the
                 // scroll viewer.
                 ScrollViewer scrollViewer = (target as Decorator)?.Child as ScrollViewer;
+                scrollViewer.ScrollChanged -= ScrollViewer_ScrollChanged;
                 scrollViewer.ScrollChanged += ScrollViewer_ScrollChanged; ;
             }
         }
@@ -69,13 +70,17 @@ namespace Switchboard.Views
 
         void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            // The XAML attaches this handler to each ListView, so sender is the list whose scroll
-            // position changed.
-            ListView lv = sender as ListView;
-            DependencyObject target = VisualTreeHelper.GetChild((DependencyObject)lv, 0);
-            if (target == null) return;
+            // This handler is attached to each list's scroll viewer, or to a ListView, so sender is
+            // either the scroll viewer or the list whose scroll position changed.
+            ScrollViewer scrollViewer = sender as ScrollViewer;
+            if (scrollViewer == null)
+            {
+                ListView lv = sender as ListView;
+                DependencyObject target = VisualTreeHelper.GetChild((DependencyObject)lv, 0);
+                if (target == null) return;
 
-            ScrollViewer scrollViewer = (target as Decorator)?.Child as ScrollViewer;
+                scrollViewer = (target as Decorator)?.Child as ScrollViewer;
+            }
 
             //Ignore the initialization call
             if (scrollViewer.VerticalOffset == 0 && scrollViewer.ScrollableHeight == 0) return;
