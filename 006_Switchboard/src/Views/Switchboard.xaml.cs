@@ -95,7 +95,7 @@ namespace Switchboard.Views
                 // both sizes asks Windows to trim the process working set once the window has
                 // loaded.
                 IntPtr hProcess = GetCurrentProcess();
-                SetProcessWorkingSetSize(hProcess, -1, -1);
+                SetProcessWorkingSetSize(hProcess, new IntPtr(-1), new IntPtr(-1));
             }
         }
 
@@ -482,7 +482,7 @@ namespace Switchboard.Views
         /// SetLastError lets a failed call be read through Marshal.GetLastWin32Error.
         /// </summary>
         [DllImport("KERNEL32.DLL", SetLastError = true)]
-        internal static extern bool SetProcessWorkingSetSize(IntPtr pProcess, int dwMinimumWorkingSetSize, int dwMaximumWorkingSetSize);
+        internal static extern bool SetProcessWorkingSetSize(IntPtr pProcess, IntPtr dwMinimumWorkingSetSize, IntPtr dwMaximumWorkingSetSize);
 
         [DllImport("KERNEL32.DLL", SetLastError = true)]
         internal static extern IntPtr GetCurrentProcess();
