@@ -34,8 +34,7 @@ namespace Shared.Views.Settings
 
             InitializeComponent();
 
-            EventManager.RegisterClassHandler(typeof(UIElement),
-                Keyboard.PreviewGotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnPreviewGotKeyboardFocus));
+            AddHandler(Keyboard.PreviewGotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnPreviewGotKeyboardFocus));
         }
 
         void OnPreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
