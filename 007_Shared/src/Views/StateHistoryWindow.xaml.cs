@@ -15,6 +15,7 @@ namespace Shared.Views
         public StateHistoryWindow()
         {
             this.Loaded += StateHistoryWindow_Loaded;
+            this.DataContextChanged += StateHistoryWindow_DataContextChanged;
             InitializeComponent();
         }
 
