@@ -132,6 +132,13 @@ namespace Shared.Views
 
         protected override void OnClosed(EventArgs e)
         {
+            if (_timer != null)
+            {
+                _timer.Elapsed -= _timer_Elapsed;
+                _timer.Stop();
+                _timer.Dispose();
+            }
+
             if (_closeAction != null)
             {
                 _closeAction(this, _screenID);
