@@ -3,9 +3,9 @@
  * service client calls SendRequest from one of its own methods. The calling method's name selects
  * a Route attribute on the client type, and that address is formatted with the arguments and
  * appended to the server URI. SendAsync then sends the request through the wrapped ClientBase's
- * HttpClient. GetAsync, PostAsync, PutAsync and DeleteAsync with string results use instead the
- * HttpClient that this instance inherits. Only the ClientBase constructor sets the wrapped
- * instance, which SendAsync, EvaluateRequestAddress, SetCredentials and SetToken need.
+ * HttpClient, or this instance's when none is wrapped. GetAsync, PostAsync, PutAsync and
+ * DeleteAsync with string results use instead the HttpClient that this instance inherits. Only the
+ * ClientBase constructor sets the wrapped instance, which SetCredentials and SetToken need.
  */
 using System;
 using System.Collections.Generic;
@@ -125,9 +125,9 @@ namespace IxtaVia.Client
                     requestMessage.Content = requestContent;
                 }
 
-                // Uses the wrapped ClientBase's HttpClient, so that ClientBase's server and
-                // authentication apply, not this instance's.
-                using (HttpResponseMessage response = await clientBase.HttpClient.SendAsync(requestMessage))
+                // Uses the wrapped ClientBase's HttpClient when one is set, so that ClientBase's
+                // server and authentication apply, otherwise this instance's.
+                using (HttpResponseMessage response = await (clientBase ?? this).HttpClient.SendAsync(requestMessage))
                 {
                     // Any non-success status throws HttpRequestException before the body is read.
                     response.EnsureSuccessStatusCode();
@@ -282,7 +282,7 @@ namespace IxtaVia.Client
                 sourceString = string.Format(functionAddress, Array.ConvertAll(prms, p => (object)Uri.EscapeDataString(Convert.ToString(p, CultureInfo.InvariantCulture))));
             else sourceString = functionAddress;
 
-            return clientBase.ConnectedServer.URI + sourceString;
+            return (clientBase ?? this).ConnectedServer.URI + sourceString;
         }
 
         public object CreateBody(Dictionary<string, object> properties)
