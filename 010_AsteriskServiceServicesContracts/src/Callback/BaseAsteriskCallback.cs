@@ -45,7 +45,11 @@ namespace AsteriskService.Services.Contracts.Callback
             {
                 try
                 {
-                    AsteriskEvent e = eventCollection.Take();
+                    AsteriskEvent e;
+                    if (!eventCollection.TryTake(out e, System.Threading.Timeout.Infinite))
+                    {
+                        break;
+                    }
                     stringEvent = e.ToString();
                     if (this.AllEvents != null)
                     {
@@ -75,6 +79,7 @@ namespace AsteriskService.Services.Contracts.Callback
         public void Dispose()
         {
             this.stopHandler = true;
+            eventCollection.CompleteAdding();
         }
     }
 }
