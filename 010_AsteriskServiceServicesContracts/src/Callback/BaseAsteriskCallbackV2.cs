@@ -44,7 +44,11 @@ namespace AsteriskService.Services.Contracts.Callback
             {
                 try
                 {
-                    AsteriskEventV2 e = eventCollection.Take();
+                    AsteriskEventV2 e;
+                    if (!eventCollection.TryTake(out e, System.Threading.Timeout.Infinite))
+                    {
+                        break;
+                    }
                     if (this.AllEvents != null)
                     {
                         this.AllEvents.DynamicInvoke(e);
@@ -68,6 +72,7 @@ namespace AsteriskService.Services.Contracts.Callback
         public void Dispose()
         {
             this.stopHandler = true;
+            eventCollection.CompleteAdding();
         }
     }
 }
