@@ -134,7 +134,7 @@ namespace Communicator.Commands
                 try
                 {
                     System.Net.NetworkInformation.Ping pingSender = new System.Net.NetworkInformation.Ping();
-                    var status = pingSender.Send(IPaddress).Status;
+                    var status = pingSender.Send(IPaddress.Contains(":") ? IPaddress.Substring(0, IPaddress.IndexOf(":")) : IPaddress).Status;
 
                     if (status != IPStatus.Success)
                     {
