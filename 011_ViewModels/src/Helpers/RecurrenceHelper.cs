@@ -35,7 +35,7 @@ namespace Helpers
             if (recurrence.Friday) sb.Append(tran.Translate("Friday")).Append(", ");
             if (recurrence.Saturday) sb.Append(tran.Translate("Saturday")).Append(", ");
             if (recurrence.Sunday) sb.Append(tran.Translate("Sunday")).Append(", ");
-            sb.Remove(sb.Length - 2, 2);
+            if (sb[sb.Length - 2] == ',') sb.Remove(sb.Length - 2, 2);
             sb.Append(" - ").Append(tran.Translate("from").ToLower()).Append(" ").Append(recurrence.LocalActiveFromDate.ToString(@"dd\/MM-yyyy"));
             if (recurrence.LocalActiveToDate != null)
             {
