@@ -181,11 +181,11 @@ namespace ViewModels
 
         public bool SendMailLocal(string email, string subject, string body)
         {
-            if (body != null)
+            if (!string.IsNullOrWhiteSpace(body))
             {
-                body = body.Replace("\r\n", "%0D%0A");
+                body = Uri.EscapeDataString(body);
             }
-            var mailLink = "mailto:" + email + (string.IsNullOrWhiteSpace(subject) ? "" : "?subject=" + subject) + (string.IsNullOrWhiteSpace(body) ? "" : "&body=" + body);
+            var mailLink = "mailto:" + email + (string.IsNullOrWhiteSpace(subject) ? "" : "?subject=" + Uri.EscapeDataString(subject)) + (string.IsNullOrWhiteSpace(body) ? "" : (string.IsNullOrWhiteSpace(subject) ? "?" : "&") + "body=" + body);
             return StartMailService(mailLink);
         }
 
@@ -230,6 +230,8 @@ namespace ViewModels
             try
             {
                 CommunicatorHandler?.Dispose();
+                _lightHandler?.Dispose();
+                _lightHandler = null;
             }
             catch (Exception e)
             {
