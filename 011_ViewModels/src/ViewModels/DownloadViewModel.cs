@@ -97,8 +97,18 @@ namespace ViewModels
             Client.DownloadDataCompleted += Client_DownloadDataCompleted;
             Client.DownloadProgressChanged += Client_DownloadProgressChanged;
 
-            byte[] data = await Client.DownloadDataTaskAsync(Url);
-            return data;
+            WebClient client = Client;
+            try
+            {
+                byte[] data = await client.DownloadDataTaskAsync(Url);
+                return data;
+            }
+            finally
+            {
+                client.DownloadDataCompleted -= Client_DownloadDataCompleted;
+                client.DownloadProgressChanged -= Client_DownloadProgressChanged;
+                client.Dispose();
+            }
         }
 
         /// <summary>
