@@ -523,7 +523,7 @@ namespace ViewModels.Handlers {
                         try {
                             var server = GlobalProperty.CurrentContext.CommunicatorHandler.AsteriskConnectedMachineName;
                             var line = $"server: {server}: " + obj.ToString() + " --- " +
-                                $"Date: {DateTime.UtcNow.ToString()} --- ";
+                                $"Date: {DateTime.UtcNow.ToString()} --- " + Environment.NewLine;
                             File.AppendAllText(path, line);
                         }
                         catch {
