@@ -218,10 +218,14 @@ namespace ViewModels
         }
         public void ChangeContactsState(object value)
         {
-            if (value != null)
+            if (value is EmployeeState)
+            {
+                ChangeContactsState((EmployeeState)value);
+            }
+            else if (value is Models.State.ParameterChangeState)
             {
                 var contact = value is Models.State.ParameterChangeState ? (value as Models.State.ParameterChangeState).Employee : GlobalProperty.SelectedContact;
-                GlobalProperty.CurrentContext.CommunicatorHandler.SetEmployeeState(contact.ID, ((value as Models.State.ParameterChangeState)?.NewState ?? value as EmployeeState).ID);
+                GlobalProperty.CurrentContext.CommunicatorHandler.SetEmployeeState(contact.ID, (value as Models.State.ParameterChangeState).NewState.ID);
             }
         }
         public RelayCommand<EmployeeState> ChangeSelectedStateCommand
