@@ -74,8 +74,17 @@ namespace ViewModels
                         string groupName = MessageHandler.ShowInputBox("Rename", "Group name", "");
                         if (groupName != null)
                         {
+                            var oldName = group.Name;
                             group.Name = groupName;
-                            group.DTO = GlobalProperty.CurrentContext.CommunicatorHandler.SaveDTO(group.DTO) as Communicator.Services.DTO.ContactGroup;
+                            try
+                            {
+                                group.DTO = GlobalProperty.CurrentContext.CommunicatorHandler.SaveDTO(group.DTO) as Communicator.Services.DTO.ContactGroup;
+                            }
+                            catch
+                            {
+                                group.Name = oldName;
+                                throw;
+                            }
                         }
                     }
                 }
@@ -160,7 +169,7 @@ namespace ViewModels
                         {
                             if (!group.Members.Cast<ContactElement>().Any(c => c.DTO.ID == contact.ID))
                             {
-                                cElement = GlobalProperty.CurrentContext.CommunicatorHandler.CreateContactElement(group, name);
+                                cElement = GlobalProperty.CurrentContext.CommunicatorHandler.CreateContactElement(group, contact.ContactName);
                                 cElement.DTO = contact;
                             }
                         }
