@@ -474,7 +474,7 @@ namespace ViewModels
             else if (target is IGroupNode) MoveContact(contact, target as IGroupNode);
         }
 
-        private void MoveContact(IContactNode contact, IGroupNode groupNode)
+        private async void MoveContact(IContactNode contact, IGroupNode groupNode)
         {
             try
             {
@@ -485,13 +485,7 @@ namespace ViewModels
                     if (parent == groupNode) return;
 
                     ContactGroupNode parentGroup = parent as ContactGroupNode;
-                    if (parentGroup != null)
-                    {
-                        GlobalProperty.CurrentContext.CommunicatorHandler.RemoveCustomContact(contact);
-                        DataContext.ContactElements.Remove(contact);
-                        parentGroup.RaiseMembers();
-                    }
-                    Task.Run(() =>
+                    await Task.Run(() =>
                     {
                         var con = contact is EmployeeElement ? new ContactElement(new Contact { CompanyID = this.DataContext.CurrentCompany.Id, ContactGroupID = group.ID, ContactName = contact.Name }, this.DataContext) : contact as ContactElement;
                         con = GlobalProperty.CurrentContext.CommunicatorHandler.CreateContactElement(group, con.Name);
@@ -508,8 +502,14 @@ namespace ViewModels
                         }
 
                         con.SetDTO(GlobalProperty.CurrentContext.CommunicatorHandler.SaveDTO(con.DTO) as Contact);
-                        this.GlobalProperty.UpdateElements();
                     });
+                    if (parentGroup != null)
+                    {
+                        GlobalProperty.CurrentContext.CommunicatorHandler.RemoveCustomContact(contact);
+                        DataContext.ContactElements.Remove(contact);
+                        parentGroup.RaiseMembers();
+                    }
+                    this.GlobalProperty.UpdateElements();
                 }
             }
             catch (Exception ex)
