@@ -53,6 +53,28 @@ namespace Communicator.Tests.ViewModels
         }
 
         [Fact]
+        public void CallByNumberKeepsTheSearchWhenTheUserKeepsIt()
+        {
+            var settings = program.Global.CurrentContext.CurrentSettings.EmployeeSetting;
+            settings.KeepSearchOnCall = true;
+            try
+            {
+                program.Global.SearchTxt = "ben";
+                program.Main.MakeCallAndClearSearch(Customer);
+                Assert.Equal("ben", program.Global.SearchTxt);
+                Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Any(t => t.OtherNumber == Customer)));
+            }
+            finally
+            {
+                settings.KeepSearchOnCall = null;
+                program.Global.SearchTxt = "";
+                foreach (var talk in MyPhone.TalkItems.ToList())
+                    Phones.HangUpCall(talk.Channel);
+            }
+            Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 0));
+        }
+
+        [Fact]
         public void AttendedTransferCancelsBackAndCompletesToTheConsultedPhone()
         {
             var settings = program.Global.CurrentContext.CurrentSettings.EmployeeSetting;

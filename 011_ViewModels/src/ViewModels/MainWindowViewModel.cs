@@ -731,7 +731,7 @@ namespace ViewModels
         {
             if (MakeCall(number))
             {
-                GlobalProperty.SearchTxt = string.Empty;
+                if (!Settings.EmployeeSetting.KeepSearchOnCall.GetValueOrDefault()) GlobalProperty.SearchTxt = string.Empty;
                 Thread.Sleep(TimeSpan.FromSeconds(5));
             }
         }
@@ -749,7 +749,17 @@ namespace ViewModels
         {
             try
             {
-                var thread = new Thread(() => Clipboard.SetDataObject(number ?? "", true));
+                var thread = new Thread(() =>
+                {
+                    try
+                    {
+                        Clipboard.SetDataObject(number ?? "", true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.LogError(ex);
+                    }
+                });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.IsBackground = false;
                 thread.Start();
