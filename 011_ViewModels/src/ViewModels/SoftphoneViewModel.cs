@@ -292,7 +292,7 @@ namespace ViewModels
         {
             try
             {
-                if (NumberField.Any())
+                if (!string.IsNullOrEmpty(NumberField))
                 {
                     MakeCall(NumberField);
                 }
@@ -353,7 +353,7 @@ namespace ViewModels
                 if (!PhoneLines.Any())
                 {
                     if (PlayPauseMusic) StartMusic();
-                    Headset.OnEndCall();
+                    Headset?.OnEndCall();
                 }
             }
             catch (Exception e) { Logger.LogError(e, "Softphone_OnClearedConnection(int ConnectionId, int LineId)"); }
@@ -400,6 +400,7 @@ namespace ViewModels
             if (addr.Contains("sip:"))
             {
                 Match match = Regex.Match(addr, @"(sip:).*?\@");
+                if (!match.Success) return null;
                 string wValue = match.Value;
                 wValue = wValue.Substring(4, (wValue.Length - 5));
                 wValue = wValue.Split('_').First();
@@ -553,15 +554,25 @@ namespace ViewModels
             {
                 using (MemoryStream memoryStream = new MemoryStream(data))
                 {
-                    ZipArchive archive = new ZipArchive(memoryStream);
-                    foreach (ZipArchiveEntry file in archive.Entries)
+                    using (ZipArchive archive = new ZipArchive(memoryStream))
                     {
-                        Stream unzippedEntryStream = file.Open();
-                        WriteToFile(path + '\\' + file.Name, unzippedEntryStream);
+                        foreach (ZipArchiveEntry file in archive.Entries)
+                        {
+                            if (string.IsNullOrEmpty(file.Name)) continue;
+                            using (Stream unzippedEntryStream = file.Open())
+                            {
+                                WriteToFile(path + '\\' + file.Name, unzippedEntryStream);
+                            }
+                        }
                     }
                 }
             }
-            catch (Exception e) { Logger.LogError(e, "ExtractSoftPhone(byte[] data, string path)"); }
+            catch (Exception e)
+            {
+                Logger.LogError(e, "ExtractSoftPhone(byte[] data, string path)");
+                Directory.Delete(path, true);
+                throw;
+            }
         }
         private void WriteToFile(string path, Stream stream)
         {
