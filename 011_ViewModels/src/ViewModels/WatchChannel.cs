@@ -151,16 +151,16 @@ namespace ViewModels
 
 
         /// <summary>
-        /// The new destination is announced before the old one is removed. Both events are invoked
-        /// directly, so handlers must be attached before the first destination is found.
+        /// The new destination is announced before the old one is removed. Each event is raised
+        /// only when it has handlers; a destination found before that is not announced.
         /// </summary>
         private void HandleDestination(object destionation)
         {
             if (_lastDest != destionation)
             {
-                WatchChannelUpadetdEvent(destionation);
+                WatchChannelUpadetdEvent?.Invoke(destionation);
                 if (_lastDest != null)
-                    WatchChannelRemovedEvent(_lastDest);
+                    WatchChannelRemovedEvent?.Invoke(_lastDest);
                 _lastDest = destionation;
             }
         }
