@@ -68,7 +68,7 @@ namespace ViewModels
     public class CommunicatorHandler : ICommunicatorHandler, IHandler, IDisposable
     {
         [DllImport("KERNEL32.DLL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-        internal static extern bool SetProcessWorkingSetSize(IntPtr pProcess, int dwMinimumWorkingSetSize, int dwMaximumWorkingSetSize);
+        internal static extern bool SetProcessWorkingSetSize(IntPtr pProcess, IntPtr dwMinimumWorkingSetSize, IntPtr dwMaximumWorkingSetSize);
 
         [DllImport("KERNEL32.DLL", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         internal static extern IntPtr GetCurrentProcess();
@@ -339,7 +339,7 @@ namespace ViewModels
             GlobalProperty.IsLoadingComplated = true;
 
             IntPtr pHandle = GetCurrentProcess();
-            SetProcessWorkingSetSize(pHandle, -1, -1);
+            SetProcessWorkingSetSize(pHandle, new IntPtr(-1), new IntPtr(-1));
         }
 
         private Task LoadGlobalProperties()
