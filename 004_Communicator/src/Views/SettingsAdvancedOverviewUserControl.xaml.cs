@@ -73,13 +73,15 @@ namespace Communicator.Views
             {
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-                    // 设置文件夹浏览器属性
-                    folderBrowserDialog.ShowNewFolderButton = true;
-                    folderBrowserDialog.Description = StaticTranslations.Instance.Translate("Select which folder to save the overview at");
-                    // 如果用户选择了文件夹，执行导出
-                    if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                        this.ViewModel.ExportOverview(folderBrowserDialog.SelectedPath);
+                    using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog())
+                    {
+                        // 设置文件夹浏览器属性
+                        folderBrowserDialog.ShowNewFolderButton = true;
+                        folderBrowserDialog.Description = StaticTranslations.Instance.Translate("Select which folder to save the overview at");
+                        // 如果用户选择了文件夹，执行导出
+                        if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                            this.ViewModel.ExportOverview(folderBrowserDialog.SelectedPath);
+                    }
                 }));
             }
         }
