@@ -554,8 +554,8 @@ namespace Communicator
             UIElement ui = null;
             if (!string.IsNullOrWhiteSpace(element))
             {
-                var countc = element.Count();
-                if (countc > 4 && element[0] == '<' && element[1] == '%' && element[countc - 2] == '%' && element.Last() == '>')
+                var length = element.Count();
+                if (length > 4 && element[0] == '<' && element[1] == '%' && element[length - 2] == '%' && element.Last() == '>')
                 {
 
 
@@ -594,7 +594,7 @@ namespace Communicator
 
                     (ui as TextBlock).SetBinding(TextBlock.TextProperty, new Binding(propName) { Converter = converter}); 
                 }
-                else if (countc == 3 && element[0] == '-' && element[1] == '-' && element[2] == '-')
+                else if (length == 3 && element[0] == '-' && element[1] == '-' && element[2] == '-')
                 {
                     ui = new Separator { Background = Brushes.Black, SnapsToDevicePixels = true };
                 }

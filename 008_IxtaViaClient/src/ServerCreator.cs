@@ -26,7 +26,7 @@ namespace IxtaVia.Client
             (string uriPrefix, string uriAddress) uriInfo;
             // For a member with no entry, TryGetValue leaves both parts null, giving a prefix of
             // just "://" and no host.
-            Boolean sret = ServerInfos.TryGetValue(Enum.GetName(typeof(Servers), server), out uriInfo);
+            ServerInfos.TryGetValue(Enum.GetName(typeof(Servers), server), out uriInfo);
 
             if (server == Servers.Custom)
             {
@@ -42,7 +42,7 @@ namespace IxtaVia.Client
         public static Server CreateServer(Servers server, string serviceAddress, string baseAddress = null)
         {
             (string uriPrefix, string uriAddress) uriInfo;
-            Boolean sret = ServerInfos.TryGetValue(Enum.GetName(typeof(Servers), server), out uriInfo);
+            ServerInfos.TryGetValue(Enum.GetName(typeof(Servers), server), out uriInfo);
 
             if (server == Servers.Custom)
             {

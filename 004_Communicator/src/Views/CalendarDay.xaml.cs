@@ -145,18 +145,18 @@ namespace Communicator.Views
 
             if(_allDayItems != null && _allDayItems.Any())
             {
-                var eheigh = _viewModel.ExtraSpace / _allDayItems.Count;
+                var itemHeight = _viewModel.ExtraSpace / _allDayItems.Count;
                 for (int i = 0; i < _allDayItems.Count; i++)
                 {
                     var calendar = _allDayItems[i];
 
                     var color = (SolidColorBrush) new BrushConverter().ConvertFrom(calendar.GetColour(employee?.ID ?? -1));
-                    var yeMargin = i * eheigh + 20;
+                    var yeMargin = i * itemHeight + 20;
 
                     var rectangle = new Rectangle
                     {
                         Width = width,
-                        Height = eheigh,
+                        Height = itemHeight,
                         Fill = color,
                         Stroke = Brushes.White,
                         DataContext = calendar,
@@ -172,7 +172,7 @@ namespace Communicator.Views
                         Text = calendar.Title,
                         Foreground = Brushes.White,
                         Width = width,
-                        Height = eheigh,
+                        Height = itemHeight,
                         TextWrapping = TextWrapping.Wrap,
                         IsHitTestVisible = false
                     };

@@ -603,10 +603,10 @@ namespace Communicator
             {
                 try
                 {
-                    var clickoncup = ClickOnceUpdater.Instance;
-                    clickoncup.UpdateAvailableAction = () => ShowUpdateMessage();
-                    clickoncup.RestartProgramAction = () => RestartProgram();
-                    clickoncup.StartUpdateAsync();
+                    var updater = ClickOnceUpdater.Instance;
+                    updater.UpdateAvailableAction = () => ShowUpdateMessage();
+                    updater.RestartProgramAction = () => RestartProgram();
+                    updater.StartUpdateAsync();
                 }
                 catch
                 {

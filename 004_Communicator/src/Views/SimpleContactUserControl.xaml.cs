@@ -107,8 +107,8 @@ namespace Communicator.Views
                     {
                         if (pi.Name == "Name")
                         {
-                            var piv = pi.GetValue(root);
-                            if (piv.ToString() == name)
+                            var value = pi.GetValue(root);
+                            if (value.ToString() == name)
                             {
                                 return root;
                             }

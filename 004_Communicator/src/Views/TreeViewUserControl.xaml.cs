@@ -174,12 +174,12 @@ namespace Communicator.Views
 
         private void Treeview1_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var sourcecobject = VisualUpwardSearch(e.OriginalSource as DependencyObject);
-            if (sourcecobject != null)
+            var source = VisualUpwardSearch(e.OriginalSource as DependencyObject);
+            if (source != null)
             {
-                if (sourcecobject.DataContext is EmployeeElement)
+                if (source.DataContext is EmployeeElement)
                 {
-                    viewModel.SelectedEmployeeElement = ((sourcecobject.DataContext) as EmployeeElement);
+                    viewModel.SelectedEmployeeElement = ((source.DataContext) as EmployeeElement);
                 }
                 else
                 {

@@ -410,8 +410,8 @@ namespace ViewModels
             try
             {
                 var company = GlobalProperty.CurrentCompany;
-                var pline = talkItem.Parent.TalkItems.ToList().IndexOf(talkItem);
-                Messenger.Default.Send(new SoftphoneMessage { lastPhoneline = pline,  });
+                var lineIndex = talkItem.Parent.TalkItems.ToList().IndexOf(talkItem);
+                Messenger.Default.Send(new SoftphoneMessage { lastPhoneline = lineIndex,  });
                 if (talkItem.Parent.TalkItems.Count() == 2 && (GlobalProperty.HandleAllTransfersOnBackend || GlobalProperty.AlternativePhoneControl) )
                 {
                     if (talkItem.Parent.IsMobile)

@@ -474,20 +474,20 @@ namespace ViewModels
                     
                 }
 
-                var test = new PeanutResult();
+                var result = new PeanutResult();
                 if (isQueue)
                 {
                     //Try to create the group
-                    test = GlobalProperty.CurrentContext.ManageQueueAgentsFluent.AddQueueRequest("SampleProvider",
+                    result = GlobalProperty.CurrentContext.ManageQueueAgentsFluent.AddQueueRequest("SampleProvider",
                         "00000000-0000-0000-0000-000000000000", node);
                     
                 }
                 else
                 {
-                    test = GlobalProperty.CurrentContext.ManageQueueAgentsFluent.DefaultActions(node, UnitActions.Create);
+                    result = GlobalProperty.CurrentContext.ManageQueueAgentsFluent.DefaultActions(node, UnitActions.Create);
 
                 }
-                if(test.Success == true )
+                if(result.Success == true )
                 {
                     MessageHandler.ShowSuccessMessage("SuccessfullyCreated", "Your group was succesfully created");
                 }

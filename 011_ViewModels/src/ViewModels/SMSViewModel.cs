@@ -195,7 +195,7 @@ namespace ViewModels
                 if (SelectedContactHasMobile && !UseMobileName)
                     mobiles.Add(GlobalProperty.SelectedContact.MobileForSMS);
 
-                GlobalProperty.CurrentContext.DataContext.PhoneItems.ToList().Where(x => x is PhoneItem1 fixne && fixne.SMSGateWay).Cast<PhoneItem1>().Where(p => !mobiles.Contains(p)).ToList().ForEach(mobiles.Add);
+                GlobalProperty.CurrentContext.DataContext.PhoneItems.ToList().Where(x => x is PhoneItem1 phone && phone.SMSGateWay).Cast<PhoneItem1>().Where(p => !mobiles.Contains(p)).ToList().ForEach(mobiles.Add);
                 return mobiles.Distinct().ToList();
             }
         }

@@ -2438,25 +2438,25 @@ namespace ViewModels
                     subkey.Close();
                     if(filteredValues64.Count > 0)
                     {
-                        StreamWriter fil1e = new StreamWriter("AutoRunNoDouble.reg");
-                        fil1e.WriteLine("Windows Registry Editor Version 5.00");
-                        fil1e.WriteLine();
+                        StreamWriter regFile = new StreamWriter("AutoRunNoDouble.reg");
+                        regFile.WriteLine("Windows Registry Editor Version 5.00");
+                        regFile.WriteLine();
                         foreach (var item64 in filteredValues64.Keys)
                         {
-                            fil1e.WriteLine("[HKEY_LOCAL_MACHINE\\" + path + "]");
-                            fil1e.WriteLine("\"" + item64 + "\"=-");
-                            fil1e.WriteLine();
+                            regFile.WriteLine("[HKEY_LOCAL_MACHINE\\" + path + "]");
+                            regFile.WriteLine("\"" + item64 + "\"=-");
+                            regFile.WriteLine();
                         }
-                        fil1e.Close();
-                        string file1 = Path.GetFullPath("AutoRunNoDouble.reg");
-                        file1 = file1.Replace("\\\\", "\\");
+                        regFile.Close();
+                        string regFilePath = Path.GetFullPath("AutoRunNoDouble.reg");
+                        regFilePath = regFilePath.Replace("\\\\", "\\");
 
                         
                         ProcessStartInfo psinfo = new ProcessStartInfo();
                         psinfo.FileName = @"C:\Windows\regedit.exe";
                         psinfo.UseShellExecute = true;
                         psinfo.Verb = "runas";
-                        psinfo.Arguments = @" /s " + "\"" + file1 + "\"";
+                        psinfo.Arguments = @" /s " + "\"" + regFilePath + "\"";
                         psinfo.RedirectStandardError = false;
                         psinfo.RedirectStandardOutput = false;
                         System.Diagnostics.Process.Start(psinfo);
@@ -2480,19 +2480,19 @@ namespace ViewModels
                     subkey.Close();
                     if (filteredValues32.Count > 0)
                     {
-                        StreamWriter fil1e = new StreamWriter("AutoRunNoDouble.reg");
-                        fil1e.WriteLine("Windows Registry Editor Version 5.00");
-                        fil1e.WriteLine();
+                        StreamWriter regFile = new StreamWriter("AutoRunNoDouble.reg");
+                        regFile.WriteLine("Windows Registry Editor Version 5.00");
+                        regFile.WriteLine();
                         foreach (var item32 in filteredValues32.Keys)
                         {
-                            fil1e.WriteLine("[HKEY_LOCAL_MACHINE\\" + path + "]");
-                            fil1e.WriteLine("\"" + item32 + "\"=-");
-                            fil1e.WriteLine();
+                            regFile.WriteLine("[HKEY_LOCAL_MACHINE\\" + path + "]");
+                            regFile.WriteLine("\"" + item32 + "\"=-");
+                            regFile.WriteLine();
                         }
-                        fil1e.Close();
-                        string file1 = Path.GetFullPath("AutoRunNoDouble.reg");
-                        file1 = file1.Replace("\\\\", "\\");
-                        System.Diagnostics.Process.Start("regedit.exe", " /s " + "\"" + file1 + "\"");
+                        regFile.Close();
+                        string regFilePath = Path.GetFullPath("AutoRunNoDouble.reg");
+                        regFilePath = regFilePath.Replace("\\\\", "\\");
+                        System.Diagnostics.Process.Start("regedit.exe", " /s " + "\"" + regFilePath + "\"");
                     }
                 }
             }

@@ -183,17 +183,17 @@ namespace Communicator.Commands
                 {
                     try
                     {
-                        var ecx = ex.InnerException as TaskCanceledException;
-                        if (ecx != null)
+                        var canceled = ex.InnerException as TaskCanceledException;
+                        if (canceled != null)
                         {
-                            if (ecx.Task != null && ecx.Task.Status == TaskStatus.Canceled)
+                            if (canceled.Task != null && canceled.Task.Status == TaskStatus.Canceled)
                                 return false;
                         }
                        
                     }
-                    catch(Exception efe)
+                    catch(Exception inner)
                     {
-                        Logger.LogError(efe, "CallSnomCommand - inner");
+                        Logger.LogError(inner, "CallSnomCommand - inner");
                     }
                 }
                
