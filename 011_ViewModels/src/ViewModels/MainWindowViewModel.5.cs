@@ -324,7 +324,7 @@ namespace ViewModels
             bool result = false;
             if (!string.IsNullOrWhiteSpace(hotkey.Key))
             {
-                var mod = (ModifierKeys)((hotkey.Ctrl == true ? 2 : 0) | (hotkey.Alt == true ? 1 : 0) | (hotkey.Shift == true ? 4 : 0));
+                var mod = (hotkey.Ctrl == true ? ModifierKeys.Control : ModifierKeys.None) | (hotkey.Alt == true ? ModifierKeys.Alt : ModifierKeys.None) | (hotkey.Shift == true ? ModifierKeys.Shift : ModifierKeys.None);
                 var convKey = (Keys)(new KeysConverter()).ConvertFromString(hotkey.Key);
                 result = convKey == key && mod == modifiers;
             }
@@ -351,7 +351,7 @@ namespace ViewModels
                 {
                     var converter = new KeysConverter();
                     var key = converter.ConvertFromString(hotkey.Key);
-                    Keyboard.Hook((Keys)key, (ModifierKeys)((hotkey.Ctrl.GetValueOrDefault() ? 2 : 0) | (hotkey.Alt.GetValueOrDefault() ? 1 : 0) | (hotkey.Shift.GetValueOrDefault() ? 4 : 0)));
+                    Keyboard.Hook((Keys)key, (hotkey.Ctrl.GetValueOrDefault() ? ModifierKeys.Control : ModifierKeys.None) | (hotkey.Alt.GetValueOrDefault() ? ModifierKeys.Alt : ModifierKeys.None) | (hotkey.Shift.GetValueOrDefault() ? ModifierKeys.Shift : ModifierKeys.None));
                 }
             }
             catch (Exception ex)
