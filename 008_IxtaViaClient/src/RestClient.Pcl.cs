@@ -279,7 +279,7 @@ namespace IxtaVia.Client
             // arguments passes an empty array, which leaves an address without placeholders
             // unchanged.
             if (prms != null)
-                sourceString = string.Format(functionAddress, Array.ConvertAll(prms, p => (object)Uri.EscapeDataString(Convert.ToString(p, CultureInfo.InvariantCulture))));
+                sourceString = string.Format(functionAddress, Array.ConvertAll(prms, p => Uri.EscapeDataString(Convert.ToString(p, CultureInfo.InvariantCulture))));
             else sourceString = functionAddress;
 
             return (clientBase ?? this).ConnectedServer.URI + sourceString;

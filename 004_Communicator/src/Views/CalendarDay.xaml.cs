@@ -191,7 +191,7 @@ namespace Communicator.Views
 
             if (_calendars != null && _calendars.Any())
             {
-                count = (int)((width - 10) * 1 / counter);
+                count = (int)((width - 10) / counter);
                 increment = (int)(count / 2.0 ) +2;
                 count = count + (counter > 1 ? increment : 0);
 

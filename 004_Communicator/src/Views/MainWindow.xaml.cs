@@ -928,10 +928,10 @@ namespace Communicator
         {
             try
             {
-                int screenwidth = (int)SystemInformation.VirtualScreen.Width;
-                int screenheight = (int)SystemInformation.VirtualScreen.Height;
-                int screeenLeft = (int)SystemInformation.VirtualScreen.X;
-                int screeenTop = (int)SystemInformation.VirtualScreen.Y;
+                int screenwidth = SystemInformation.VirtualScreen.Width;
+                int screenheight = SystemInformation.VirtualScreen.Height;
+                int screeenLeft = SystemInformation.VirtualScreen.X;
+                int screeenTop = SystemInformation.VirtualScreen.Y;
                 int left = setting.Left ?? 0;
                 int width = setting.Width ?? 0;
                 int height = setting.Height ?? 0;

@@ -768,7 +768,7 @@ namespace Communicator.Windows
                 if (current is Grid)
                 {
                     Grid grid = (Grid)current;
-                    if ((object)grid.Parent == mainGrid)
+                    if (grid.Parent == mainGrid)
                     {
                         return grid;
                     }

@@ -527,7 +527,7 @@ namespace ViewModels
             }
             #endregion
 
-            var serializedResult = (string)null;
+            string serializedResult = null;
             if (response?.Result != null)
             {
                 try
