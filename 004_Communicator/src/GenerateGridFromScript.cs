@@ -746,9 +746,7 @@ namespace Communicator
                 }
             }
 
-            var test = result.ToList();
-
-            return test;
+            return result.ToList();
         }
 
 

@@ -181,9 +181,7 @@ namespace IxtaVia.Client
                 {
                     response.EnsureSuccessStatusCode();
 
-                    var strResponse = await response.Content.ReadAsStringAsync();
-
-                    return strResponse;
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
         }

@@ -22,8 +22,7 @@ namespace Communicator.Converters
                 {
                     // Where is lazy, so the mobile check runs each time the result is enumerated,
                     // not here.
-                    var filter = (value as IEnumerable<Models.ITreeNode>).Where(t => TreeContainsMobile(t));
-                    return filter;
+                    return (value as IEnumerable<Models.ITreeNode>).Where(t => TreeContainsMobile(t));
                 }
                 else
                     return value;

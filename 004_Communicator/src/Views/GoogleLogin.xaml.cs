@@ -34,8 +34,7 @@ public partial class GoogleLogin : Window
     {
         Regex emailRegex = new Regex(@"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*", RegexOptions.IgnoreCase);
         var matches = emailRegex.Matches(response);
-        string? FoundEmail = matches.Count > 0 ? matches[0].ToString() : null;
-        return FoundEmail;
+        return matches.Count > 0 ? matches[0].ToString() : null;
     }
     private string originalUserAgent = "";
 

@@ -37,7 +37,6 @@ internal class ChangeStateConverter : IMultiValueConverter
 
     public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
     {
-        object[] result = new object[1] { value };
-        return result;
+        return new object[1] { value };
     }
 }

@@ -27,7 +27,6 @@ public class StateParametersConverter : IMultiValueConverter
     public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
     {
         // Returns the converter parameter and the value as the two source values, in that order.
-        object[] result = new object[2] { parameter, value };
-        return result;
+        return new object[2] { parameter, value };
     }
 }

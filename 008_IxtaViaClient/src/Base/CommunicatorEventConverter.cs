@@ -28,9 +28,7 @@ namespace IxtaVia.Client.Base
 
             var type = GetType(jsonObject["Type"].ToString());
 
-            var model = JsonConvert.DeserializeObject(jsonObject.ToString(), type, _settings);
-
-            return model;
+            return JsonConvert.DeserializeObject(jsonObject.ToString(), type, _settings);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

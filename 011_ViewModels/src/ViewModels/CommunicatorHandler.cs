@@ -1046,8 +1046,7 @@ namespace ViewModels
                 }
 
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
-                T response = (T)ser.ReadObject(stream);
-                return response;
+                return (T)ser.ReadObject(stream);
             }
             catch (Exception e)
             {

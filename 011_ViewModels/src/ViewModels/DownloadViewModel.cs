@@ -100,8 +100,7 @@ namespace ViewModels
             WebClient client = Client;
             try
             {
-                byte[] data = await client.DownloadDataTaskAsync(Url);
-                return data;
+                return await client.DownloadDataTaskAsync(Url);
             }
             finally
             {

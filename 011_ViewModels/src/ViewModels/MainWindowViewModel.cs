@@ -502,9 +502,7 @@ namespace ViewModels
         {
             get
             {
-                var coll = GlobalProperty.CurrentContext.DataContext.RunPrograms.ToList();
-
-                return coll;
+                return GlobalProperty.CurrentContext.DataContext.RunPrograms.ToList();
             }
         }
         public IEnumerable<QueueElement> AllQueues

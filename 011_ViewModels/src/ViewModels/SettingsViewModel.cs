@@ -1352,8 +1352,7 @@ namespace ViewModels
         {
             get
             {
-                List<CallValueEnum> list = ((CallValueEnum[])Enum.GetValues(typeof(CallValueEnum))).ToList();
-                return list;
+                return ((CallValueEnum[])Enum.GetValues(typeof(CallValueEnum))).ToList();
             }
         }
         public IEnumerable<DentaVisionVersionEnum> DentaVisionVersionCollection

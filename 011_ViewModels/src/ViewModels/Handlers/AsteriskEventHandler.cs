@@ -395,9 +395,7 @@ namespace ViewModels.Handlers {
         }
 
         private QueueElement GetQueue(string queue) {
-            var queueElement = DataContext.QueueElements.FirstOrDefault(x => x.Name == queue);
-
-            return queueElement;
+            return DataContext.QueueElements.FirstOrDefault(x => x.Name == queue);
         }
 
         private SwitchItem GetSwicthItem(string extension) {
