@@ -1,5 +1,5 @@
 /*
- * Jobs J45-J48: the IxtaVia.Client REST and websocket clients against the HTTP stand-in.
+ * The IxtaVia.Client REST and websocket clients against the HTTP stand-in.
  */
 using System;
 using System.Collections.Generic;
@@ -65,7 +65,7 @@ namespace Communicator.Tests.Client
         }
 
         [Fact]
-        public async Task J45_CommunicatorRestClient_LogsIn_ReadsCompanyData_SavesRemoves_Settings()
+        public async Task CommunicatorRestClient_LogsIn_ReadsCompanyData_SavesRemoves_Settings()
         {
             var client = Communicator();
             Assert.Equal(101, (await client.Login()).Data.ID);
@@ -78,12 +78,12 @@ namespace Communicator.Tests.Client
             Assert.True((await client.RemoveSwitchBox(box)).Data);
             Assert.Null((await client.GetSwitchBox(1, 290)).Data);
 
-            Assert.True((await client.SaveSettings(new SettingGroup { ID = Guid.NewGuid(), Name = "J45 root" })).Data);
-            Assert.Equal("J45 root", (await client.LoadEmployeeSettings()).Data.Name);
+            Assert.True((await client.SaveSettings(new SettingGroup { ID = Guid.NewGuid(), Name = "Client root" })).Data);
+            Assert.Equal("Client root", (await client.LoadEmployeeSettings()).Data.Name);
         }
 
         [Fact]
-        public async Task J45_AddressArguments_ArriveEscapedAndInvariant_UnderDanishCulture()
+        public async Task AddressArguments_ArriveEscapedAndInvariant_UnderDanishCulture()
         {
             var culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
@@ -106,7 +106,7 @@ namespace Communicator.Tests.Client
         }
 
         [Fact]
-        public async Task J46_AsteriskRestClient_ControlsCallsAndExtensionFeatures()
+        public async Task AsteriskRestClient_ControlsCallsAndExtensionFeatures()
         {
             var client = Asterisk();
             Assert.True((await client.MakeCall(1, "201", "202")).Data);
@@ -117,7 +117,7 @@ namespace Communicator.Tests.Client
         }
 
         [Fact]
-        public async Task J47_AsteriskWebsocketClient_ReceivesTheEventsItSubscribedTo()
+        public async Task AsteriskWebsocketClient_ReceivesTheEventsItSubscribedTo()
         {
             var rest = Asterisk();
             using (var socket = Create<IAsteriskWebsocketClient>())
@@ -133,7 +133,7 @@ namespace Communicator.Tests.Client
         }
 
         [Fact]
-        public async Task J47_CommunicatorWebsocketClient_RaisesItsNotifyEvents()
+        public async Task CommunicatorWebsocketClient_RaisesItsNotifyEvents()
         {
             var rest = Communicator();
             using (var socket = Create<ICommunicatorWebsocketClient>())
@@ -150,7 +150,7 @@ namespace Communicator.Tests.Client
         }
 
         [Fact]
-        public async Task J48_LightClient_MakesLoggedInClients()
+        public async Task LightClient_MakesLoggedInClients()
         {
             ILightClient factory = new LightClient();
             var client = factory.CreateClient<ICommunicatorRestClient>(Servers.Custom, "ben", "ben-pw", baseAddress: BaseAddress);

@@ -1,5 +1,5 @@
 /*
- * Rules the IxtaVia.Client jobs rest on: server address choice, credentials, unknown event types,
+ * Rules the IxtaVia.Client clients rest on: server address choice, credentials, unknown event types,
  * factory limits. No stand-in needed.
  */
 using System;

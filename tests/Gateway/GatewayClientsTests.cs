@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Communicator.Tests.Gateway
 {
-    // J49: the gateway clients of part 005 against the HTTP stand-in (seed: standin-data.json).
+    // The gateway clients (Communicator.Infrastructure) against the HTTP stand-in (seed: standin-data.json).
     public class GatewayClientsTests : IClassFixture<HttpStandInProcess>
     {
         private readonly IConfiguration configuration;

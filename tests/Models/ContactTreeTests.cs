@@ -17,7 +17,7 @@ namespace Communicator.Tests.Models
             return group;
         }
 
-        // J7 drag to move: the view model drops the contact from the loaded data and raises the old group;
+        // Drag to move: the view model drops the contact from the loaded data and raises the old group;
         // the contact then shows only in the group it was added to, and leaves the data when no group holds it.
         [Fact]
         public void AContactMovesBetweenGroupsAndLeavesTheDataWithItsLastGroup()
@@ -42,7 +42,7 @@ namespace Communicator.Tests.Models
             Assert.Empty(data.ContactElements);
         }
 
-        // J4: a call event rings the contact's phone; the end event takes the call out again.
+        // A call event rings the contact's phone; the end event takes the call out again.
         [Fact]
         public void ACallRingsTheContactUntilItEnds()
         {
@@ -61,7 +61,7 @@ namespace Communicator.Tests.Models
             Assert.Empty(data.TalkItemDictionary);
         }
 
-        // J26: the calendar handler starts once the contacts and the exchange's live states are loaded,
+        // The calendar handler starts once the contacts and the exchange's live states are loaded,
         // whichever comes last.
         [Fact]
         public void TheLoadingEventTellsWhenContactsAndHistoryEventsAreLoaded()

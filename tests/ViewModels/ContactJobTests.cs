@@ -16,7 +16,7 @@ using ContactGroup = Communicator.Services.DTO.ContactGroup;
 
 namespace Communicator.Tests.ViewModels
 {
-    /// <summary>Contacts tree search (J6), custom groups and contacts (J7) and the CSV and Google imports (J8) against the stand-ins.</summary>
+    /// <summary>Contacts tree search, custom groups and contacts and the CSV and Google imports against the stand-ins.</summary>
     [Trait("Fixture", "Program")]
     public class ContactJobTests : IClassFixture<ProgramFixture>
     {

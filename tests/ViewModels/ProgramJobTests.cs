@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Communicator.Tests.ViewModels
 {
-    /// <summary>The jobs through the view models and handlers, as the program joins them, against both stand-ins.</summary>
+    /// <summary>The program's work through the view models and handlers, as the program joins them, against both stand-ins.</summary>
     [Trait("Fixture", "Program")]
     public class ProgramJobTests : IClassFixture<ProgramFixture>
     {
