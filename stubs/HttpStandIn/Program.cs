@@ -9,7 +9,7 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using static J;
+using static Json;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.ClearProviders();
@@ -165,7 +165,7 @@ app.MapGet("/google/v1/people/me/connections", (HttpRequest req) =>
 
 // (d) REST routes of IxtaVia.Client: api/CommunicatorDataService/v1/..., api/AsteriskService/v2/...
 var routes = new Dictionary<string, (string Need, Func<Req, JsonNode> Run)>(StringComparer.OrdinalIgnoreCase);
-void R(string key, string need, Func<Req, JsonNode> run) => routes[key] = (need, run);
+void Route(string key, string need, Func<Req, JsonNode> run) => routes[key] = (need, run);
 (string, string)[] Map(Req r, string map) => map.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(':')).Select(p => (p[1], r[p[0]])).ToArray();
 JsonArray List(string col, Req r, string map = "")
 {
@@ -192,96 +192,96 @@ JsonObject Upsert(string col, JsonNode item, params string[] keys)
 }
 JsonNode Settings(Req r, JsonNode root) => (db["Settings"] ??= new JsonObject())[Str(r.User["Username"])] = root?.DeepClone();
 
-R("POST Employees", "Company", r => List("Employees", r, "Company:CompanyID"));
-R("PUT ScheduleAction", "Company,Employee,Extension", r => Remove("StateSchedules", Rows("StateSchedules", Map(r, "Company:CompanyID,Employee:EmployeeID"))).Count > 0);
-R("POST CurrentStateSchedule", "Company,Extension,Employee", r => One("StateSchedules", r, "Company:CompanyID,Employee:EmployeeID"));
-R("POST EmployeeStateSchedule", "employeeStateSchedule", r => Upsert("StateSchedules", r.B["employeeStateSchedule"], "ID") != null);
-R("POST EmployeeStateSchedule2", "employeeStateSchedule", r => Upsert("StateSchedules", r.B["employeeStateSchedule"], "ID")["ID"].DeepClone());
-R("POST Queues", "Company", r => List("Queues", r, "Company:CompanyID"));
-R("POST MobileNumbers", "Company", r => List("MobileNumbers", r, "Company:CompanyID"));
-R("POST SipExtensions", "Company", r => List("SipExtensions", r, "Company:CompanyID"));
-R("POST QueueMembersStateCount", "Company", r => Rows("Queues", Map(r, "Company:CompanyID")).Sum(q => (q["Members"] as JsonArray)?.Count ?? 0));
-R("POST GetCalendarEvents", "email,startTime,endTime", r => List("CalendarEvents", r, "email:Email"));
-R("POST GetTTVehicles", "companyId", r => List("TTVehicles", r, "companyId:CompanyID"));
-R("POST GetNextEmployeeStateSchedule", "companyID,employeeID", r => Rows("StateSchedules", Map(r, "companyID:CompanyID,employeeID:EmployeeID"))
+Route("POST Employees", "Company", r => List("Employees", r, "Company:CompanyID"));
+Route("PUT ScheduleAction", "Company,Employee,Extension", r => Remove("StateSchedules", Rows("StateSchedules", Map(r, "Company:CompanyID,Employee:EmployeeID"))).Count > 0);
+Route("POST CurrentStateSchedule", "Company,Extension,Employee", r => One("StateSchedules", r, "Company:CompanyID,Employee:EmployeeID"));
+Route("POST EmployeeStateSchedule", "employeeStateSchedule", r => Upsert("StateSchedules", r.Body["employeeStateSchedule"], "ID") != null);
+Route("POST EmployeeStateSchedule2", "employeeStateSchedule", r => Upsert("StateSchedules", r.Body["employeeStateSchedule"], "ID")["ID"].DeepClone());
+Route("POST Queues", "Company", r => List("Queues", r, "Company:CompanyID"));
+Route("POST MobileNumbers", "Company", r => List("MobileNumbers", r, "Company:CompanyID"));
+Route("POST SipExtensions", "Company", r => List("SipExtensions", r, "Company:CompanyID"));
+Route("POST QueueMembersStateCount", "Company", r => Rows("Queues", Map(r, "Company:CompanyID")).Sum(q => (q["Members"] as JsonArray)?.Count ?? 0));
+Route("POST GetCalendarEvents", "email,startTime,endTime", r => List("CalendarEvents", r, "email:Email"));
+Route("POST GetTTVehicles", "companyId", r => List("TTVehicles", r, "companyId:CompanyID"));
+Route("POST GetNextEmployeeStateSchedule", "companyID,employeeID", r => Rows("StateSchedules", Map(r, "companyID:CompanyID,employeeID:EmployeeID"))
     .Where(s => Date(Str(s["PlannedStartTime"])) > DateTime.Now).OrderBy(s => Date(Str(s["PlannedStartTime"]))).FirstOrDefault()?.DeepClone());
-R("POST GetStateHistories", "companyID,from,to,employeeIDs", r => Clone(Rows("StateHistory", Map(r, "companyID:CompanyID"))
-    .Where(h => (r.B["employeeIDs"] as JsonArray)?.Any(id => Eq(id, Str(h["EmployeeID"]))) == true)));
-R("POST GetXMLSettings", "skip,take", r => List("XMLSettings", r));
-R("POST PermissionToUpdate", "service", r => Col("UpdatePermissions").Any(s => Eq(s, r["service"])));
-R("POST PermissionToCleanSettings", "companyID", r => Eq(r.User["CompanyID"], r["companyID"]));
-R("POST GetPriorities", "serviceType,companyID", r => new JsonObject(Paths(r["serviceType"]).Select(p => KeyValuePair.Create(Str(p), (JsonNode)0))));
-R("POST GetFunctions", "", r => Clone(Col("Functions").Select(f => f["Name"])));
-R("POST GetCurrentFunctions", "", r => Clone(Col("Functions").Where(f => (r.User["Functions"] as JsonArray)?.Any(n => Eq(n, Str(f["Name"]))) == true)));
-R("POST GetCurrentStateEntry", "employeeID", r => One("StateEntries", r, "employeeID:EmployeeID"));
-R("POST GetCDRByDirection", "companyId,extension,take,skip,direction", r => List("CDR", r, "companyId:CompanyID,extension:Extension,direction:Direction"));
-R("POST GetCDRCalls", "companyId,extensions", r => Clone(Rows("CDRCalls", Map(r, "companyId:CompanyID"))
-    .Where(c => (r.B["extensions"] as JsonArray)?.Any(e => Eq(e, Str(c["Extension"]))) == true)));
-R("POST ServicePaths", "ServiceType", r => Paths(r["ServiceType"]));
-R("POST EmployeeSettings", "", r => db["Settings"]?[Str(r.User["Username"])]?.DeepClone());
-R("POST Login", "", r => Rows("Employees", ("ID", Str(r.User["EmployeeID"]))).FirstOrDefault()?.DeepClone());
-R("POST PhoneItems", "Company", r => List("PhoneItems", r, "Company:CompanyID"));
-R("POST CompanyLocations", "Company", r => List("CompanyLocations", r, "Company:CompanyID"));
-R("POST SpeedDials", "Company,Extension", r => List("SpeedDials", r, "Company:CompanyID,Extension:Extension"));
-R("POST Companies", "", r => List("Companies", r));
-R("POST CalendarEventsForCompany", "Company,StartTime,EndTime", r => List("CalendarEvents", r, "Company:CompanyID"));
-R("POST Translations", "Language", r => List("Translations", r, "Language:Language"));
-R("POST ContactGroups", "CompanyId", r => List("ContactGroups", r, "CompanyId:CompanyID"));
-R("POST RunPrograms", "Company", r => List("RunPrograms", r, "Company:CompanyID"));
-R("POST CDR", "Company,Extension,Take,Skip", r => List("CDR", r, "Company:CompanyID,Extension:Extension"));
-R("POST SMSBatches", "Company,Take,Skip", r => List("SMSBatches", r, "Company:CompanyID"));
-R("POST SharedMobiles", "Company", r => List("SharedMobiles", r, "Company:CompanyID"));
-R("POST SoftPhone", "Company,Extension", r => One("Softphones", r, "Company:CompanyID,Extension:Extension"));
-R("POST EmployeeStateTypes", "", r => List("EmployeeStateTypes", r));
-R("POST GetMessageTemplates", "companyID", r => List("MessageTemplates", r, "companyID:CompanyID"));
-R("POST MessageTemplatesByEmployee", "Company,Employee", r => List("MessageTemplates", r, "Company:CompanyID,Employee:EmployeeID"));
-R("POST PhoneActionTypes", "", r => List("PhoneActionTypes", r));
-R("POST StateSchedules", "Company,Employee", r => List("StateSchedules", r, "Company:CompanyID,Employee:EmployeeID"));
-R("POST StateScheduleTemplatesByEmployee", "Company,Employee", r => List("StateScheduleTemplates", r, "Company:CompanyID,Employee:EmployeeID"));
-R("POST StateHistory", "Company,Employee,From,To", r => List("StateHistory", r, "Company:CompanyID,Employee:EmployeeID"));
-R("POST GetDefaultExtension", "Employee", r => One("DefaultExtensions", r, "Employee:EmployeeID")?["Extension"]?.DeepClone());
-R("POST DefaultMobile", "Employee,Company", r => One("DefaultMobiles", r, "Employee:EmployeeID,Company:CompanyID")?["Number"]?.DeepClone());
-R("POST Holidays", "Language", r => List("Holidays", r, "Language:Language"));
-R("POST DefaultExtension", "Company,Employee,DefaultExtension", r =>
+Route("POST GetStateHistories", "companyID,from,to,employeeIDs", r => Clone(Rows("StateHistory", Map(r, "companyID:CompanyID"))
+    .Where(h => (r.Body["employeeIDs"] as JsonArray)?.Any(id => Eq(id, Str(h["EmployeeID"]))) == true)));
+Route("POST GetXMLSettings", "skip,take", r => List("XMLSettings", r));
+Route("POST PermissionToUpdate", "service", r => Col("UpdatePermissions").Any(s => Eq(s, r["service"])));
+Route("POST PermissionToCleanSettings", "companyID", r => Eq(r.User["CompanyID"], r["companyID"]));
+Route("POST GetPriorities", "serviceType,companyID", r => new JsonObject(Paths(r["serviceType"]).Select(p => KeyValuePair.Create(Str(p), (JsonNode)0))));
+Route("POST GetFunctions", "", r => Clone(Col("Functions").Select(f => f["Name"])));
+Route("POST GetCurrentFunctions", "", r => Clone(Col("Functions").Where(f => (r.User["Functions"] as JsonArray)?.Any(n => Eq(n, Str(f["Name"]))) == true)));
+Route("POST GetCurrentStateEntry", "employeeID", r => One("StateEntries", r, "employeeID:EmployeeID"));
+Route("POST GetCDRByDirection", "companyId,extension,take,skip,direction", r => List("CDR", r, "companyId:CompanyID,extension:Extension,direction:Direction"));
+Route("POST GetCDRCalls", "companyId,extensions", r => Clone(Rows("CDRCalls", Map(r, "companyId:CompanyID"))
+    .Where(c => (r.Body["extensions"] as JsonArray)?.Any(e => Eq(e, Str(c["Extension"]))) == true)));
+Route("POST ServicePaths", "ServiceType", r => Paths(r["ServiceType"]));
+Route("POST EmployeeSettings", "", r => db["Settings"]?[Str(r.User["Username"])]?.DeepClone());
+Route("POST Login", "", r => Rows("Employees", ("ID", Str(r.User["EmployeeID"]))).FirstOrDefault()?.DeepClone());
+Route("POST PhoneItems", "Company", r => List("PhoneItems", r, "Company:CompanyID"));
+Route("POST CompanyLocations", "Company", r => List("CompanyLocations", r, "Company:CompanyID"));
+Route("POST SpeedDials", "Company,Extension", r => List("SpeedDials", r, "Company:CompanyID,Extension:Extension"));
+Route("POST Companies", "", r => List("Companies", r));
+Route("POST CalendarEventsForCompany", "Company,StartTime,EndTime", r => List("CalendarEvents", r, "Company:CompanyID"));
+Route("POST Translations", "Language", r => List("Translations", r, "Language:Language"));
+Route("POST ContactGroups", "CompanyId", r => List("ContactGroups", r, "CompanyId:CompanyID"));
+Route("POST RunPrograms", "Company", r => List("RunPrograms", r, "Company:CompanyID"));
+Route("POST CDR", "Company,Extension,Take,Skip", r => List("CDR", r, "Company:CompanyID,Extension:Extension"));
+Route("POST SMSBatches", "Company,Take,Skip", r => List("SMSBatches", r, "Company:CompanyID"));
+Route("POST SharedMobiles", "Company", r => List("SharedMobiles", r, "Company:CompanyID"));
+Route("POST SoftPhone", "Company,Extension", r => One("Softphones", r, "Company:CompanyID,Extension:Extension"));
+Route("POST EmployeeStateTypes", "", r => List("EmployeeStateTypes", r));
+Route("POST GetMessageTemplates", "companyID", r => List("MessageTemplates", r, "companyID:CompanyID"));
+Route("POST MessageTemplatesByEmployee", "Company,Employee", r => List("MessageTemplates", r, "Company:CompanyID,Employee:EmployeeID"));
+Route("POST PhoneActionTypes", "", r => List("PhoneActionTypes", r));
+Route("POST StateSchedules", "Company,Employee", r => List("StateSchedules", r, "Company:CompanyID,Employee:EmployeeID"));
+Route("POST StateScheduleTemplatesByEmployee", "Company,Employee", r => List("StateScheduleTemplates", r, "Company:CompanyID,Employee:EmployeeID"));
+Route("POST StateHistory", "Company,Employee,From,To", r => List("StateHistory", r, "Company:CompanyID,Employee:EmployeeID"));
+Route("POST GetDefaultExtension", "Employee", r => One("DefaultExtensions", r, "Employee:EmployeeID")?["Extension"]?.DeepClone());
+Route("POST DefaultMobile", "Employee,Company", r => One("DefaultMobiles", r, "Employee:EmployeeID,Company:CompanyID")?["Number"]?.DeepClone());
+Route("POST Holidays", "Language", r => List("Holidays", r, "Language:Language"));
+Route("POST DefaultExtension", "Company,Employee,DefaultExtension", r =>
 {
     var d = Upsert("DefaultExtensions", new JsonObject { ["CompanyID"] = Int(r["Company"]), ["EmployeeID"] = Int(r["Employee"]), ["Extension"] = r["DefaultExtension"] }, "EmployeeID");
     r.Notify(Int(r["Company"]), "NotifyDefaultExtensionChanged", d);
     return true;
 });
-R("POST GetAllEmployeeStatesForCompany", "companyID", r => List("StateEntries", r, "companyID:CompanyID"));
-R("POST GetPhoneSchedule", "company,extension", r => List("PhoneSchedules", r, "company:CompanyID,extension:Extension"));
-R("POST DTO", "Dto", r => Clone((r.B["Dto"] as JsonArray ?? []).Select(d => Upsert("SavedDTOs", d, "ID")).ToList().Select(d =>
+Route("POST GetAllEmployeeStatesForCompany", "companyID", r => List("StateEntries", r, "companyID:CompanyID"));
+Route("POST GetPhoneSchedule", "company,extension", r => List("PhoneSchedules", r, "company:CompanyID,extension:Extension"));
+Route("POST DTO", "Dto", r => Clone((r.Body["Dto"] as JsonArray ?? []).Select(d => Upsert("SavedDTOs", d, "ID")).ToList().Select(d =>
 {
     r.Notify(Int(Str(d["CompanyID"])), "NotifyContactChanged", d.DeepClone());
     return d;
 })));
-R("DELETE DTO", "dto", r => Clone((r.B["dto"] as JsonArray ?? []).SelectMany(d => Remove("SavedDTOs", Same("SavedDTOs", d, "ID"))).ToList().Select(d =>
+Route("DELETE DTO", "dto", r => Clone((r.Body["dto"] as JsonArray ?? []).SelectMany(d => Remove("SavedDTOs", Same("SavedDTOs", d, "ID"))).ToList().Select(d =>
 {
     r.Notify(Int(Str(d["CompanyID"])), "NotifyContactDeleted", d["ID"].DeepClone());
     return d;
 })));
-R("POST AsyncSendEmail", "companyID,subject,message,from,to", r =>
+Route("POST AsyncSendEmail", "companyID,subject,message,from,to", r =>
 {
     Col("Emails").Add(new JsonObject { ["CompanyID"] = Int(r["companyID"]), ["Subject"] = r["subject"], ["Message"] = r["message"], ["From"] = r["from"], ["To"] = r["to"] });
     return true;
 });
-R("POST AsyncSendSMS", "from,message,to", r =>
+Route("POST AsyncSendSMS", "from,message,to", r =>
 {
-    if (r.B["to"] is not JsonArray { Count: > 0 } to) return false;
+    if (r.Body["to"] is not JsonArray { Count: > 0 } to) return false;
     Col("Sms").Add(new JsonObject { ["From"] = r["from"], ["To"] = to.DeepClone(), ["Message"] = r["message"], ["Username"] = Str(r.User["Username"]), ["Sent"] = DateTime.UtcNow });
     return true;
 });
-R("POST SubscribeToCompany", "companyId", r => Company(r, r["companyId"]) != null);
-R("POST UnsubscribeToCompany", "companyId", r => Company(r, r["companyId"]) != null);
-R("POST UpdateSettings", "rootToUpdate,groupIDs,settingsIDs", r => Settings(r, r.B["rootToUpdate"]) != null);
-R("POST UploadXMLSettings", "list", r =>
+Route("POST SubscribeToCompany", "companyId", r => Company(r, r["companyId"]) != null);
+Route("POST UnsubscribeToCompany", "companyId", r => Company(r, r["companyId"]) != null);
+Route("POST UpdateSettings", "rootToUpdate,groupIDs,settingsIDs", r => Settings(r, r.Body["rootToUpdate"]) != null);
+Route("POST UploadXMLSettings", "list", r =>
 {
-    foreach (var s in r.B["list"] as JsonArray ?? []) Col("XMLSettings").Add(s?.DeepClone());
+    foreach (var s in r.Body["list"] as JsonArray ?? []) Col("XMLSettings").Add(s?.DeepClone());
     return true;
 });
-R("POST SaveSettings", "root", r => Settings(r, r.B["root"]) != null);
-R("DELETE DeleteAllSettings", "", r => (db["Settings"] as JsonObject)?.Remove(Str(r.User["Username"])) == true);
-R("POST EmployeeState", "Company,Employee,State", r =>
+Route("POST SaveSettings", "root", r => Settings(r, r.Body["root"]) != null);
+Route("DELETE DeleteAllSettings", "", r => (db["Settings"] as JsonObject)?.Remove(Str(r.User["Username"])) == true);
+Route("POST EmployeeState", "Company,Employee,State", r =>
 {
     var state = Rows("EmployeeStateTypes", ("ID", r["State"])).FirstOrDefault() ?? throw new Fault(404, $"Unknown state {r["State"]}.");
     if (!Rows("Employees", ("ID", r["Employee"]), ("CompanyID", r["Company"])).Any()) throw new Fault(404, $"Unknown employee {r["Employee"]}.");
@@ -295,26 +295,26 @@ R("POST EmployeeState", "Company,Employee,State", r =>
     r.Notify(Int(r["Company"]), "NotifyEmployeeStateChange", e);
     return true;
 });
-R("PUT EmployeeState", "State,DelayDate", r =>
+Route("PUT EmployeeState", "State,DelayDate", r =>
 {
     if (Rows("StateEntries", ("ID", r["State"])).FirstOrDefault() is not { } e) return false;
     e["PlannedEndTime"] = Date(r["DelayDate"]);
     r.Notify(Int(Str(e["CompanyID"])), "NotifyEmployeeStateChange", e.DeepClone());
     return true;
 });
-R("POST CompanyCurrentStateSchedule", "Company,Employee", r => List("StateSchedules", r, "Company:CompanyID"));
-R("POST MessageLogs", "Company", r => List("MessageLogs", r, "Company:CompanyID"));
-R("POST CheckLoginCredentials", "", r => true);
-R("POST SwitchBoxes", "Company", r => List("SwitchBoxes", r, "Company:CompanyID"));
-R("POST SwitchBox", "", r => r["Company"] != null ? One("SwitchBoxes", r, "Company:CompanyID,Extension:Extension")
-    : r.B?.ContainsKey("switchBox") == true ? new JsonArray(Upsert("SwitchBoxes", r.B["switchBox"], "CompanyID", "Extension"))
+Route("POST CompanyCurrentStateSchedule", "Company,Employee", r => List("StateSchedules", r, "Company:CompanyID"));
+Route("POST MessageLogs", "Company", r => List("MessageLogs", r, "Company:CompanyID"));
+Route("POST CheckLoginCredentials", "", r => true);
+Route("POST SwitchBoxes", "Company", r => List("SwitchBoxes", r, "Company:CompanyID"));
+Route("POST SwitchBox", "", r => r["Company"] != null ? One("SwitchBoxes", r, "Company:CompanyID,Extension:Extension")
+    : r.Body?.ContainsKey("switchBox") == true ? new JsonArray(Upsert("SwitchBoxes", r.Body["switchBox"], "CompanyID", "Extension"))
     : throw new Fault(400, "Company and Extension, or a switchBox body, are needed."));
-R("DELETE SwitchBox", "switchBox", r => Remove("SwitchBoxes", Same("SwitchBoxes", r.B["switchBox"], "CompanyID", "Extension")).Count > 0);
+Route("DELETE SwitchBox", "switchBox", r => Remove("SwitchBoxes", Same("SwitchBoxes", r.Body["switchBox"], "CompanyID", "Extension")).Count > 0);
 
 // Asterisk call control: stored phone, queue and call state; each change is pushed as an event.
 JsonObject Company(Req r, string id) => Rows("Companies", ("ID", id ?? "")).FirstOrDefault() ?? throw new Fault(404, $"Unknown company {id}.");
 JsonObject Ext(Req r, string ext) => Rows("Extensions", ("CompanyID", r["company"]), ("Extension", ext ?? "")).FirstOrDefault() ?? throw new Fault(404, $"Unknown extension {ext}.");
-JsonObject Ev(Req r, string type, params (string, JsonNode)[] fields)
+JsonObject NewEvent(Req r, string type, params (string, JsonNode)[] fields)
 {
     var e = new JsonObject { ["Type"] = type, ["CompanyID"] = Int(r["company"]) };
     foreach (var (k, v) in fields) e[k] = v;
@@ -324,7 +324,7 @@ JsonNode Flag(Req r, string field, JsonNode value, string type, bool withValue =
 {
     var x = Ext(r, r.Arg);
     x[field] = value?.DeepClone();
-    r.Publish(withValue ? Ev(r, type, ("Extension", r.Arg), ("Value", value?.DeepClone())) : Ev(r, type, ("Extension", r.Arg)));
+    r.Publish(withValue ? NewEvent(r, type, ("Extension", r.Arg), ("Value", value?.DeepClone())) : NewEvent(r, type, ("Extension", r.Arg)));
     return true;
 }
 JsonObject Queue(Req r) => Rows("Queues", ("CompanyID", r["company"])).FirstOrDefault(q => Eq(q["Name"], r.Arg) || Eq(q["Extension"], r.Arg)) ?? throw new Fault(404, $"Unknown queue {r.Arg}.");
@@ -334,7 +334,7 @@ JsonNode AddMember(Req r, int? position)
     var iface = "SIP/" + Str(Ext(r, r["extension"])["Extension"]);
     if (members.Any(m => Eq(m?["Iface"], iface))) return false;
     members.Insert(Math.Clamp(position ?? members.Count, 0, members.Count), new JsonObject { ["Iface"] = iface, ["Extension"] = r["extension"], ["Priority"] = Int(r["priority"]) });
-    r.Publish(Ev(r, "QueueMemberAddedEvent", ("Queue", r.Arg), ("Iface", iface), ("Member", r["extension"]), ("Penalty", Int(r["priority"]))));
+    r.Publish(NewEvent(r, "QueueMemberAddedEvent", ("Queue", r.Arg), ("Iface", iface), ("Member", r["extension"]), ("Penalty", Int(r["priority"]))));
     return true;
 }
 JsonObject Leg(Req r, string channel) => Rows("Calls", ("CompanyID", r["company"]), ("Channel", channel ?? "")).FirstOrDefault() ?? throw new Fault(404, $"Unknown channel {channel}.");
@@ -345,7 +345,7 @@ JsonObject NewLeg(Req r, string number, string name)
     Col("Calls").Add(leg);
     return leg;
 }
-JsonObject CallEv(Req r, JsonObject leg, JsonObject peer, int direction, int callType) => Ev(r, "CallEvent",
+JsonObject CallEv(Req r, JsonObject leg, JsonObject peer, int direction, int callType) => NewEvent(r, "CallEvent",
     ("Extension", Str(leg["Extension"])), ("Channel", Str(leg["Channel"])), ("OtherChannel", Str(peer["Channel"])), ("OtherNumber", Str(peer["Extension"])),
     ("OtherName", Str(peer["Name"])), ("Direction", direction), ("CallType", callType), ("StartTime", DateTime.Now));
 JsonObject Connect(Req r, JsonObject a, JsonObject b, int callType)
@@ -357,7 +357,7 @@ JsonObject Drop(Req r, JsonObject leg)
 {
     if (leg == null) return null;
     Col("Calls").Remove(leg);
-    return Ev(r, "EndEvent", ("Channel", Str(leg["Channel"])), ("Extension", Str(leg["Extension"])));
+    return NewEvent(r, "EndEvent", ("Channel", Str(leg["Channel"])), ("Extension", Str(leg["Extension"])));
 }
 JsonNode Call(Req r)
 {
@@ -407,57 +407,57 @@ JsonNode EndTransfer(Req r, bool complete)
 }
 JsonNode Log(string col, Req r, string keys)
 {
-    Col(col).Add(new JsonObject(keys.Split(',').Select(k => KeyValuePair.Create(k, r.B[k]?.DeepClone()))));
+    Col(col).Add(new JsonObject(keys.Split(',').Select(k => KeyValuePair.Create(k, r.Body[k]?.DeepClone()))));
     return true;
 }
 
-const string A = "AST ";
-R(A + "PUT Extensions/*/DND", "company", r => Flag(r, "DND", true, "DNDOnEvent"));
-R(A + "DELETE Extensions/*/DND", "company", r => Flag(r, "DND", false, "DNDOffEvent"));
-R(A + "PUT Extensions/*/Pause", "company", r => Flag(r, "Pause", true, "PauseOnEvent"));
-R(A + "DELETE Extensions/*/Pause", "company", r => Flag(r, "Pause", false, "PauseOffEvent"));
-R(A + "PUT Extensions/*/Noc", "company", r => Flag(r, "NOC", true, "NOCOnEvent"));
-R(A + "DELETE Extensions/*/Noc", "company", r => Flag(r, "NOC", false, "NOCOffEvent"));
-R(A + "PUT Extensions/*/CallForward", "company,callForwardExtension", r => Flag(r, "CallForward", r["callForwardExtension"], "CfwdOnEvent", true));
-R(A + "DELETE Extensions/*/CallForward", "company", r => Flag(r, "CallForward", null, "CfwdOffEvent"));
-R(A + "PUT Extensions/*/Dual", "company,dualExtension", r => Flag(r, "Dual", r["dualExtension"], "DualOnEvent", true));
-R(A + "DELETE Extensions/*/Dual", "company", r => Flag(r, "Dual", null, "DualOffEvent"));
-R(A + "POST Extensions/*/Reload", "company", r => $"Extension {Str(Ext(r, r.Arg)["Extension"])} reloaded");
-R(A + "POST Extensions/*/OutGoingCallerId", "outGoingCallerId,company", r =>
+const string AsteriskRoute = "AST ";
+Route(AsteriskRoute + "PUT Extensions/*/DND", "company", r => Flag(r, "DND", true, "DNDOnEvent"));
+Route(AsteriskRoute + "DELETE Extensions/*/DND", "company", r => Flag(r, "DND", false, "DNDOffEvent"));
+Route(AsteriskRoute + "PUT Extensions/*/Pause", "company", r => Flag(r, "Pause", true, "PauseOnEvent"));
+Route(AsteriskRoute + "DELETE Extensions/*/Pause", "company", r => Flag(r, "Pause", false, "PauseOffEvent"));
+Route(AsteriskRoute + "PUT Extensions/*/Noc", "company", r => Flag(r, "NOC", true, "NOCOnEvent"));
+Route(AsteriskRoute + "DELETE Extensions/*/Noc", "company", r => Flag(r, "NOC", false, "NOCOffEvent"));
+Route(AsteriskRoute + "PUT Extensions/*/CallForward", "company,callForwardExtension", r => Flag(r, "CallForward", r["callForwardExtension"], "CfwdOnEvent", true));
+Route(AsteriskRoute + "DELETE Extensions/*/CallForward", "company", r => Flag(r, "CallForward", null, "CfwdOffEvent"));
+Route(AsteriskRoute + "PUT Extensions/*/Dual", "company,dualExtension", r => Flag(r, "Dual", r["dualExtension"], "DualOnEvent", true));
+Route(AsteriskRoute + "DELETE Extensions/*/Dual", "company", r => Flag(r, "Dual", null, "DualOffEvent"));
+Route(AsteriskRoute + "POST Extensions/*/Reload", "company", r => $"Extension {Str(Ext(r, r.Arg)["Extension"])} reloaded");
+Route(AsteriskRoute + "POST Extensions/*/OutGoingCallerId", "outGoingCallerId,company", r =>
 {
     var m = Rows("MobileNumbers", ("CompanyID", r["company"]), ("Number", r.Arg)).FirstOrDefault() ?? throw new Fault(404, $"Unknown mobile number {r.Arg}.");
     m["OutGoingCallerId"] = r["outGoingCallerId"];
     return true;
 });
-R(A + "POST Queues/*/Members", "extension,priority,company", r => AddMember(r, null));
-R(A + "POST LinearQueues/*/Members", "company,extension,position,priority", r => AddMember(r, Int(r["position"])));
-R(A + "DELETE Queues/*/Members", "company,iface", r =>
+Route(AsteriskRoute + "POST Queues/*/Members", "extension,priority,company", r => AddMember(r, null));
+Route(AsteriskRoute + "POST LinearQueues/*/Members", "company,extension,position,priority", r => AddMember(r, Int(r["position"])));
+Route(AsteriskRoute + "DELETE Queues/*/Members", "company,iface", r =>
 {
     var gone = ((JsonArray)(Queue(r)["Members"] ??= new JsonArray())).OfType<JsonObject>().Where(m => Eq(m["Iface"], r["iface"])).ToList();
     gone.ForEach(m => m.Parent.AsArray().Remove(m));
-    if (gone.Count > 0) r.Publish(Ev(r, "QueueMemberRemovedEvent", ("Queue", r.Arg), ("Iface", r["iface"])));
+    if (gone.Count > 0) r.Publish(NewEvent(r, "QueueMemberRemovedEvent", ("Queue", r.Arg), ("Iface", r["iface"])));
     return gone.Count > 0;
 });
-R(A + "POST LogCallForwardPBX", "company,employeeID,extension,callForwardExtension,scheduleID,isRemoved", r => Log("CallForwardLog", r, "company,employeeID,extension,callForwardExtension,scheduleID,isRemoved"));
-R(A + "POST LogActionOverPhone", "company,action,from,to,fromDescription,toDescription", r => Log("PhoneActionLog", r, "company,action,from,to,fromDescription,toDescription"));
-R(A + "POST Switch/*", "company,Extension,Leg", r =>
+Route(AsteriskRoute + "POST LogCallForwardPBX", "company,employeeID,extension,callForwardExtension,scheduleID,isRemoved", r => Log("CallForwardLog", r, "company,employeeID,extension,callForwardExtension,scheduleID,isRemoved"));
+Route(AsteriskRoute + "POST LogActionOverPhone", "company,action,from,to,fromDescription,toDescription", r => Log("PhoneActionLog", r, "company,action,from,to,fromDescription,toDescription"));
+Route(AsteriskRoute + "POST Switch/*", "company,Extension,Leg", r =>
 {
     var x = Ext(r, r["Extension"]);
     x["Leg"] = Eq(x["Leg"], r["Leg"]) ? null : r["Leg"];
     return Str(x["Leg"]) ?? "";
 });
-R(A + "POST SwitchBox/*", "company,Extension", r =>
+Route(AsteriskRoute + "POST SwitchBox/*", "company,Extension", r =>
 {
     var x = Ext(r, r["Extension"]);
     if (r["State"] != null) x["SwitchBoxState"] = r["State"];
     return Str(x["SwitchBoxState"]) ?? "";
 });
-R(A + "POST Calls", "company,from,to,fromDescription,toDescription", Call);
-R(A + "POST CallsRouted", "company,from,to,fromDescription,toDescription,route", Call);
-R(A + "POST CallsKnockOn", "company,from,to,fromDescription,toDescription,knockOn", Call);
-R(A + "DELETE Calls", "company,channel", Hangup);
-R(A + "DELETE CallsRouted", "company,channel,route", Hangup);
-R(A + "POST Calls/Bridge", "company,channelA,channelB", r =>
+Route(AsteriskRoute + "POST Calls", "company,from,to,fromDescription,toDescription", Call);
+Route(AsteriskRoute + "POST CallsRouted", "company,from,to,fromDescription,toDescription,route", Call);
+Route(AsteriskRoute + "POST CallsKnockOn", "company,from,to,fromDescription,toDescription,knockOn", Call);
+Route(AsteriskRoute + "DELETE Calls", "company,channel", Hangup);
+Route(AsteriskRoute + "DELETE CallsRouted", "company,channel,route", Hangup);
+Route(AsteriskRoute + "POST Calls/Bridge", "company,channelA,channelB", r =>
 {
     JsonObject a = Leg(r, r["channelA"]), b = Leg(r, r["channelB"]);
     if (Eq(a["Peer"], r["channelB"])) return true;
@@ -466,18 +466,18 @@ R(A + "POST Calls/Bridge", "company,channelA,channelB", r =>
     r.Publish(new JsonArray(events.Where(e => e != null).ToArray()));
     return true;
 });
-R(A + "POST Calls/Transfer", "company,channel,extension,callerid", r => Redirect(r, r["channel"], r["extension"], r["callerid"]));
-R(A + "POST Calls/TransferRouted", "company,channel,extension,callerid,route", r => Redirect(r, r["channel"], r["extension"], r["callerid"]));
-R(A + "POST Calls/TakeRinging", "company,channel,extension", r => Redirect(r, r["channel"], r["extension"], null));
-R(A + "POST Calls/TakeRingingByAutoAnswer", "company,channel,extension,autoAnswer", r => Redirect(r, r["channel"], r["extension"], null));
-R(A + "POST Calls/AttendedTransferStart", "company,channel,to", StartTransfer);
-R(A + "POST Calls/AttendedTransferStartRouted", "company,channel,to,route", StartTransfer);
-R(A + "POST Calls/CancelAttendedTransfer", "company,extension", r => EndTransfer(r, false));
-R(A + "POST Calls/CancelAttendedTransferRouted", "company,extension,route", r => EndTransfer(r, false));
-R(A + "POST Calls/CompleteAttendedTransfer", "company,extension", r => EndTransfer(r, true));
-R(A + "POST Calls/CompleteAttendedTransferRouted", "company,extension,route", r => EndTransfer(r, true));
-R(A + "POST GetConnectionMethodToPhone", "company,extension,ip", r => Ext(r, r["extension"])["ConnectionMethod"]?.DeepClone() ?? 0);
-R(A + "POST ExtensionIp", "company,extension", r => Ext(r, r["extension"])["Ip"]?.DeepClone());
+Route(AsteriskRoute + "POST Calls/Transfer", "company,channel,extension,callerid", r => Redirect(r, r["channel"], r["extension"], r["callerid"]));
+Route(AsteriskRoute + "POST Calls/TransferRouted", "company,channel,extension,callerid,route", r => Redirect(r, r["channel"], r["extension"], r["callerid"]));
+Route(AsteriskRoute + "POST Calls/TakeRinging", "company,channel,extension", r => Redirect(r, r["channel"], r["extension"], null));
+Route(AsteriskRoute + "POST Calls/TakeRingingByAutoAnswer", "company,channel,extension,autoAnswer", r => Redirect(r, r["channel"], r["extension"], null));
+Route(AsteriskRoute + "POST Calls/AttendedTransferStart", "company,channel,to", StartTransfer);
+Route(AsteriskRoute + "POST Calls/AttendedTransferStartRouted", "company,channel,to,route", StartTransfer);
+Route(AsteriskRoute + "POST Calls/CancelAttendedTransfer", "company,extension", r => EndTransfer(r, false));
+Route(AsteriskRoute + "POST Calls/CancelAttendedTransferRouted", "company,extension,route", r => EndTransfer(r, false));
+Route(AsteriskRoute + "POST Calls/CompleteAttendedTransfer", "company,extension", r => EndTransfer(r, true));
+Route(AsteriskRoute + "POST Calls/CompleteAttendedTransferRouted", "company,extension,route", r => EndTransfer(r, true));
+Route(AsteriskRoute + "POST GetConnectionMethodToPhone", "company,extension,ip", r => Ext(r, r["extension"])["ConnectionMethod"]?.DeepClone() ?? 0);
+Route(AsteriskRoute + "POST ExtensionIp", "company,extension", r => Ext(r, r["extension"])["Ip"]?.DeepClone());
 
 async Task<IResult> Rest(HttpContext ctx, string prefix, string path)
 {
@@ -487,22 +487,22 @@ async Task<IResult> Rest(HttpContext ctx, string prefix, string path)
     var p = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     foreach (var q in ctx.Request.Query) p[q.Key] = q.Value;
     string arg = null;
-    if (prefix == A && seg.Length == 3) (arg, seg[1]) = (seg[1], "*");
-    if (prefix == A && seg.Length == 2 && seg[1].Contains('='))
+    if (prefix == AsteriskRoute && seg.Length == 3) (arg, seg[1]) = (seg[1], "*");
+    if (prefix == AsteriskRoute && seg.Length == 2 && seg[1].Contains('='))
     {
         foreach (var kv in seg[1].Split('&').Select(x => x.Split('=', 2)).Where(x => x.Length == 2)) p[kv[0]] = Uri.UnescapeDataString(kv[1]);
         seg[1] = "*";
     }
     if (!routes.TryGetValue($"{prefix}{ctx.Request.Method} {string.Join('/', seg)}", out var route)) return Results.NotFound();
     var r = new Req(user, p, await Body(ctx.Request) as JsonObject, arg);
-    var missing = route.Need.Split(',', StringSplitOptions.RemoveEmptyEntries).Where(k => !p.ContainsKey(k) && r.B?.ContainsKey(k) != true).ToList();
+    var missing = route.Need.Split(',', StringSplitOptions.RemoveEmptyEntries).Where(k => !p.ContainsKey(k) && r.Body?.ContainsKey(k) != true).ToList();
     if (missing.Count > 0) return Results.BadRequest($"Missing: {string.Join(", ", missing)}");
     JsonObject answer;
     try
     {
         lock (gate)
         {
-            if (prefix == A) Company(r, r["company"]);
+            if (prefix == AsteriskRoute) Company(r, r["company"]);
             answer = new JsonObject { ["Success"] = true, ["Data"] = route.Run(r), ["Fault"] = null };
         }
     }
@@ -516,7 +516,7 @@ async Task<IResult> Rest(HttpContext ctx, string prefix, string path)
     return Results.Text(answer.ToJsonString(), "application/json");
 }
 app.MapMethods("/api/CommunicatorDataService/v1/{**path}", ["GET", "POST", "PUT", "DELETE"], (HttpContext c, string path) => Rest(c, "", path));
-app.MapMethods("/api/AsteriskService/v2/{**path}", ["GET", "POST", "PUT", "DELETE"], (HttpContext c, string path) => Rest(c, A, path));
+app.MapMethods("/api/AsteriskService/v2/{**path}", ["GET", "POST", "PUT", "DELETE"], (HttpContext c, string path) => Rest(c, AsteriskRoute, path));
 
 // websockets of IxtaVia.Client
 void Push(ConcurrentDictionary<Sub, byte> sockets, int company, string function, JsonNode param, string[] types)
@@ -561,7 +561,7 @@ async Task<JsonNode> Body(HttpRequest req)
     try { return text.Trim().Length == 0 ? null : Parse(text); } catch (JsonException) { return null; }
 }
 
-static class J
+static class Json
 {
     static readonly JsonNodeOptions Options = new() { PropertyNameCaseInsensitive = true };
     public static JsonNode Parse(string text) => JsonNode.Parse(text, Options);
@@ -585,12 +585,12 @@ class Fault(int status, string message) : Exception(message)
 class Req(JsonObject user, Dictionary<string, string> p, JsonObject body, string arg)
 {
     public JsonObject User { get; } = user;
-    public JsonObject B { get; } = body;
+    public JsonObject Body { get; } = body;
     public string Arg { get; } = arg;
     public List<(bool Ast, int Company, string Function, JsonNode Param, string[] Types)> Out { get; } = new();
-    public string this[string key] => p.TryGetValue(key, out var v) ? v : B?[key] is JsonNode n ? J.Str(n) : null;
-    public void Publish(JsonNode e) => Out.Add((true, J.Int(this["company"]), "PublishEvents", e,
-        e is JsonArray a ? a.Select(x => J.Str(x?["Type"])).ToArray() : [J.Str(e["Type"])]));
+    public string this[string key] => p.TryGetValue(key, out var v) ? v : Body?[key] is JsonNode n ? Json.Str(n) : null;
+    public void Publish(JsonNode e) => Out.Add((true, Json.Int(this["company"]), "PublishEvents", e,
+        e is JsonArray a ? a.Select(x => Json.Str(x?["Type"])).ToArray() : [Json.Str(e["Type"])]));
     public void Notify(int company, string function, JsonNode param) => Out.Add((false, company, function, param, null));
 }
 
@@ -611,16 +611,16 @@ class Sub(WebSocket ws)
 
     public void Handle(string text)
     {
-        var m = J.Parse(text);
-        var ids = (m["Parameters"]?["Companies"] as JsonArray)?.Select(c => J.Int(J.Str(c))) ?? [];
+        var m = Json.Parse(text);
+        var ids = (m["Parameters"]?["Companies"] as JsonArray)?.Select(c => Json.Int(Json.Str(c))) ?? [];
         lock (companies)
-            switch (J.Str(m["Function"]))
+            switch (Json.Str(m["Function"]))
             {
                 case "Subscribe": all = true; break;
                 case "Unsubscribe": all = false; companies.Clear(); break;
                 case "SubscribeWithCompany":
                     companies.UnionWith(ids);
-                    events = m["Parameters"]?["Events"] is JsonArray e ? e.Select(J.Str).ToHashSet() : null;
+                    events = m["Parameters"]?["Events"] is JsonArray e ? e.Select(Json.Str).ToHashSet() : null;
                     break;
                 case "UnSubscribeWithCompany": companies.ExceptWith(ids); break;
             }
