@@ -7,8 +7,8 @@ dotnet build Communicator.sln -nologo -v q
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 status=0
-# The README's example of the client library (part 008) compiles as written.
-lib=008_IxtaViaClient/bin/Debug/net48
+# The README's example of the client library (IxtaVia.Client) compiles as written.
+lib=IxtaVia.Client/bin/Debug/net48
 sed -n '/^```csharp/,/^```$/p' README.md | sed '1d;$d' > tests/bin/readme-example.cs
 mcs -target:library -nowarn:28 -out:tests/bin/readme-example.dll -r:$lib/IxtaVia.Client.dll \
   -r:$lib/Communicator.Services.DTO.dll -r:System.Net.Http.dll tests/bin/readme-example.cs || status=$?

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Communicator.Tests.Logging
 {
-    // The application's log sink (part 020, configured by part 004) posts its events to the log service.
+    // The application's log sink (Serilog.Sinks.ZalmenixLog, configured by Communicator) posts its events to the log service.
     public class ZalmenixLogSinkTests
     {
         [Fact]
