@@ -82,7 +82,10 @@ namespace Communicator.Tests.ViewModels
             LoginViewModel login = program.LoginViewModel;
             login.UserName = "anna";
             login.Password = "anna-pw";
-            loginResult = login.Login().Result;
+            // A log-in that finds no connection to the server is tried again, as a user would (seen now and then under load).
+            loginResult = LoginResult.NoConnectionToServer;
+            for (int attempt = 0; attempt < 3 && loginResult == LoginResult.NoConnectionToServer; attempt++)
+                loginResult = login.Login().Result;
             Messenger.Default.Send(new MainIsLoginWindowOpenMessage(false));
             Wait(() => main.GlobalProperty.IsLoadingComplated && main.GlobalProperty.SelectedContact?.DefaultExtension?.IsRegistered == true, 15000);
             locator = program;
