@@ -87,7 +87,7 @@ namespace Communicator.Tests.ViewModels
             for (int attempt = 0; attempt < 3 && loginResult == LoginResult.NoConnectionToServer; attempt++)
                 loginResult = login.Login().Result;
             Messenger.Default.Send(new MainIsLoginWindowOpenMessage(false));
-            Wait(() => main.GlobalProperty.IsLoadingComplated && main.GlobalProperty.SelectedContact?.DefaultExtension?.IsRegistered == true, 15000);
+            Wait(() => main.GlobalProperty.IsLoadingComplated && main.GlobalProperty.SelectedContact?.DefaultExtension?.IsRegistered == true, 30000);
             locator = program;
         }
 
@@ -102,7 +102,8 @@ namespace Communicator.Tests.ViewModels
             }
         }
 
-        public static bool Wait(Func<bool> condition, int milliseconds = 5000)
+        /// <summary>Waits for what the program does on other threads; under Mono a WCF reply now and then comes seconds late.</summary>
+        public static bool Wait(Func<bool> condition, int milliseconds = 30000)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
