@@ -975,17 +975,9 @@ namespace Communicator.Windows
                     queueOverviewUserControl.DataContext = queue;
                     MoveControl(gridQueue, grid);
                 }
-                else if (grid is not null)
+                else if (gridQueue is null)
                 {
-                    int newColumn = int.Parse(grid.GetValue(Grid.ColumnProperty).ToString());
-                    int newRow = int.Parse(grid.GetValue(Grid.RowProperty).ToString());
-
-                    var addedQueue = _viewModel.AddOverviewQueue(queue.QueueElement, newColumn, newRow);
-
-                    var queueOverviewUserControl = GetQueueUserControl(addedQueue.UseUserLayout, addedQueue.ShowAdvancedQueueView);
-                    queueOverviewUserControl.DataContext = addedQueue;
-                    grid.Children.Clear();
-                    grid.Children.Add(queueOverviewUserControl);
+                    OnDropQueueElement(queue.QueueElement, e, fromGroup);
                 }
             }
         }
