@@ -537,7 +537,7 @@ namespace ViewModels
                     {
                         Directory.CreateDirectory(_path);
 
-                        DownloadViewModel downloadViewModel = new DownloadViewModel("http://downloads.example/dll/VoipSDK.zip", "Softphone");
+                        DownloadViewModel downloadViewModel = new DownloadViewModel("https://downloads.example/dll/VoipSDK.zip", "Softphone");
                         var bytes = downloadViewModel.StartDownload().Result;
                         ExtractSoftPhone(bytes, _path);
                     }
