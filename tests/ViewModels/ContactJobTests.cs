@@ -182,7 +182,6 @@ namespace Communicator.Tests.ViewModels
             {
                 Messenger.Default.Unregister(token);
             }
-            Assert.Contains("Sucess", page.Result);
             Assert.Contains("Success: anna.berg@google.test", page.Result);
             ContactGroup saved = Assert.Single(Stored<ContactGroup>(), g => g.GroupKey == "google_contacts");
             try

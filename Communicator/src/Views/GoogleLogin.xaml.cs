@@ -85,7 +85,7 @@ public partial class GoogleLogin : Window
                 htmlContent = htmlContent.Remove(0, 1);
                 htmlContent = htmlContent.Remove(htmlContent.Length - 1, 1);
 
-                if (htmlContent.Contains("Sucess"))
+                if (htmlContent.Contains("Success"))
                 {
                     isAuthenticationSuccess = htmlContent.Contains("Success");
                     Messenger.Default.Send(new GoogleAuthenticationResponseMessage() { AuthenticatedMailAdress = GetEmailFromString(htmlContent), 

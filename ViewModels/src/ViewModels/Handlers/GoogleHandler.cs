@@ -25,7 +25,7 @@ namespace ViewModels.Handlers
     /// Imports the user's Google contacts into the group "Google Contacts". The Google log-in runs in
     /// the GoogleLogin window (OAuth for desktop programs, PKCE): Google sends the code to a one-time
     /// listener on 127.0.0.1, which trades it for a token and answers with a "Success" page naming the
-    /// account, which closes the window (it looks for "Sucess"); a closed window ends the wait. The
+    /// account, which closes the window; a closed window ends the wait. The
     /// contacts are read through the People API. Addresses and the OAuth client are settings
     /// (IConfiguration: GoogleClientID, GoogleClientSecret, GoogleAuthURL, GoogleTokenURL, GooglePeopleURL).
     /// </summary>
@@ -109,7 +109,7 @@ namespace ViewModels.Handlers
                     string token = null, email = null;
                     if (query.TryGetValue("state", out var returned) && returned == state && query.TryGetValue("code", out var code))
                         (token, email) = await RedeemCodeAsync(code, verifier, redirect);
-                    var page = token != null ? $"<html><head><title>Sucess</title></head><body>Success: {WebUtility.HtmlEncode(email)}</body></html>" : "<html><body>Login failed</body></html>";
+                    var page = token != null ? $"<html><head><title>Success</title></head><body>Success: {WebUtility.HtmlEncode(email)}</body></html>" : "<html><body>Login failed</body></html>";
                     var body = Encoding.UTF8.GetBytes(page);
                     var head = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=utf-8\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n");
                     await stream.WriteAsync(head, 0, head.Length);
