@@ -133,6 +133,21 @@ namespace Communicator.Tests.Client
         }
 
         [Fact]
+        public async Task AsteriskWebsocketClient_SubscribedWhileStillConnectingReceivesEvents()
+        {
+            var rest = Asterisk();
+            using (var socket = Create<IAsteriskWebsocketClient>())
+            {
+                socket.SetCredentials("anna", "anna-pw");
+                socket.Connect();
+                var received = new TaskCompletionSource<AsteriskEvent>();
+                socket.Subscribe(new[] { 1 }, new[] { typeof(DNDOnEvent) }, e => received.TrySetResult(e));
+
+                Assert.IsType<DNDOnEvent>(await Receive(received, () => rest.SetDND(1, "202")));
+            }
+        }
+
+        [Fact]
         public async Task CommunicatorWebsocketClient_RaisesItsNotifyEvents()
         {
             var rest = Communicator();

@@ -86,8 +86,8 @@ namespace IxtaVia.Client.Base
 			try
 			{
 				await _socket.ConnectAsync(uri, _cancellationTokenSource.Token);
-				await Task.Run(Receive);
 				OnConnectedEvent?.Invoke();
+				await Task.Run(Receive);
 			}
 			catch (Exception)
 			{
@@ -159,7 +159,9 @@ namespace IxtaVia.Client.Base
 
 		private void HandleEvent(T e)
 		{
-			var subs = _subscriptions.Where(x => x.Value == typeof(T));
+			List<KeyValuePair<Delegate, Type>> subs;
+			lock (_subscriptions)
+				subs = _subscriptions.Where(x => x.Value == typeof(T)).ToList();
 			if (subs.Any())
 			{
 				foreach (var s in subs)
@@ -205,16 +207,18 @@ namespace IxtaVia.Client.Base
 
 		private void SendAsyncBuffer(byte[] data)
 		{
-			if (isSending)
+			lock (sendQueueLock)
 			{
-				lock (sendQueueLock)
+				if (isSending)
+				{
 					sendQueue.Enqueue(data);
-			}
-			else
-			{
-				isSending = true;
-				sendQueue.Enqueue(data);
-				Task.Run(SendTask);
+				}
+				else
+				{
+					isSending = true;
+					sendQueue.Enqueue(data);
+					Task.Run(SendTask);
+				}
 			}
 		}
 
@@ -225,39 +229,50 @@ namespace IxtaVia.Client.Base
 				byte[] buffer = null;
 				while (!IsCanceled)
 				{
-					if (sendQueue.Count <= 0)
-						break;
-
 					lock (sendQueueLock)
-						buffer = sendQueue.Dequeue();
+					{
+						if (sendQueue.Count <= 0)
+						{
+							isSending = false;
+							return;
+						}
+						buffer = sendQueue.Peek();
+					}
 
+					while (_socket?.State == WebSocketState.None || _socket?.State == WebSocketState.Connecting)
+						await Task.Delay(100);
 					await _socket.SendAsync(new ArraySegment<byte>(buffer), WebSocketMessageType.Text, true, _cancellationTokenSource.Token);
+					lock (sendQueueLock)
+						sendQueue.Dequeue();
 				}
 			}
 			catch (Exception)
 			{
+				lock (sendQueueLock)
+					isSending = false;
 				Connect();
 				throw;
 			}
-			finally
-			{
-				isSending = false;
-			}
 
+			isSending = false;
 			if (IsCanceled)
 				sendQueue.Clear();
 		}
 
 		private void SubscribeCallback(Action<T> function)
 		{
-			UnsubscribeCallback(function);
-			_subscriptions.Add(function, typeof(T));
+			lock (_subscriptions)
+			{
+				UnsubscribeCallback(function);
+				_subscriptions.Add(function, typeof(T));
+			}
 		}
 
 		private void UnsubscribeCallback(Action<T> function)
 		{
-			if (_subscriptions.ContainsKey(function))
-				_subscriptions.Remove(function);
+			lock (_subscriptions)
+				if (_subscriptions.ContainsKey(function))
+					_subscriptions.Remove(function);
 		}
 
 		public void BindNotifyEvent(string eventName, string socketFunction, object owner)
