@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Communicator.Services.DTO.RunProgramDTOs;
 using Models;
 using ViewModels.Globals;
 using Xunit;
@@ -101,6 +102,43 @@ namespace Communicator.Tests.ViewModels
                     Phones.HangUpCall(talk.Channel);
             }
             Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 0 && ben.TalkItems.Count == 0));
+        }
+
+        [Fact]
+        public void BridgeWithNoPhoneUnderAlternativeControlIsRefused()
+        {
+            var settings = program.Global.CurrentContext.CurrentSettings.EmployeeSetting;
+            var before = program.Global.CommandCenter;
+            program.Global.CommandCenter = new DeskPhone();
+            settings.AlternativePhoneControl = true;
+            try
+            {
+                Assert.False(Phones.BridgeChannels(null));
+            }
+            finally
+            {
+                settings.AlternativePhoneControl = null;
+                program.Global.CommandCenter = before;
+            }
+        }
+
+        [Fact]
+        public void RunProgramWithOnlyAHeldCallAsksForACall()
+        {
+            Assert.True(program.Main.MakeCall(Customer));
+            Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 1));
+            try
+            {
+                MyPhone.TalkItems.First().OnHold = true;
+                var ticket = new RunProgram(new RunProgramDTO { Name = "Open ticket" }, program.Global.CurrentContext.DataContext);
+                Assert.Null(Record.Exception(() => program.Main.RunProgramManuelAsync(ticket)));
+            }
+            finally
+            {
+                foreach (var talk in MyPhone.TalkItems.ToList())
+                    Phones.HangUpCall(talk.Channel);
+            }
+            Assert.True(ProgramFixture.Wait(() => MyPhone.TalkItems.Count == 0));
         }
 
         [Fact]

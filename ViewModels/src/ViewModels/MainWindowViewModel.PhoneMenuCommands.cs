@@ -406,7 +406,7 @@ namespace ViewModels
             if (runProgram != null && GlobalProperty.SelectedContact != null)
             {
                 EmployeeElement selectedContact = GlobalProperty.SelectedContact;
-                IEnumerable<IPhoneItem> phonesWithCall = selectedContact.Phones.Where(p => p.TalkItems.Any());
+                IEnumerable<IPhoneItem> phonesWithCall = selectedContact.Phones.Where(p => p.TalkItems.Any(t => !t.OnHold && !t.OnMusicHold));
                 if (phonesWithCall.Any())
                 {
                     ITalkItem talkItem = phonesWithCall.First().TalkItems.LastOrDefault(t => !t.OnHold && !t.OnMusicHold);

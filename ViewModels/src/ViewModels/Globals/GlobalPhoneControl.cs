@@ -489,7 +489,7 @@ namespace ViewModels.Globals
 
             if (this.GlobalProperty.AlternativePhoneControl)
             {
-                return CompleteTransfer(phoneItem.Extension);
+                return CompleteTransfer(phoneItem?.Extension);
             }
             else
             {
