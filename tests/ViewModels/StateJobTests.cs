@@ -70,6 +70,15 @@ namespace Communicator.Tests.ViewModels
             int oldId = Stored("Review").ID;
             Assert.True(ProgramFixture.Wait(() => vm.FutureStateSchedules?.Any(f => f.Schedule.DTO.ID == oldId) == true));
 
+            // An edit that is cancelled (closing the window resets it) leaves the listed schedule as it was.
+            var listed = vm.FutureStateSchedules.First(f => f.Schedule.DTO.ID == oldId).Schedule;
+            vm.OnEditStateScheduleViewLoaded(listed);
+            vm.StateSchedule.Description = "Review cancelled";
+            vm.StateSchedule.Recurrence.Sunday = true;
+            vm.ResetProperties();
+            Assert.Equal("Review", listed.Description);
+            Assert.False(listed.Recurrence.Sunday);
+
             vm.OnEditStateScheduleViewLoaded(vm.FutureStateSchedules.First(f => f.Schedule.DTO.ID == oldId).Schedule);
             vm.StateSchedule.Description = "Review moved";
             vm.AcceptEditedStateScheduleCommand.Execute(null);

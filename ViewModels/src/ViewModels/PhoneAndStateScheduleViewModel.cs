@@ -967,7 +967,14 @@ namespace ViewModels
                             if (_isDeleteStateScheduleInProcess) return;
                             _isDeleteStateScheduleInProcess = true;
                             _deleteStateScheduleCommand.RaiseCanExecuteChanged();
-                            await DeleteStateSchedule(schedule.DTO);
+                            try
+                            {
+                                await DeleteStateSchedule(schedule.DTO);
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.LogError(ex, "DeleteStateScheduleCommand");
+                            }
                             _isDeleteStateScheduleInProcess = false;
                             _deleteStateScheduleCommand.RaiseCanExecuteChanged();
                         },
@@ -1384,7 +1391,7 @@ namespace ViewModels
 
         private void CopyEmployeeStateSchedule(EmployeeStateSchedule source, ref EmployeeStateSchedule destination)
         {
-            destination = new EmployeeStateSchedule(source.DTO, source.DataContext);
+            destination = new EmployeeStateSchedule(new Communicator.Services.DTO.EmployeeStateSchedule(), source.DataContext);
             if (source.Action != null)
             {
                 if (destination.Action == null) destination.Action = new PhoneAction(source.Action.DTO, source.Action.DataContext);
@@ -1397,7 +1404,7 @@ namespace ViewModels
 
             if (source.Recurrence != null)
             {
-                if (destination.Recurrence == null) destination.Recurrence = new Recurrence(source.Recurrence.DTO, source.Recurrence.DataContext);
+                if (destination.Recurrence == null) destination.Recurrence = new Recurrence(new Communicator.Services.DTO.Recurrence(), source.Recurrence.DataContext);
                 destination.Recurrence.DTO.ActiveFromDate = source.Recurrence.DTO.ActiveFromDate;
                 destination.Recurrence.DTO.ActiveToDate = source.Recurrence.DTO.ActiveToDate;
                 destination.Recurrence.DTO.Friday = source.Recurrence.Friday;
