@@ -236,13 +236,21 @@ namespace ViewModels
                 return _sendSMSCommand;
             }
         }
-        private async void SendSms()
+        private void SendSms()
         {
             if (_selectedMobile != null && GlobalProperty.HaveAccess(Functions.SMSEmailEditSender))
             {
                 SmsFrom = (UseMobileName ? _selectedMobile.Name : _selectedMobile.Mobile);
             }
-            var result = await GlobalPhoneControl.SendSMS(SmsTo.Trim().Split(';'), SmsFrom, SmsText);
+            bool result = false;
+            try
+            {
+                result = GlobalPhoneControl.SendSMS(SmsTo.Trim().Split(';'), SmsFrom, SmsText).Result;
+            }
+            catch (Exception e)
+            {
+                Logger.LogError(e, "SendSms()");
+            }
 
             if (NotifySMS != null)
             {
