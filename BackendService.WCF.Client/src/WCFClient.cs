@@ -18,6 +18,9 @@ namespace BackendService.WCF.Client
     internal sealed class WCFClient<TService, TCallback> : IWCFClient<TService, TCallback> where TService : class
     {
         private readonly object sync = new object();
+        // Mono's duplex channel can hand a reply to another call waiting at the same time: there, one call at a time.
+        private static readonly bool oneCallAtATime = Type.GetType("Mono.Runtime") != null;
+        private readonly object calls = new object();
         private readonly WCFUser user;
         private readonly WCFConfiguration configuration;
         private readonly SubscriptionTracker subscriptions = new SubscriptionTracker();
@@ -213,8 +216,11 @@ namespace BackendService.WCF.Client
         /// </summary>
         private object Send(TService target, Func<TService, object> call)
         {
+            bool locked = false;
             try
             {
+                if (oneCallAtATime)
+                    Monitor.Enter(calls, ref locked);
                 using (new OperationContextScope((IContextChannel)target))
                 {
                     OperationContext.Current.OutgoingMessageHeaders.Add(
@@ -225,6 +231,11 @@ namespace BackendService.WCF.Client
             catch (Exception e)
             {
                 throw Translate(e is TargetInvocationException ? e.InnerException : e);
+            }
+            finally
+            {
+                if (locked)
+                    Monitor.Exit(calls);
             }
         }
 
