@@ -222,10 +222,9 @@ namespace ViewModels
             {
                 ChangeContactsState((EmployeeState)value);
             }
-            else if (value is Models.State.ParameterChangeState)
+            else if (value is Models.State.ParameterChangeState change)
             {
-                var contact = value is Models.State.ParameterChangeState ? (value as Models.State.ParameterChangeState).Employee : GlobalProperty.SelectedContact;
-                GlobalProperty.CurrentContext.CommunicatorHandler.SetEmployeeState(contact.ID, (value as Models.State.ParameterChangeState).NewState.ID);
+                GlobalProperty.CurrentContext.CommunicatorHandler.SetEmployeeState(change.Employee.ID, change.NewState.ID);
             }
         }
         public RelayCommand<EmployeeState> ChangeSelectedStateCommand
