@@ -87,7 +87,7 @@ public partial class GoogleLogin : Window
 
                 if (htmlContent.Contains("Success"))
                 {
-                    isAuthenticationSuccess = htmlContent.Contains("Success");
+                    isAuthenticationSuccess = true;
                     Messenger.Default.Send(new GoogleAuthenticationResponseMessage() { AuthenticatedMailAdress = GetEmailFromString(htmlContent), 
                                                                                        IsSuccess = isAuthenticationSuccess});
                     Browser.Visibility = Visibility.Hidden;
