@@ -87,10 +87,7 @@ namespace Communicator.Tests.ViewModels
             for (int attempt = 0; attempt < 3 && loginResult == LoginResult.NoConnectionToServer; attempt++)
                 loginResult = login.Login().Result;
             Messenger.Default.Send(new MainIsLoginWindowOpenMessage(false));
-            // Under Mono a WCF reply is now and then lost, and the first load of the company fails at the send timeout:
-            // then it is loaded again, as at start.
-            for (int attempt = 0; attempt < 2 && !Wait(() => main.GlobalProperty.IsLoadingComplated && main.GlobalProperty.SelectedContact?.DefaultExtension?.IsRegistered == true, 60000); attempt++)
-                main.LoadCompany(false);
+            Wait(() => main.GlobalProperty.IsLoadingComplated && main.GlobalProperty.SelectedContact?.DefaultExtension?.IsRegistered == true, 30000);
             locator = program;
         }
 
